@@ -7,7 +7,6 @@ using System.Windows.Media;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Info;
 using Microsoft.Phone.Shell;
-using dornedex.Resources;
 using dornedex.ViewModels;
 using System.Device.Location;
 using System.Windows.Controls;
@@ -48,6 +47,7 @@ namespace dornedex
         public static string latitude = "";
         public static string longitude = "";
         public static XMLFeedViewModel xmlFeedViewModel = null;
+        public static int feedIndex;
         private GeoCoordinateWatcher watcher;
 
         public static ConfigViewModel configViewModel

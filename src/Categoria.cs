@@ -329,6 +329,8 @@ namespace dornedex
         public Opzione option { get; set; }
         [DataMember]
         public Categoria[] child { get; set; }
+        [DataMember]
+        public System.Collections.ObjectModel.ObservableCollection<XMLItem> items { get; set; }
 
         //costruttore di classe vuoto
         public Categoria() { }

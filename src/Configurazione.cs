@@ -266,7 +266,7 @@ namespace dornedex
                                     Debug.WriteLine(ex.Message);
                                 }
                             }, webRequestStyles);
-                        });
+                        }, webRequestStyles);
                         //Stream closing
                         responseStream.Close();
                         streamReader.Close();
@@ -285,7 +285,7 @@ namespace dornedex
                         Debug.WriteLine(ex.Message);
 					}
 				}, webRequest);
-			});
+			}, webRequest);
 		}
 	}
 }

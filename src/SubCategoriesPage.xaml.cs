@@ -399,6 +399,11 @@ namespace dornedex
                     }
                 }
             }
+            else if (selChild.option.type.Equals("video"))
+            {
+                App.feedIndex = MainListBox.SelectedIndex;
+                NavigationService.Navigate(new Uri("/VideoPage.xaml", UriKind.Relative));
+            }
             else if (selChild.option.type.Equals("text"))
                 NavigationService.Navigate(new Uri("/WebPage.xaml?type=text", UriKind.Relative));
             else if (selChild.option.type.Equals("site"))

@@ -48,6 +48,7 @@ namespace dornedex
             }
 
             selCategory.child = categorias.ToArray();
+            selCategory.items = LoadFeed(json).items;
         }
 
         public static void DownloadFeed(Action<XMLFeed> callback, Action callback2, string xmlUrl, int pid, Categoria selCategory)

@@ -1,0 +1,96 @@
+// Stand-in for Silverlight's System.Json (JsonValue, JsonObject, JsonArray, JsonPrimitive), a thin layer over System.Text.Json.Nodes.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Text.Encodings.Web;
+using System.Text.Json;
+using Nodes = System.Text.Json.Nodes;
+
+namespace System.Json
+{
+    public enum JsonType { String, Number, Object, Array, Boolean }
+
+    public abstract class JsonValue : IEnumerable
+    {
+        static readonly JsonSerializerOptions writeOptions = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+
+        internal readonly Nodes.JsonNode Node;
+        internal JsonValue(Nodes.JsonNode node) { Node = node; }
+
+        public static JsonValue Parse(string jsonString)
+        {
+            if (jsonString == null) throw new ArgumentNullException(nameof(jsonString));
+            return Wrap(Nodes.JsonNode.Parse(jsonString));
+        }
+
+        internal static JsonValue Wrap(Nodes.JsonNode node)
+        {
+            if (node == null) return null;
+            if (node is Nodes.JsonObject) return new JsonObject(node);
+            if (node is Nodes.JsonArray) return new JsonArray(node);
+            return new JsonPrimitive(node);
+        }
+
+        public abstract JsonType JsonType { get; }
+
+        public virtual int Count { get { throw new InvalidOperationException(); } }
+
+        public virtual JsonValue this[string key] { get { throw new InvalidOperationException(); } }
+
+        public virtual JsonValue this[int index] { get { throw new InvalidOperationException(); } }
+
+        public virtual bool ContainsKey(string key) { throw new InvalidOperationException(); }
+
+        public override string ToString() { return Node.ToJsonString(writeOptions); }
+
+        IEnumerator IEnumerable.GetEnumerator() { return Items().GetEnumerator(); }
+
+        internal virtual IEnumerable Items() { throw new InvalidOperationException(); }
+    }
+
+    public class JsonObject : JsonValue, IEnumerable<KeyValuePair<string, JsonValue>>
+    {
+        internal JsonObject(Nodes.JsonNode node) : base(node) { }
+        Nodes.JsonObject Obj { get { return (Nodes.JsonObject)Node; } }
+        public override JsonType JsonType { get { return JsonType.Object; } }
+        public override int Count { get { return Obj.Count; } }
+        public override JsonValue this[string key]
+        {
+            get { if (!Obj.TryGetPropertyValue(key, out var v)) throw new KeyNotFoundException(key); return Wrap(v); }
+        }
+        public override bool ContainsKey(string key) { return Obj.ContainsKey(key); }
+        public IEnumerator<KeyValuePair<string, JsonValue>> GetEnumerator()
+        {
+            foreach (var p in Obj) yield return new KeyValuePair<string, JsonValue>(p.Key, Wrap(p.Value));
+        }
+        internal override IEnumerable Items() { using (var e = GetEnumerator()) while (e.MoveNext()) yield return e.Current; }
+    }
+
+    public class JsonArray : JsonValue, IEnumerable<JsonValue>
+    {
+        internal JsonArray(Nodes.JsonNode node) : base(node) { }
+        Nodes.JsonArray Arr { get { return (Nodes.JsonArray)Node; } }
+        public override JsonType JsonType { get { return JsonType.Array; } }
+        public override int Count { get { return Arr.Count; } }
+        public override JsonValue this[int index] { get { return Wrap(Arr[index]); } }
+        public IEnumerator<JsonValue> GetEnumerator() { foreach (var n in Arr) yield return Wrap(n); }
+        internal override IEnumerable Items() { using (var e = GetEnumerator()) while (e.MoveNext()) yield return e.Current; }
+    }
+
+    public class JsonPrimitive : JsonValue
+    {
+        internal JsonPrimitive(Nodes.JsonNode node) : base(node) { }
+        public override JsonType JsonType
+        {
+            get
+            {
+                switch (Node.GetValueKind())
+                {
+                    case JsonValueKind.String: return JsonType.String;
+                    case JsonValueKind.Number: return JsonType.Number;
+                    default: return JsonType.Boolean;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,190 @@
+// Stand-in for the phone itself (host side, services part): lifetime events, application bar clicks, GPS fixes, toasts, toolkit gestures, the saved-pictures folder, and the pending-network counter.
+using System;
+using System.Collections.Generic;
+using System.Device.Location;
+using System.IO;
+using System.Runtime.Serialization;
+using System.Windows;
+using System.Windows.Media;
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Notification;
+using Microsoft.Phone.Shell;
+
+namespace Microsoft.Phone
+{
+    public static partial class PhoneHost
+    {
+        // Network work started through the stand-in (WebClient downloads, push-channel callbacks) that has not yet
+        // queued its result on the UI dispatcher; RunUntilIdle waits while it is above zero.
+        internal static int PendingNetwork;
+
+        /// <summary>Where MediaLibrary.SavePicture writes (created when first needed).</summary>
+        public static string SavedPicturesFolder { get; set; } = Path.Combine(Path.GetTempPath(), "dornedex-saved-pictures");
+
+        static PhoneApplicationService Service()
+        {
+            return PhoneApplicationService.Current ?? throw new InvalidOperationException("No PhoneApplicationService: App.xaml's ApplicationLifetimeObjects did not create one.");
+        }
+
+        /// <summary>Raises PhoneApplicationService.Launching (a fresh start).</summary>
+        public static void Launch() { Service().RaiseLaunching(); }
+
+        /// <summary>Raises Deactivated (the app is sent to the background; State is kept).</summary>
+        public static void Deactivate() { Service().RaiseDeactivated(); }
+
+        /// <summary>Raises Activated. With instancePreserved false (tombstoned) State is replaced by a
+        /// DataContractSerializer round trip of each value, as the phone keeps it over tombstoning.</summary>
+        public static void Activate(bool instancePreserved = true)
+        {
+            var service = Service();
+            if (!instancePreserved)
+            {
+                var copy = new Dictionary<string, object>();
+                foreach (var pair in service.State)
+                {
+                    if (pair.Value == null) { copy[pair.Key] = null; continue; }
+                    var serializer = new DataContractSerializer(pair.Value.GetType());
+                    var buffer = new MemoryStream();
+                    serializer.WriteObject(buffer, pair.Value);
+                    buffer.Position = 0;
+                    copy[pair.Key] = serializer.ReadObject(buffer);
+                }
+                service.State = copy;
+            }
+            service.RaiseActivated(instancePreserved);
+        }
+
+        /// <summary>Raises Closing (the app is leaving, e.g. back from its first page).</summary>
+        public static void Close() { Service().RaiseClosing(); }
+
+        /// <summary>Clicks button <paramref name="index"/> of the current page's ApplicationBar; false if
+        /// there is no such visible, enabled button.</summary>
+        public static bool AppBarClick(int index)
+        {
+            var bar = CurrentPage?.ApplicationBar;
+            if (bar == null || !bar.IsVisible || index < 0 || index >= bar.Buttons.Count) return false;
+            var button = bar.Buttons[index] as ApplicationBarIconButton;
+            if (button == null || !button.IsEnabled) return false;
+            button.RaiseClick();
+            return true;
+        }
+
+        /// <summary>Clicks menu item <paramref name="index"/> of the current page's ApplicationBar.</summary>
+        public static bool AppBarMenuClick(int index)
+        {
+            var bar = CurrentPage?.ApplicationBar;
+            if (bar == null || !bar.IsVisible || !bar.IsMenuEnabled || index < 0 || index >= bar.MenuItems.Count) return false;
+            var item = bar.MenuItems[index] as ApplicationBarMenuItem;
+            if (item == null || !item.IsEnabled) return false;
+            item.RaiseClick();
+            return true;
+        }
+
+        /// <summary>A location fix for every started GeoCoordinateWatcher; returns how many got it.</summary>
+        public static int Gps(double latitude, double longitude)
+        {
+            var where = new GeoCoordinate(latitude, longitude);
+            var watchers = GeoCoordinateWatcher.Started();
+            foreach (var w in watchers) w.Fix(where);
+            return watchers.Count;
+        }
+
+        /// <summary>A toast pushed to every open notification channel (raised on the thread pool);
+        /// returns how many channels got it.</summary>
+        public static int Toast(string text1, string text2)
+        {
+            var channels = HttpNotificationChannel.OpenChannels();
+            Tell("Toast: " + text1 + " | " + text2 + " (" + channels.Count + " open channel(s))");
+            foreach (var c in channels)
+                c.RaiseToast(new Dictionary<string, string> { { "wp:Text1", text1 ?? "" }, { "wp:Text2", text2 ?? "" } });
+            return channels.Count;
+        }
+
+        // The element itself or the first descendant (visual tree) that has a toolkit GestureListener.
+        static UIElement WithListener(DependencyObject element, out GestureListener listener)
+        {
+            listener = GestureService.Find(element);
+            if (listener != null) return element as UIElement;
+            int n = VisualTreeHelper.GetChildrenCount(element);
+            for (int i = 0; i < n; i++)
+            {
+                var found = WithListener(VisualTreeHelper.GetChild(element, i), out listener);
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        static Point Centre(UIElement e)
+        {
+            var fe = e as FrameworkElement;
+            return fe == null ? new Point(0, 0) : new Point(fe.ActualWidth / 2, fe.ActualHeight / 2);
+        }
+
+        /// <summary>A single tap at (x, y) on the element's (or first descendant's) GestureListener.</summary>
+        public static bool GestureTap(DependencyObject element, double x, double y)
+        {
+            var target = WithListener(element, out var l);
+            if (target == null) return false;
+            var at = new Point(x, y);
+            l.RaiseGestureBegin(target, new GestureEventArgs(target, at));
+            l.RaiseTap(target, new GestureEventArgs(target, at));
+            l.RaiseGestureCompleted(target, new GestureEventArgs(target, at));
+            return true;
+        }
+
+        /// <summary>A double tap at (x, y): a tap, then a second touch that raises DoubleTap.</summary>
+        public static bool DoubleTap(DependencyObject element, double x, double y)
+        {
+            var target = WithListener(element, out var l);
+            if (target == null) return false;
+            var at = new Point(x, y);
+            l.RaiseGestureBegin(target, new GestureEventArgs(target, at));
+            l.RaiseTap(target, new GestureEventArgs(target, at));
+            l.RaiseGestureCompleted(target, new GestureEventArgs(target, at));
+            l.RaiseGestureBegin(target, new GestureEventArgs(target, at));
+            l.RaiseDoubleTap(target, new GestureEventArgs(target, at));
+            l.RaiseGestureCompleted(target, new GestureEventArgs(target, at));
+            return true;
+        }
+
+        /// <summary>A pinch about the element's centre, fingers 100 apart horizontally, ending at
+        /// <paramref name="ratio"/> times that distance in <paramref name="steps"/> PinchDelta events.</summary>
+        public static bool Pinch(DependencyObject element, double ratio, int steps = 1)
+        {
+            var target = WithListener(element, out var l);
+            if (target == null) return false;
+            var c = Centre(target);
+            steps = Math.Max(1, steps);
+            Point F(double r, int sign) { return new Point(c.X + sign * 50 * r, c.Y); }
+            l.RaiseGestureBegin(target, new GestureEventArgs(target, c));
+            l.RaisePinchStarted(target, new PinchStartedGestureEventArgs(target, F(1, -1), F(1, 1)) { Distance = 100 });
+            double r = 1;
+            for (int i = 1; i <= steps; i++)
+            {
+                r = 1 + (ratio - 1) * i / steps;
+                l.RaisePinchDelta(target, new PinchGestureEventArgs(target, F(r, -1), F(r, 1), r));
+            }
+            l.RaisePinchCompleted(target, new PinchGestureEventArgs(target, F(r, -1), F(r, 1), r));
+            l.RaiseGestureCompleted(target, new GestureEventArgs(target, F(r, -1)));
+            return true;
+        }
+
+        /// <summary>A drag from the element's centre by (dx, dy) in <paramref name="steps"/> DragDelta events.</summary>
+        public static bool Drag(DependencyObject element, double dx, double dy, int steps = 1)
+        {
+            var target = WithListener(element, out var l);
+            if (target == null) return false;
+            var c = Centre(target);
+            steps = Math.Max(1, steps);
+            l.RaiseGestureBegin(target, new GestureEventArgs(target, c));
+            l.RaiseDragStarted(target, new DragStartedGestureEventArgs(target, c,
+                Math.Abs(dx) >= Math.Abs(dy) ? System.Windows.Controls.Orientation.Horizontal : System.Windows.Controls.Orientation.Vertical));
+            for (int i = 1; i <= steps; i++)
+                l.RaiseDragDelta(target, new DragDeltaGestureEventArgs(target, new Point(c.X + dx * i / steps, c.Y + dy * i / steps), dx / steps, dy / steps));
+            var end = new Point(c.X + dx, c.Y + dy);
+            l.RaiseDragCompleted(target, new DragCompletedGestureEventArgs(target, end, dx, dy));
+            l.RaiseGestureCompleted(target, new GestureEventArgs(target, end));
+            return true;
+        }
+    }
+}
