@@ -24,23 +24,12 @@ namespace System.Windows.Interop
     public sealed class Settings
     {
         public bool EnableFrameRateCounter { get; set; }
-        public bool EnableRedrawRegions { get; set; }
-        public bool EnableCacheVisualization { get; set; }
-    }
-
-    public sealed class Content
-    {
-        public double ActualWidth { get { return Microsoft.Phone.PhoneHost.ScreenSize.Width; } }
-        public double ActualHeight { get { return Microsoft.Phone.PhoneHost.ScreenSize.Height; } }
-        public double ScaleFactor { get { return 100; } }
     }
 
     public sealed class SilverlightHost
     {
         private readonly Settings _settings = new Settings();
-        private readonly Content _content = new Content();
         public Settings Settings { get { return _settings; } }
-        public Content Content { get { return _content; } }
     }
 }
 
@@ -52,19 +41,6 @@ namespace System.Windows
         public Exception ExceptionObject { get; set; }
         public bool Handled { get; set; }
     }
-
-    public class StartupEventArgs : EventArgs
-    {
-        public IDictionary<string, string> InitParams { get; } = new Dictionary<string, string>();
-    }
-
-    public interface IApplicationService
-    {
-        void StartService(ApplicationServiceContext context);
-        void StopService();
-    }
-
-    public class ApplicationServiceContext { }
 
     public class Application
     {
@@ -99,8 +75,6 @@ namespace System.Windows
         }
 
         public event EventHandler<ApplicationUnhandledExceptionEventArgs> UnhandledException;
-        public event StartupEventHandler Startup;
-        public event EventHandler Exit;
 
         internal bool RaiseUnhandledException(Exception ex)
         {
@@ -108,9 +82,6 @@ namespace System.Windows
             UnhandledException?.Invoke(this, args);
             return args.Handled;
         }
-
-        internal void RaiseExit() { Exit?.Invoke(this, EventArgs.Empty); }
-        internal void RaiseStartup() { Startup?.Invoke(this, new StartupEventArgs()); }
 
         public static void LoadComponent(object component, Uri resourceLocator)
         {
@@ -163,15 +134,12 @@ namespace System.Windows
         }
     }
 
-    public delegate void StartupEventHandler(object sender, StartupEventArgs e);
-
     public sealed class Deployment : DependencyObject
     {
         private static readonly Deployment _current = new Deployment();
         public static Deployment Current { get { return _current; } }
     }
 
-    public enum MessageBoxButton { OK = 0, OKCancel = 1 }
     public enum MessageBoxResult { None = 0, OK = 1, Cancel = 2, Yes = 6, No = 7 }
 
     public sealed class MessageBox
@@ -181,12 +149,6 @@ namespace System.Windows
         public static MessageBoxResult Show(string messageBoxText)
         {
             Microsoft.Phone.PhoneHost.Tell("MessageBox: " + messageBoxText);
-            return MessageBoxResult.OK;
-        }
-
-        public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button)
-        {
-            Microsoft.Phone.PhoneHost.Tell("MessageBox: " + (string.IsNullOrEmpty(caption) ? "" : caption + ": ") + messageBoxText);
             return MessageBoxResult.OK;
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for Silverlight's data binding (System.Windows.Data.Binding, BindingExpression, IValueConverter; Windows Phone 8 SDK): path on the inherited DataContext (or Source/ElementName), refreshed on DataContext change and INotifyPropertyChanged.
+// Stand-in for Silverlight's data binding (System.Windows.Data.Binding, BindingExpression, IValueConverter; Windows Phone 8 SDK): path on the inherited DataContext (or Source), refreshed on DataContext change and INotifyPropertyChanged.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -32,12 +32,7 @@ namespace System.Windows.Data
         public BindingMode Mode { get; set; }
         public IValueConverter Converter { get; set; }
         public object ConverterParameter { get; set; }
-        public CultureInfo ConverterCulture { get; set; }
         public object Source { get; set; }
-        public string ElementName { get; set; }
-        public object FallbackValue { get; set; }
-        public object TargetNullValue { get; set; }
-        public string StringFormat { get; set; }
     }
 
     /// <summary>Hook the XAML side may set to convert binding strings to other property types (e.g. Brush).</summary>
@@ -89,11 +84,6 @@ namespace System.Windows.Data
         {
             var b = ParentBinding;
             if (b.Source != null) return b.Source;
-            if (b.ElementName != null)
-            {
-                var fe = _target as FrameworkElement;
-                return fe?.FindName(b.ElementName);
-            }
             if (_dp == FrameworkElement.DataContextProperty)
                 return _target.InheritanceParent?.GetValue(FrameworkElement.DataContextProperty);
             return _target.GetValue(FrameworkElement.DataContextProperty);
@@ -150,11 +140,9 @@ namespace System.Windows.Data
                     catch (Exception) { ok = false; break; }  // Silverlight swallows getter exceptions: the binding just fails
                 }
             }
-            if (!ok) { SetTarget(b.FallbackValue ?? DependencyProperty.UnsetValue); return; }
+            if (!ok) { SetTarget(DependencyProperty.UnsetValue); return; }
             if (b.Converter != null)
-                value = b.Converter.Convert(value, _dp.PropertyType, b.ConverterParameter, b.ConverterCulture ?? CultureInfo.CurrentCulture);
-            if (value == null && b.TargetNullValue != null) value = b.TargetNullValue;
-            if (b.StringFormat != null && value != null) value = string.Format(CultureInfo.CurrentCulture, b.StringFormat.Contains("{") ? b.StringFormat : "{0:" + b.StringFormat + "}", value);
+                value = b.Converter.Convert(value, _dp.PropertyType, b.ConverterParameter, CultureInfo.CurrentCulture);
             SetTarget(ConvertTo(value, _dp.PropertyType));
         }
 

@@ -15,7 +15,6 @@ namespace System.Windows.Controls
         internal static readonly DependencyProperty FontFamily = DependencyProperty.Reg<Control, FontFamily>("FontFamily", new FontFamily("Segoe WP"), inherits: true);
         internal static readonly DependencyProperty FontWeight = DependencyProperty.Reg<Control, FontWeight>("FontWeight", FontWeights.Normal, inherits: true);
         internal static readonly DependencyProperty FontStyle = DependencyProperty.Reg<Control, FontStyle>("FontStyle", FontStyles.Normal, inherits: true);
-        internal static readonly DependencyProperty FontStretch = DependencyProperty.Reg<Control, FontStretch>("FontStretch", FontStretches.Normal, inherits: true);
         internal static readonly DependencyProperty Foreground = DependencyProperty.Reg<Control, Brush>("Foreground", new SolidColorBrush(Colors.White), inherits: true, layout: false);
 
         internal static double LineHeight(double fontSize) { return Math.Ceiling(fontSize * 1.33); }
@@ -48,38 +47,25 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty FontFamilyProperty = TextProps.FontFamily;
         public static readonly DependencyProperty FontWeightProperty = TextProps.FontWeight;
         public static readonly DependencyProperty FontStyleProperty = TextProps.FontStyle;
-        public static readonly DependencyProperty FontStretchProperty = TextProps.FontStretch;
         public static readonly DependencyProperty ForegroundProperty = TextProps.Foreground;
         public static readonly DependencyProperty BackgroundProperty = DependencyProperty.Reg<Control, Brush>("Background", layout: false);
-        public static readonly DependencyProperty BorderBrushProperty = DependencyProperty.Reg<Control, Brush>("BorderBrush", layout: false);
         public static readonly DependencyProperty BorderThicknessProperty = DependencyProperty.Reg<Control, Thickness>("BorderThickness");
         public static readonly DependencyProperty PaddingProperty = DependencyProperty.Reg<Control, Thickness>("Padding");
         public static readonly DependencyProperty HorizontalContentAlignmentProperty = DependencyProperty.Reg<Control, HorizontalAlignment>("HorizontalContentAlignment", HorizontalAlignment.Left);
         public static readonly DependencyProperty VerticalContentAlignmentProperty = DependencyProperty.Reg<Control, VerticalAlignment>("VerticalContentAlignment", VerticalAlignment.Top);
         public static readonly DependencyProperty IsEnabledProperty = DependencyProperty.Reg<Control, bool>("IsEnabled", true, layout: false);
-        public static readonly DependencyProperty IsTabStopProperty = DependencyProperty.Reg<Control, bool>("IsTabStop", true, layout: false);
-        public static readonly DependencyProperty TabIndexProperty = DependencyProperty.Reg<Control, int>("TabIndex", int.MaxValue, layout: false);
-        public static readonly DependencyProperty TemplateProperty = DependencyProperty.Reg<Control, ControlTemplate>("Template");
 
         public double FontSize { get { return (double)GetValue(FontSizeProperty); } set { SetValue(FontSizeProperty, value); } }
         public FontFamily FontFamily { get { return (FontFamily)GetValue(FontFamilyProperty); } set { SetValue(FontFamilyProperty, value); } }
         public FontWeight FontWeight { get { return (FontWeight)GetValue(FontWeightProperty); } set { SetValue(FontWeightProperty, value); } }
         public FontStyle FontStyle { get { return (FontStyle)GetValue(FontStyleProperty); } set { SetValue(FontStyleProperty, value); } }
-        public FontStretch FontStretch { get { return (FontStretch)GetValue(FontStretchProperty); } set { SetValue(FontStretchProperty, value); } }
         public Brush Foreground { get { return (Brush)GetValue(ForegroundProperty); } set { SetValue(ForegroundProperty, value); } }
         public Brush Background { get { return (Brush)GetValue(BackgroundProperty); } set { SetValue(BackgroundProperty, value); } }
-        public Brush BorderBrush { get { return (Brush)GetValue(BorderBrushProperty); } set { SetValue(BorderBrushProperty, value); } }
         public Thickness BorderThickness { get { return (Thickness)GetValue(BorderThicknessProperty); } set { SetValue(BorderThicknessProperty, value); } }
         public Thickness Padding { get { return (Thickness)GetValue(PaddingProperty); } set { SetValue(PaddingProperty, value); } }
         public HorizontalAlignment HorizontalContentAlignment { get { return (HorizontalAlignment)GetValue(HorizontalContentAlignmentProperty); } set { SetValue(HorizontalContentAlignmentProperty, value); } }
         public VerticalAlignment VerticalContentAlignment { get { return (VerticalAlignment)GetValue(VerticalContentAlignmentProperty); } set { SetValue(VerticalContentAlignmentProperty, value); } }
         public bool IsEnabled { get { return (bool)GetValue(IsEnabledProperty); } set { SetValue(IsEnabledProperty, value); } }
-        public bool IsTabStop { get { return (bool)GetValue(IsTabStopProperty); } set { SetValue(IsTabStopProperty, value); } }
-        public int TabIndex { get { return (int)GetValue(TabIndexProperty); } set { SetValue(TabIndexProperty, value); } }
-        public ControlTemplate Template { get { return (ControlTemplate)GetValue(TemplateProperty); } set { SetValue(TemplateProperty, value); } }
-
-        public bool Focus() { return true; }
-        public bool ApplyTemplate() { return false; }
 
         protected override Size MeasureOverride(Size availableSize)
         {
@@ -115,8 +101,6 @@ namespace System.Windows.Controls
 
         public object Content { get { return GetValue(ContentProperty); } set { SetValue(ContentProperty, value); } }
         public DataTemplate ContentTemplate { get { return (DataTemplate)GetValue(ContentTemplateProperty); } set { SetValue(ContentTemplateProperty, value); } }
-
-        protected virtual void OnContentChanged(object oldContent, object newContent) { }
 
         internal void UpdateContentVisual()
         {
@@ -176,7 +160,6 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty FontFamilyProperty = TextProps.FontFamily;
         public static readonly DependencyProperty FontWeightProperty = TextProps.FontWeight;
         public static readonly DependencyProperty FontStyleProperty = TextProps.FontStyle;
-        public static readonly DependencyProperty FontStretchProperty = TextProps.FontStretch;
         public static readonly DependencyProperty ForegroundProperty = TextProps.Foreground;
         public static readonly DependencyProperty TextWrappingProperty = DependencyProperty.Reg<TextBlock, TextWrapping>("TextWrapping", TextWrapping.NoWrap);
         public static readonly DependencyProperty TextAlignmentProperty = DependencyProperty.Reg<TextBlock, TextAlignment>("TextAlignment", TextAlignment.Left, layout: false);
@@ -190,7 +173,6 @@ namespace System.Windows.Controls
         public FontFamily FontFamily { get { return (FontFamily)GetValue(FontFamilyProperty); } set { SetValue(FontFamilyProperty, value); } }
         public FontWeight FontWeight { get { return (FontWeight)GetValue(FontWeightProperty); } set { SetValue(FontWeightProperty, value); } }
         public FontStyle FontStyle { get { return (FontStyle)GetValue(FontStyleProperty); } set { SetValue(FontStyleProperty, value); } }
-        public FontStretch FontStretch { get { return (FontStretch)GetValue(FontStretchProperty); } set { SetValue(FontStretchProperty, value); } }
         public Brush Foreground { get { return (Brush)GetValue(ForegroundProperty); } set { SetValue(ForegroundProperty, value); } }
         public TextWrapping TextWrapping { get { return (TextWrapping)GetValue(TextWrappingProperty); } set { SetValue(TextWrappingProperty, value); } }
         public TextAlignment TextAlignment { get { return (TextAlignment)GetValue(TextAlignmentProperty); } set { SetValue(TextAlignmentProperty, value); } }
@@ -218,9 +200,6 @@ namespace System.Windows.Controls
 
         public ImageSource Source { get { return (ImageSource)GetValue(SourceProperty); } set { SetValue(SourceProperty, value); } }
         public Stretch Stretch { get { return (Stretch)GetValue(StretchProperty); } set { SetValue(StretchProperty, value); } }
-
-        public event EventHandler<RoutedEventArgs> ImageOpened;
-        public event EventHandler<ExceptionRoutedEventArgs> ImageFailed;
 
         private Size Fit(Size available)
         {
@@ -262,8 +241,6 @@ namespace System.Windows.Controls
     public abstract class ButtonBase : ContentControl
     {
         public event RoutedEventHandler Click;
-        public ClickMode ClickMode { get; set; }
-        public bool IsPressed { get; private set; }
         protected virtual void OnClick() { Click?.Invoke(this, new RoutedEventArgs { OriginalSource = this }); }
         internal void PerformClick() { if (IsEnabled) OnClick(); }
 
@@ -284,16 +261,8 @@ namespace System.Windows.Controls
         }
     }
 
-    public enum ClickMode { Release = 0, Press = 1, Hover = 2 }
-
     public class Button : ButtonBase
     {
-    }
-
-    public class HyperlinkButton : ButtonBase
-    {
-        public Uri NavigateUri { get; set; }
-        public string TargetName { get; set; }
     }
 
     public class TextChangedEventArgs : RoutedEventArgs { }
@@ -304,23 +273,10 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty TextProperty = DependencyProperty.Reg<TextBox, string>("Text", "", (d, e) => ((TextBox)d).TextChanged?.Invoke(d, new TextChangedEventArgs { OriginalSource = d }));
         public static readonly DependencyProperty InputScopeProperty = DependencyProperty.Reg<TextBox, InputScope>("InputScope", layout: false);
         public static readonly DependencyProperty TextWrappingProperty = DependencyProperty.Reg<TextBox, TextWrapping>("TextWrapping", TextWrapping.NoWrap);
-        public static readonly DependencyProperty AcceptsReturnProperty = DependencyProperty.Reg<TextBox, bool>("AcceptsReturn", false, layout: false);
-        public static readonly DependencyProperty IsReadOnlyProperty = DependencyProperty.Reg<TextBox, bool>("IsReadOnly", false, layout: false);
-        public static readonly DependencyProperty MaxLengthProperty = DependencyProperty.Reg<TextBox, int>("MaxLength", 0, layout: false);
-        public static readonly DependencyProperty TextAlignmentProperty = DependencyProperty.Reg<TextBox, TextAlignment>("TextAlignment", TextAlignment.Left, layout: false);
 
         public string Text { get { return (string)GetValue(TextProperty) ?? ""; } set { SetValue(TextProperty, value ?? ""); } }
         public InputScope InputScope { get { return (InputScope)GetValue(InputScopeProperty); } set { SetValue(InputScopeProperty, value); } }
         public TextWrapping TextWrapping { get { return (TextWrapping)GetValue(TextWrappingProperty); } set { SetValue(TextWrappingProperty, value); } }
-        public bool AcceptsReturn { get { return (bool)GetValue(AcceptsReturnProperty); } set { SetValue(AcceptsReturnProperty, value); } }
-        public bool IsReadOnly { get { return (bool)GetValue(IsReadOnlyProperty); } set { SetValue(IsReadOnlyProperty, value); } }
-        public int MaxLength { get { return (int)GetValue(MaxLengthProperty); } set { SetValue(MaxLengthProperty, value); } }
-        public TextAlignment TextAlignment { get { return (TextAlignment)GetValue(TextAlignmentProperty); } set { SetValue(TextAlignmentProperty, value); } }
-        public int SelectionStart { get; set; }
-        public int SelectionLength { get; set; }
-        public string SelectedText { get { return ""; } }
-        public void Select(int start, int length) { SelectionStart = start; SelectionLength = length; }
-        public void SelectAll() { Select(0, Text.Length); }
 
         public event TextChangedEventHandler TextChanged;
 
@@ -349,18 +305,6 @@ namespace System.Windows.Controls
         /// <summary>Element whose attached scroll settings apply (the ListBox this viewer belongs to), else this.</summary>
         internal DependencyObject SettingsOwner;
 
-        public double HorizontalOffset { get; private set; }
-        public double VerticalOffset { get; private set; }
-        public double ExtentHeight { get; private set; }
-        public double ExtentWidth { get; private set; }
-        public double ViewportHeight { get { return ActualHeight; } }
-        public double ViewportWidth { get { return ActualWidth; } }
-        public double ScrollableHeight { get { return Math.Max(0, ExtentHeight - ViewportHeight); } }
-        public double ScrollableWidth { get { return Math.Max(0, ExtentWidth - ViewportWidth); } }
-
-        public void ScrollToVerticalOffset(double offset) { VerticalOffset = Math.Max(0, Math.Min(offset, ScrollableHeight)); }
-        public void ScrollToHorizontalOffset(double offset) { HorizontalOffset = Math.Max(0, Math.Min(offset, ScrollableWidth)); }
-
         private bool ScrollsH { get { return GetHorizontalScrollBarVisibility(SettingsOwner ?? this) != ScrollBarVisibility.Disabled; } }
         private bool ScrollsV { get { return GetVerticalScrollBarVisibility(SettingsOwner ?? this) != ScrollBarVisibility.Disabled; } }
 
@@ -378,8 +322,7 @@ namespace System.Windows.Controls
             var c = GetVisualChild(0);
             double w = ScrollsH ? Math.Max(finalSize.Width, c.DesiredSize.Width) : finalSize.Width;
             double h = ScrollsV ? Math.Max(finalSize.Height, c.DesiredSize.Height) : finalSize.Height;
-            ExtentWidth = w; ExtentHeight = h;
-            c.Arrange(new Rect(-HorizontalOffset, -VerticalOffset, w, h));
+            c.Arrange(new Rect(0, 0, w, h));
             return finalSize;
         }
     }

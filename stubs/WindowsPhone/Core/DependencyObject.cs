@@ -71,8 +71,6 @@ namespace System.Windows
             return p;
         }
 
-        public PropertyMetadata GetMetadata(Type forType) { return Metadata; }
-
         public override string ToString() { return OwnerType.Name + "." + Name; }
     }
 

@@ -91,8 +91,6 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Reg<ItemsControl, IEnumerable>("ItemsSource", null, (d, e) => ((ItemsControl)d).OnItemsSourceChanged((IEnumerable)e.OldValue, (IEnumerable)e.NewValue));
         public static readonly DependencyProperty ItemTemplateProperty = DependencyProperty.Reg<ItemsControl, DataTemplate>("ItemTemplate", null, (d, e) => ((ItemsControl)d).Invalidate(false));
         public static readonly DependencyProperty ItemsPanelProperty = DependencyProperty.Reg<ItemsControl, ItemsPanelTemplate>("ItemsPanel", null, (d, e) => ((ItemsControl)d).Invalidate(true));
-        public static readonly DependencyProperty DisplayMemberPathProperty = DependencyProperty.Reg<ItemsControl, string>("DisplayMemberPath", null, (d, e) => ((ItemsControl)d).Invalidate(false));
-        public static readonly DependencyProperty ItemContainerStyleProperty = DependencyProperty.Reg<ItemsControl, Style>("ItemContainerStyle", null, (d, e) => ((ItemsControl)d).Invalidate(false));
 
         private readonly ItemCollection _items;
         private UIElement _root;
@@ -106,8 +104,6 @@ namespace System.Windows.Controls
         public IEnumerable ItemsSource { get { return (IEnumerable)GetValue(ItemsSourceProperty); } set { SetValue(ItemsSourceProperty, value); } }
         public DataTemplate ItemTemplate { get { return (DataTemplate)GetValue(ItemTemplateProperty); } set { SetValue(ItemTemplateProperty, value); } }
         public ItemsPanelTemplate ItemsPanel { get { return (ItemsPanelTemplate)GetValue(ItemsPanelProperty); } set { SetValue(ItemsPanelProperty, value); } }
-        public string DisplayMemberPath { get { return (string)GetValue(DisplayMemberPathProperty); } set { SetValue(DisplayMemberPathProperty, value); } }
-        public Style ItemContainerStyle { get { return (Style)GetValue(ItemContainerStyleProperty); } set { SetValue(ItemContainerStyleProperty, value); } }
 
         private void OnItemsSourceChanged(IEnumerable oldValue, IEnumerable newValue)
         {
@@ -148,20 +144,10 @@ namespace System.Windows.Controls
         {
             var cc = element as ContentControl;
             if (cc == null || ReferenceEquals(cc, item)) return;
-            if (ItemContainerStyle != null) cc.Style = ItemContainerStyle;
             cc.DataContext = item;
-            var t = ItemTemplate;
-            if (t == null && !string.IsNullOrEmpty(DisplayMemberPath) && !(item is UIElement))
-            {
-                var pi = item == null ? null : item.GetType().GetProperty(DisplayMemberPath);
-                cc.Content = pi == null ? item : pi.GetValue(item, null);
-                return;
-            }
-            cc.ContentTemplate = t;
+            cc.ContentTemplate = ItemTemplate;
             cc.Content = item;
         }
-
-        protected virtual void ClearContainerForItemOverride(DependencyObject element, object item) { }
 
         /// <summary>The template's root: ItemsPresenter for a plain ItemsControl.</summary>
         internal virtual UIElement BuildTemplateRoot(ItemsPresenter presenter) { return presenter; }
@@ -252,13 +238,8 @@ namespace System.Windows.Controls
         public IList RemovedItems { get; private set; }
     }
 
-    public enum SelectionMode { Single = 0, Multiple = 1, Extended = 2 }
-
     public class ListBox : Selector
     {
-        public static readonly DependencyProperty SelectionModeProperty = DependencyProperty.Reg<ListBox, SelectionMode>("SelectionMode", SelectionMode.Single, layout: false);
-        public SelectionMode SelectionMode { get { return (SelectionMode)GetValue(SelectionModeProperty); } set { SetValue(SelectionModeProperty, value); } }
-
         protected override bool IsItemItsOwnContainerOverride(object item) { return item is ListBoxItem; }
         protected override DependencyObject GetContainerForItemOverride() { return new ListBoxItem(); }
 
@@ -266,8 +247,6 @@ namespace System.Windows.Controls
         {
             return new ScrollViewer { SettingsOwner = this, Content = presenter };
         }
-
-        public void ScrollIntoView(object item) { }
     }
 
     public class ListBoxItem : ContentControl

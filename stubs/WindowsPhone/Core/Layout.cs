@@ -1,4 +1,4 @@
-// Stand-in for Silverlight's layout pass and System.Windows.Media.VisualTreeHelper (Windows Phone 8 SDK): measure/arrange from the root visual at the screen size, then Loaded/Unloaded, SizeChanged and LayoutUpdated.
+// Stand-in for Silverlight's layout pass and System.Windows.Media.VisualTreeHelper (Windows Phone 8 SDK): measure/arrange from the root visual at the screen size, then Loaded/Unloaded and LayoutUpdated.
 using System;
 using System.Collections.Generic;
 using System.Windows.Threading;
@@ -9,18 +9,14 @@ namespace System.Windows
     {
         private static bool _dirty = true;
         private static readonly List<UIElement> _loaded = new List<UIElement>();
-        private static readonly List<KeyValuePair<FrameworkElement, Size>> _sizeChanged = new List<KeyValuePair<FrameworkElement, Size>>();
         private static bool _inPass;
 
         internal static void Invalidate() { _dirty = true; }
         internal static bool IsDirty { get { return _dirty; } }
 
-        internal static void SizeChangedPending(FrameworkElement fe, Size old) { _sizeChanged.Add(new KeyValuePair<FrameworkElement, Size>(fe, old)); }
-
         internal static void Reset()
         {
             _loaded.Clear();
-            _sizeChanged.Clear();
             _dirty = true;
         }
 
@@ -66,10 +62,6 @@ namespace System.Windows
                     _loaded.Add(e);
                     if (e is FrameworkElement fe) Dispatcher.Run(fe.RaiseLoaded);
                 }
-                var sc = _sizeChanged.ToArray();
-                _sizeChanged.Clear();
-                foreach (var kv in sc)
-                    if (kv.Key.IsLoadedInternal) { var k = kv; Dispatcher.Run(() => k.Key.RaiseSizeChanged(k.Value)); }
                 foreach (var e in live)
                     if (e is FrameworkElement fe && fe.HasLayoutUpdated && fe.IsLoadedInternal) Dispatcher.Run(fe.RaiseLayoutUpdated);
             }
@@ -129,22 +121,6 @@ namespace System.Windows.Media
         {
             var e = reference as UIElement;
             return e == null ? null : e._visualParent;
-        }
-
-        public static IEnumerable<UIElement> FindElementsInHostCoordinates(Point intersectingPoint, UIElement subtree)
-        {
-            var found = new List<UIElement>();
-            Find(subtree, intersectingPoint, found);
-            found.Reverse();
-            return found;
-        }
-
-        private static void Find(UIElement e, Point p, List<UIElement> found)
-        {
-            if (e == null || e.Visibility == Visibility.Collapsed) return;
-            var pos = LayoutManager.RootPosition(e);
-            if (p.X >= pos.X && p.Y >= pos.Y && p.X < pos.X + e.RenderSize.Width && p.Y < pos.Y + e.RenderSize.Height) found.Add(e);
-            for (int i = 0; i < e.VisualChildrenCount; i++) Find(e.GetVisualChild(i), p, found);
         }
     }
 }

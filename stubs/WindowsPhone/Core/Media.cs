@@ -7,8 +7,6 @@ namespace System.Windows.Media
 {
     public enum Stretch { None = 0, Fill = 1, Uniform = 2, UniformToFill = 3 }
     public enum MediaElementState { Closed = 0, Opening = 1, Buffering = 4, Playing = 5, Paused = 6, Stopped = 7, Individualizing = 8, AcquiringLicense = 9 }
-    public enum AlignmentX { Left = 0, Center = 1, Right = 2 }
-    public enum AlignmentY { Top = 0, Center = 1, Bottom = 2 }
 
     public struct Color
     {
@@ -44,8 +42,6 @@ namespace System.Windows.Media
     {
         public static readonly DependencyProperty OpacityProperty = DependencyProperty.Reg<Brush, double>("Opacity", 1.0, layout: false);
         public double Opacity { get { return (double)GetValue(OpacityProperty); } set { SetValue(OpacityProperty, value); } }
-        public Transform Transform { get; set; }
-        public Transform RelativeTransform { get; set; }
     }
 
     public sealed class SolidColorBrush : Brush
@@ -57,14 +53,7 @@ namespace System.Windows.Media
         public override string ToString() { return Color.ToString(); }
     }
 
-    public abstract class TileBrush : Brush
-    {
-        public Stretch Stretch { get; set; } = Stretch.Fill;
-        public AlignmentX AlignmentX { get; set; } = AlignmentX.Center;
-        public AlignmentY AlignmentY { get; set; } = AlignmentY.Center;
-    }
-
-    public sealed class ImageBrush : TileBrush
+    public sealed class ImageBrush : Brush
     {
         public static readonly DependencyProperty ImageSourceProperty = DependencyProperty.Reg<ImageBrush, ImageSource>("ImageSource", layout: false);
         public ImageSource ImageSource { get { return (ImageSource)GetValue(ImageSourceProperty); } set { SetValue(ImageSourceProperty, value); } }
@@ -82,19 +71,7 @@ namespace System.Windows.Media
 
     public abstract class ImageSource : DependencyObject { }
 
-    public abstract class CacheMode : DependencyObject { }
-    public sealed class BitmapCache : CacheMode { }
-
-    public abstract class Geometry : DependencyObject { }
-    public sealed class RectangleGeometry : Geometry { public Rect Rect { get; set; } }
-
-    public abstract class GeneralTransform : DependencyObject
-    {
-        public Point Transform(Point point) { Point r; TryTransform(point, out r); return r; }
-        public abstract bool TryTransform(Point inPoint, out Point outPoint);
-    }
-
-    public abstract class Transform : GeneralTransform { }
+    public abstract class Transform : DependencyObject { }
 
     public sealed class TranslateTransform : Transform
     {
@@ -102,24 +79,6 @@ namespace System.Windows.Media
         public static readonly DependencyProperty YProperty = DependencyProperty.Reg<TranslateTransform, double>("Y", layout: false);
         public double X { get { return (double)GetValue(XProperty); } set { SetValue(XProperty, value); } }
         public double Y { get { return (double)GetValue(YProperty); } set { SetValue(YProperty, value); } }
-        public override bool TryTransform(Point p, out Point o) { o = new Point(p.X + X, p.Y + Y); return true; }
-    }
-
-    public sealed class ScaleTransform : Transform
-    {
-        public double ScaleX { get; set; } = 1;
-        public double ScaleY { get; set; } = 1;
-        public double CenterX { get; set; }
-        public double CenterY { get; set; }
-        public override bool TryTransform(Point p, out Point o) { o = new Point(CenterX + (p.X - CenterX) * ScaleX, CenterY + (p.Y - CenterY) * ScaleY); return true; }
-    }
-
-    public sealed class RotateTransform : Transform
-    {
-        public double Angle { get; set; }
-        public double CenterX { get; set; }
-        public double CenterY { get; set; }
-        public override bool TryTransform(Point p, out Point o) { o = p; return true; }
     }
 
     public sealed class CompositeTransform : Transform
@@ -138,21 +97,11 @@ namespace System.Windows.Media
         public double Rotation { get { return (double)GetValue(RotationProperty); } set { SetValue(RotationProperty, value); } }
         public double CenterX { get { return (double)GetValue(CenterXProperty); } set { SetValue(CenterXProperty, value); } }
         public double CenterY { get { return (double)GetValue(CenterYProperty); } set { SetValue(CenterYProperty, value); } }
-        public double SkewX { get; set; }
-        public double SkewY { get; set; }
-        public override bool TryTransform(Point p, out Point o)
-        {
-            o = new Point(CenterX + (p.X - CenterX) * ScaleX + TranslateX, CenterY + (p.Y - CenterY) * ScaleY + TranslateY);
-            return true;
-        }
     }
 }
 
 namespace System.Windows.Media.Imaging
 {
-    [Flags]
-    public enum BitmapCreateOptions { None = 0, DelayCreation = 2, IgnoreImageCache = 8, BackgroundCreation = 16 }
-
     public abstract class BitmapSource : System.Windows.Media.ImageSource
     {
         public int PixelWidth { get; protected set; }
@@ -168,11 +117,9 @@ namespace System.Windows.Media.Imaging
             int w, h;
             if (ImageHeader.TryGetSize(b, out w, out h)) { PixelWidth = w; PixelHeight = h; }
             HasSource = true;
-            OnSourceSet();
         }
 
         internal bool HasSource;
-        internal virtual void OnSourceSet() { }
     }
 
     public sealed class BitmapImage : BitmapSource
@@ -180,12 +127,6 @@ namespace System.Windows.Media.Imaging
         public BitmapImage() { }
         public BitmapImage(Uri uriSource) { UriSource = uriSource; }
         public Uri UriSource { get; set; }
-        public BitmapCreateOptions CreateOptions { get; set; }
-        public int DecodePixelWidth { get; set; }
-        public int DecodePixelHeight { get; set; }
-        public event EventHandler<RoutedEventArgs> ImageOpened;
-        public event EventHandler<ExceptionRoutedEventArgs> ImageFailed;
-        internal override void OnSourceSet() { ImageOpened?.Invoke(this, new RoutedEventArgs()); }
         public override string ToString() { return UriSource != null ? UriSource.OriginalString : HasSource ? "(stream " + PixelWidth + "x" + PixelHeight + ")" : "(empty)"; }
     }
 
@@ -224,14 +165,5 @@ namespace System.Windows.Media.Imaging
             }
             return false;
         }
-    }
-}
-
-namespace System.Windows
-{
-    public class ExceptionRoutedEventArgs : RoutedEventArgs
-    {
-        public ExceptionRoutedEventArgs(Exception e) { ErrorException = e; }
-        public Exception ErrorException { get; private set; }
     }
 }

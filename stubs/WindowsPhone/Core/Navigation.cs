@@ -83,11 +83,7 @@ namespace System.Windows.Navigation
 
         public bool Navigate(Uri source) { return _frame.Navigate(source); }
         public void GoBack() { _frame.GoBack(); }
-        public void GoForward() { _frame.GoForward(); }
-        public void StopLoading() { }
-        public void Refresh() { }
         public bool CanGoBack { get { return _frame.CanGoBack; } }
-        public bool CanGoForward { get { return false; } }
         public Uri CurrentSource { get { return _frame.CurrentSource; } }
         public Uri Source { get { return _frame.Source; } set { _frame.Navigate(value); } }
         public IEnumerable<JournalEntry> BackStack { get { return _frame.BackStack; } }
@@ -107,25 +103,15 @@ namespace System.Windows.Controls
     {
         public NavigationService NavigationService { get; internal set; }
         public NavigationContext NavigationContext { get; internal set; }
-        public NavigationCacheMode NavigationCacheMode { get; set; }
-        public string Title { get; set; }
 
         protected virtual void OnNavigatedTo(NavigationEventArgs e) { }
         protected virtual void OnNavigatedFrom(NavigationEventArgs e) { }
         protected virtual void OnNavigatingFrom(NavigatingCancelEventArgs e) { }
-        protected virtual void OnFragmentNavigation(FragmentNavigationEventArgs e) { }
 
         internal void RaiseNavigatedTo(NavigationEventArgs e) { OnNavigatedTo(e); }
         internal void RaiseNavigatedFrom(NavigationEventArgs e) { OnNavigatedFrom(e); }
         internal void RaiseNavigatingFrom(NavigatingCancelEventArgs e) { OnNavigatingFrom(e); }
     }
-
-    public sealed class FragmentNavigationEventArgs : EventArgs
-    {
-        public string Fragment { get; internal set; }
-    }
-
-    public enum NavigationCacheMode { Disabled = 0, Required = 1, Enabled = 2 }
 
     /// <summary>Hosts one page at a time; Navigate/GoBack are queued on the UI dispatcher as on the phone.</summary>
     public class Frame : ContentControl
@@ -148,7 +134,6 @@ namespace System.Windows.Controls
         public Uri Source { get { return _source; } set { Navigate(value); } }
         public Uri CurrentSource { get; private set; }
         public bool CanGoBack { get { return _back.Count > 0; } }
-        public bool CanGoForward { get { return false; } }
         public IEnumerable<JournalEntry> BackStack
         {
             get { var l = new List<JournalEntry>(_back); l.Reverse(); return l; }
@@ -181,8 +166,6 @@ namespace System.Windows.Controls
             });
         }
 
-        public void GoForward() { throw new InvalidOperationException("Cannot go forward."); }
-        public void StopLoading() { }
 
         internal virtual void OnPageShown(Page page, bool isNew) { }
 

@@ -72,8 +72,6 @@ namespace Microsoft.Phone.Controls
 
         public event EventHandler<OrientationChangedEventArgs> OrientationChanged;
         public event EventHandler<CancelEventArgs> BackKeyPress;
-        public event EventHandler<ObscuredEventArgs> Obscured;
-        public event EventHandler Unobscured;
 
         internal void RaiseBackKeyPress(CancelEventArgs e) { BackKeyPress?.Invoke(this, e); }
 
@@ -101,21 +99,10 @@ namespace Microsoft.Phone.Controls
         }
     }
 
-    public sealed class ObscuredEventArgs : EventArgs
-    {
-        public bool IsLocked { get; internal set; }
-    }
-
     public sealed class NavigatingEventArgs : CancelEventArgs
     {
         public NavigatingEventArgs(Uri uri) { Uri = uri; }
         public Uri Uri { get; private set; }
-    }
-
-    public sealed class NotifyEventArgs : EventArgs
-    {
-        internal NotifyEventArgs(string value) { Value = value; }
-        public string Value { get; private set; }
     }
 
     /// <summary>No browser engine: records the address or HTML it was given, raises the events, tells the host.</summary>
@@ -123,21 +110,15 @@ namespace Microsoft.Phone.Controls
     {
         public static readonly DependencyProperty SourceProperty = DependencyProperty.Reg<WebBrowser, Uri>("Source", null, layout: false);
         public static readonly DependencyProperty IsScriptEnabledProperty = DependencyProperty.Reg<WebBrowser, bool>("IsScriptEnabled", false, layout: false);
-        public static readonly DependencyProperty BaseProperty = DependencyProperty.Reg<WebBrowser, string>("Base", "", layout: false);
-        public static readonly DependencyProperty IsGeolocationEnabledProperty = DependencyProperty.Reg<WebBrowser, bool>("IsGeolocationEnabled", false, layout: false);
 
         private string _html;
 
         public Uri Source { get { return (Uri)GetValue(SourceProperty); } set { if (value != null) Navigate(value); else SetValue(SourceProperty, null); } }
         public bool IsScriptEnabled { get { return (bool)GetValue(IsScriptEnabledProperty); } set { SetValue(IsScriptEnabledProperty, value); } }
-        public string Base { get { return (string)GetValue(BaseProperty); } set { SetValue(BaseProperty, value); } }
-        public bool IsGeolocationEnabled { get { return (bool)GetValue(IsGeolocationEnabledProperty); } set { SetValue(IsGeolocationEnabledProperty, value); } }
 
         public event EventHandler<NavigatingEventArgs> Navigating;
         public event EventHandler<NavigationEventArgs> Navigated;
         public event LoadCompletedEventHandler LoadCompleted;
-        public event NavigationFailedEventHandler NavigationFailed;
-        public event EventHandler<NotifyEventArgs> ScriptNotify;
 
         private void EnsureLoaded()
         {
@@ -187,14 +168,6 @@ namespace Microsoft.Phone.Controls
 
         /// <summary>The HTML given to NavigateToString (null after navigating to an address).</summary>
         public string SaveToString() { return _html; }
-
-        public object InvokeScript(string scriptName, params string[] args)
-        {
-            PhoneHost.Tell("WebBrowser: script " + scriptName + "(" + string.Join(", ", args ?? new string[0]) + ")");
-            return "";
-        }
-
-        public object InvokeScript(string scriptName) { return InvokeScript(scriptName, new string[0]); }
     }
 
     /// <summary>Pivot of the phone: Pivot → Grid → ItemsPresenter → Grid → PivotItem → item content; only the selected item is visible.</summary>
@@ -209,8 +182,6 @@ namespace Microsoft.Phone.Controls
         public static readonly DependencyProperty SelectedIndexProperty = DependencyProperty.Reg<Pivot, int>("SelectedIndex", -1, (d, e) => ((Pivot)d).Selection.OnIndexChanged((int)e.OldValue, (int)e.NewValue));
         public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Reg<Pivot, object>("SelectedItem", null, (d, e) => ((Pivot)d).Selection.OnItemChanged(e.NewValue));
         public static readonly DependencyProperty TitleProperty = DependencyProperty.Reg<Pivot, object>("Title");
-        public static readonly DependencyProperty TitleTemplateProperty = DependencyProperty.Reg<Pivot, DataTemplate>("TitleTemplate");
-        public static readonly DependencyProperty HeaderTemplateProperty = DependencyProperty.Reg<Pivot, DataTemplate>("HeaderTemplate");
 
         internal readonly System.Windows.Controls.Primitives.SelectionLogic Selection;
 
@@ -222,14 +193,8 @@ namespace Microsoft.Phone.Controls
         public int SelectedIndex { get { return (int)GetValue(SelectedIndexProperty); } set { SetValue(SelectedIndexProperty, value); } }
         public object SelectedItem { get { return GetValue(SelectedItemProperty); } set { SetValue(SelectedItemProperty, value); } }
         public object Title { get { return GetValue(TitleProperty); } set { SetValue(TitleProperty, value); } }
-        public DataTemplate TitleTemplate { get { return (DataTemplate)GetValue(TitleTemplateProperty); } set { SetValue(TitleTemplateProperty, value); } }
-        public DataTemplate HeaderTemplate { get { return (DataTemplate)GetValue(HeaderTemplateProperty); } set { SetValue(HeaderTemplateProperty, value); } }
 
         public event SelectionChangedEventHandler SelectionChanged;
-        public event EventHandler<PivotItemEventArgs> LoadingPivotItem;
-        public event EventHandler<PivotItemEventArgs> LoadedPivotItem;
-        public event EventHandler<PivotItemEventArgs> UnloadingPivotItem;
-        public event EventHandler<PivotItemEventArgs> UnloadedPivotItem;
 
         internal override UIElement BuildTemplateRoot(ItemsPresenter presenter)
         {
@@ -249,13 +214,6 @@ namespace Microsoft.Phone.Controls
         }
 
         internal override void OnContainersGenerated() { Selection.MarkContainers(); }
-    }
-
-    public class PivotItemEventArgs : EventArgs
-    {
-        public PivotItemEventArgs() { }
-        public PivotItemEventArgs(PivotItem item) { Item = item; }
-        public PivotItem Item { get; private set; }
     }
 
     public class PivotItem : ContentControl
@@ -321,7 +279,6 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty SourceProperty = DependencyProperty.Reg<MediaElement, Uri>("Source", null, (d, e) => ((MediaElement)d).Open(), layout: false);
         public static readonly DependencyProperty VolumeProperty = DependencyProperty.Reg<MediaElement, double>("Volume", 0.5, layout: false);
         public static readonly DependencyProperty AutoPlayProperty = DependencyProperty.Reg<MediaElement, bool>("AutoPlay", true, layout: false);
-        public static readonly DependencyProperty IsMutedProperty = DependencyProperty.Reg<MediaElement, bool>("IsMuted", false, layout: false);
         public static readonly DependencyProperty StretchProperty = DependencyProperty.Reg<MediaElement, Stretch>("Stretch", Stretch.Uniform);
 
         private MediaElementState _state = MediaElementState.Closed;
@@ -331,19 +288,26 @@ namespace System.Windows.Controls
         public Uri Source { get { return (Uri)GetValue(SourceProperty); } set { SetValue(SourceProperty, value); } }
         public double Volume { get { return (double)GetValue(VolumeProperty); } set { SetValue(VolumeProperty, value); } }
         public bool AutoPlay { get { return (bool)GetValue(AutoPlayProperty); } set { SetValue(AutoPlayProperty, value); } }
-        public bool IsMuted { get { return (bool)GetValue(IsMutedProperty); } set { SetValue(IsMutedProperty, value); } }
         public Stretch Stretch { get { return (Stretch)GetValue(StretchProperty); } set { SetValue(StretchProperty, value); } }
         public MediaElementState CurrentState { get { return _state; } }
-        public TimeSpan Position { get; set; }
-        public double BufferingProgress { get { return 1; } }
-        public double DownloadProgress { get { return 1; } }
-        public bool CanPause { get { return true; } }
-        public bool CanSeek { get { return false; } }
 
         public event RoutedEventHandler CurrentStateChanged;
         public event RoutedEventHandler MediaOpened;
-        public event RoutedEventHandler MediaEnded;
-        public event EventHandler<ExceptionRoutedEventArgs> MediaFailed;
+
+        /// <summary>Leaving the visual tree closes the media; coming back opens the Source again.</summary>
+        internal override void OnUnloadedInternal()
+        {
+            if (_state == MediaElementState.Closed) return;
+            _openId++;
+            _playRequested = false;
+            PhoneHost.Tell("MediaElement: close " + (Source == null ? "" : Source.OriginalString));
+            SetState(MediaElementState.Closed, null);
+        }
+
+        internal override void OnLoadedInternal()
+        {
+            if (Source != null && _state == MediaElementState.Closed) Open();
+        }
 
         private void Open()
         {

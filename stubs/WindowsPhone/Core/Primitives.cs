@@ -9,8 +9,6 @@ namespace System.Windows
         public Size(double width, double height) { Width = width; Height = height; }
         public double Width { get; set; }
         public double Height { get; set; }
-        public static Size Empty { get { return new Size(double.NegativeInfinity, double.NegativeInfinity); } }
-        public bool IsEmpty { get { return Width < 0; } }
         public override string ToString() { return Width.ToString(CultureInfo.InvariantCulture) + "," + Height.ToString(CultureInfo.InvariantCulture); }
     }
 
@@ -26,15 +24,10 @@ namespace System.Windows
     {
         public Rect(double x, double y, double width, double height) { X = x; Y = y; Width = width; Height = height; }
         public Rect(Point location, Size size) : this(location.X, location.Y, size.Width, size.Height) { }
-        public Rect(Point p1, Point p2) : this(Math.Min(p1.X, p2.X), Math.Min(p1.Y, p2.Y), Math.Abs(p2.X - p1.X), Math.Abs(p2.Y - p1.Y)) { }
         public double X { get; set; }
         public double Y { get; set; }
         public double Width { get; set; }
         public double Height { get; set; }
-        public double Left { get { return X; } }
-        public double Top { get { return Y; } }
-        public double Right { get { return X + Width; } }
-        public double Bottom { get { return Y + Height; } }
         public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", X, Y, Width, Height); }
     }
 
@@ -71,9 +64,6 @@ namespace System.Windows
         public static GridLength Auto { get { return new GridLength(1, GridUnitType.Auto); } }
         public double Value { get { return _value; } }
         public GridUnitType GridUnitType { get { return _type; } }
-        public bool IsAbsolute { get { return _type == GridUnitType.Pixel; } }
-        public bool IsAuto { get { return _type == GridUnitType.Auto; } }
-        public bool IsStar { get { return _type == GridUnitType.Star; } }
         public override string ToString()
         {
             return _type == GridUnitType.Auto ? "Auto" : _type == GridUnitType.Star ? (_value == 1 ? "*" : _value.ToString(CultureInfo.InvariantCulture) + "*") : _value.ToString(CultureInfo.InvariantCulture);
@@ -87,7 +77,6 @@ namespace System.Windows
     public enum TextAlignment { Center = 0, Left = 1, Right = 3, Justify = 4 }
     public enum TextTrimming { None = 0, WordEllipsis = 2 }
     public enum LineStackingStrategy { MaxHeight = 0, BlockLineHeight = 1 }
-    public enum FlowDirection { LeftToRight = 0, RightToLeft = 1 }
 
     public struct FontStyle
     {
@@ -136,31 +125,11 @@ namespace System.Windows
         public static FontWeight Black { get { return new FontWeight(900); } }
     }
 
-    public struct FontStretch
-    {
-        internal readonly int Value;
-        internal FontStretch(int v) { Value = v; }
-    }
-
-    public static class FontStretches
-    {
-        public static FontStretch Normal { get { return new FontStretch(5); } }
-    }
-
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
 
     public class RoutedEventArgs : EventArgs
     {
         public RoutedEventArgs() { }
         public object OriginalSource { get; internal set; }
-    }
-
-    public delegate void SizeChangedEventHandler(object sender, SizeChangedEventArgs e);
-
-    public class SizeChangedEventArgs : RoutedEventArgs
-    {
-        internal SizeChangedEventArgs(Size previous, Size now) { PreviousSize = previous; NewSize = now; }
-        public Size PreviousSize { get; private set; }
-        public Size NewSize { get; private set; }
     }
 }

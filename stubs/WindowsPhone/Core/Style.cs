@@ -16,10 +16,7 @@ namespace System.Windows.Markup
 
 namespace System.Windows
 {
-    public abstract class SetterBase : DependencyObject
-    {
-        public bool IsSealed { get; internal set; }
-    }
+    public abstract class SetterBase : DependencyObject { }
 
     public sealed class Setter : SetterBase
     {
@@ -76,8 +73,6 @@ namespace System.Windows
         public Type TargetType { get; set; }
         public Style BasedOn { get; set; }
         public SetterBaseCollection Setters { get; private set; }
-        public bool IsSealed { get; private set; }
-        public void Seal() { IsSealed = true; }
 
         internal static bool TryGet(Style s, DependencyProperty dp, out object value)
         {
@@ -174,10 +169,6 @@ namespace System.Windows
         public DataTemplate() { }
     }
 
-    public sealed class ControlTemplate : FrameworkTemplate
-    {
-        public Type TargetType { get; set; }
-    }
 }
 
 namespace System.Windows.Controls

@@ -12,9 +12,6 @@ namespace System.Windows
         public static readonly DependencyProperty OpacityProperty = DependencyProperty.Reg<UIElement, double>("Opacity", 1.0, layout: false);
         public static readonly DependencyProperty IsHitTestVisibleProperty = DependencyProperty.Reg<UIElement, bool>("IsHitTestVisible", true, layout: false);
         public static readonly DependencyProperty RenderTransformProperty = DependencyProperty.Reg<UIElement, Transform>("RenderTransform", null, layout: false);
-        public static readonly DependencyProperty RenderTransformOriginProperty = DependencyProperty.Reg<UIElement, Point>("RenderTransformOrigin", layout: false);
-        public static readonly DependencyProperty ClipProperty = DependencyProperty.Reg<UIElement, Geometry>("Clip", layout: false);
-        public static readonly DependencyProperty CacheModeProperty = DependencyProperty.Reg<UIElement, CacheMode>("CacheMode", layout: false);
 
         internal UIElement _visualParent;
         internal Point VisualOffset;
@@ -25,20 +22,13 @@ namespace System.Windows
         public double Opacity { get { return (double)GetValue(OpacityProperty); } set { SetValue(OpacityProperty, value); } }
         public bool IsHitTestVisible { get { return (bool)GetValue(IsHitTestVisibleProperty); } set { SetValue(IsHitTestVisibleProperty, value); } }
         public Transform RenderTransform { get { return (Transform)GetValue(RenderTransformProperty); } set { SetValue(RenderTransformProperty, value); } }
-        public Point RenderTransformOrigin { get { return (Point)GetValue(RenderTransformOriginProperty); } set { SetValue(RenderTransformOriginProperty, value); } }
-        public Geometry Clip { get { return (Geometry)GetValue(ClipProperty); } set { SetValue(ClipProperty, value); } }
-        public CacheMode CacheMode { get { return (CacheMode)GetValue(CacheModeProperty); } set { SetValue(CacheModeProperty, value); } }
 
         public Size DesiredSize { get; private set; }
         public Size RenderSize { get; private set; }
 
         public event EventHandler<System.Windows.Input.GestureEventArgs> Tap;
-        public event EventHandler<System.Windows.Input.GestureEventArgs> DoubleTap;
-        public event EventHandler<System.Windows.Input.GestureEventArgs> Hold;
 
         internal bool RaiseTap(System.Windows.Input.GestureEventArgs e) { var h = Tap; if (h == null) return false; h(this, e); return true; }
-        internal void RaiseDoubleTap(System.Windows.Input.GestureEventArgs e) { DoubleTap?.Invoke(this, e); }
-        internal void RaiseHold(System.Windows.Input.GestureEventArgs e) { Hold?.Invoke(this, e); }
 
         public void Measure(Size availableSize)
         {
@@ -59,13 +49,6 @@ namespace System.Windows
         public void InvalidateMeasure() { LayoutManager.Invalidate(); }
         public void InvalidateArrange() { LayoutManager.Invalidate(); }
         public void UpdateLayout() { LayoutManager.UpdateLayoutNow(); }
-
-        public GeneralTransform TransformToVisual(UIElement visual)
-        {
-            var me = LayoutManager.RootPosition(this);
-            var other = visual == null ? new Point() : LayoutManager.RootPosition(visual);
-            return new TranslateTransform { X = me.X - other.X, Y = me.Y - other.Y };
-        }
 
         // ---- visual tree ----
         internal virtual int VisualChildrenCount { get { return 0; } }
@@ -125,8 +108,6 @@ namespace System.Windows
         public static readonly DependencyProperty DataContextProperty = DependencyProperty.Reg<FrameworkElement, object>("DataContext", null, OnDataContextChanged, inherits: true, layout: false);
         public static readonly DependencyProperty StyleProperty = DependencyProperty.Reg<FrameworkElement, Style>("Style", null, OnStyleChanged);
         public static readonly DependencyProperty NameProperty = DependencyProperty.Reg<FrameworkElement, string>("Name", "", layout: false);
-        public static readonly DependencyProperty TagProperty = DependencyProperty.Reg<FrameworkElement, object>("Tag", null, layout: false);
-        public static readonly DependencyProperty FlowDirectionProperty = DependencyProperty.Reg<FrameworkElement, FlowDirection>("FlowDirection", FlowDirection.LeftToRight, inherits: true);
 
         private ResourceDictionary _resources;
         private Size _unclippedDesired;
@@ -146,8 +127,6 @@ namespace System.Windows
         public object DataContext { get { return GetValue(DataContextProperty); } set { SetValue(DataContextProperty, value); } }
         public Style Style { get { return (Style)GetValue(StyleProperty); } set { SetValue(StyleProperty, value); } }
         public string Name { get { return (string)GetValue(NameProperty); } set { SetValue(NameProperty, value); } }
-        public object Tag { get { return GetValue(TagProperty); } set { SetValue(TagProperty, value); } }
-        public FlowDirection FlowDirection { get { return (FlowDirection)GetValue(FlowDirectionProperty); } set { SetValue(FlowDirectionProperty, value); } }
 
         public double ActualWidth { get { return RenderSize.Width; } }
         public double ActualHeight { get { return RenderSize.Height; } }
@@ -162,7 +141,6 @@ namespace System.Windows
 
         public event RoutedEventHandler Loaded;
         public event RoutedEventHandler Unloaded;
-        public event SizeChangedEventHandler SizeChanged;
 
         private EventHandler _layoutUpdated;
         public event EventHandler LayoutUpdated
@@ -174,9 +152,9 @@ namespace System.Windows
         internal bool HasLayoutUpdated { get { return _layoutUpdated != null; } }
         internal void RaiseLayoutUpdated() { _layoutUpdated?.Invoke(this, EventArgs.Empty); }
         internal void RaiseLoaded() { OnLoadedInternal(); Loaded?.Invoke(this, new RoutedEventArgs { OriginalSource = this }); }
-        internal void RaiseUnloaded() { Unloaded?.Invoke(this, new RoutedEventArgs { OriginalSource = this }); }
+        internal void RaiseUnloaded() { OnUnloadedInternal(); Unloaded?.Invoke(this, new RoutedEventArgs { OriginalSource = this }); }
         internal virtual void OnLoadedInternal() { }
-        internal void RaiseSizeChanged(Size old) { SizeChanged?.Invoke(this, new SizeChangedEventArgs(old, RenderSize)); }
+        internal virtual void OnUnloadedInternal() { }
 
         public object FindName(string name)
         {
@@ -196,15 +174,6 @@ namespace System.Windows
         {
             return BindingOperations.SetBinding(this, dp, binding);
         }
-
-        public BindingExpression GetBindingExpression(DependencyProperty dp)
-        {
-            BindingExpression be = null;
-            if (_bindings != null) _bindings.TryGetValue(dp, out be);
-            return be;
-        }
-
-        public virtual void OnApplyTemplate() { }
 
         private static void OnDataContextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -305,10 +274,7 @@ namespace System.Windows
             if (HorizontalAlignment == HorizontalAlignment.Stretch && rw >= slotW) x = finalRect.X + m.Left;
             if (VerticalAlignment == VerticalAlignment.Stretch && rh >= slotH) y = finalRect.Y + m.Top;
             VisualOffset = new Point(x, y);
-            var old = RenderSize;
-            var now = new Size(rw, rh);
-            if (old.Width != now.Width || old.Height != now.Height) LayoutManager.SizeChangedPending(this, old);
-            return now;
+            return new Size(rw, rh);
         }
 
         /// <summary>Default: measure every visual child with the available size; desired = the largest.</summary>
