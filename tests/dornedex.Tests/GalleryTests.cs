@@ -1,0 +1,60 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using dornedex.Server;
+using Microsoft.Phone;
+using Phone;
+using Xunit;
+
+namespace dornedex.Tests
+{
+    public class GalleryTests : PhoneTest
+    {
+        [Fact]
+        public void ThumbnailsInThreeColumnsSliderWrapsZoomsAndSavesTheCachedImage()
+        {
+            Open("demo");
+            string screen = phone.Do("select MainListBox 2");
+            Assert.Contains("item 2 (col 2, row 0):", screen);
+            Assert.Contains("item 3 (col 0, row 1):", screen);
+
+            screen = phone.Do("select MainListBox 3");
+            Assert.Contains("text PageTitle: The tower", screen);
+            Assert.Contains("pivot pivotGallery: item 3 of 4", screen);
+            screen = phone.Do("click NextButton");
+            Assert.Contains("pivot pivotGallery: item 0 of 4", screen);
+            Assert.Contains("image itemImage: http://www.mobileplatform.example/images/gallery/1.png", screen);
+
+            var zoom = (CompositeTransform)phone.Find("itemImage").RenderTransform;
+            phone.Do("gesture itemImage doubletap 100 100");
+            Assert.Equal(2, zoom.ScaleX);
+            phone.Do("gesture itemImage doubletap 100 100");
+            Assert.Equal(1, zoom.ScaleX);
+
+            // The share panel's Save button has no x:Name: a finger finds it by its text.
+            PhoneHost.SavedPicturesFolder = Path.Combine(Path.GetTempPath(), "dornedex-test-pictures-" + Path.GetRandomFileName());
+            phone.Do("click ShareButton");
+            PhoneHost.Click(Visuals.Descendants<ButtonBase>(phone.Find("SharePanel")).Single(b => (string)b.Content == "Save"));
+            Device.Settle();
+            Assert.Equal(StandInServer.PlaceholderPng(), File.ReadAllBytes(Path.Combine(PhoneHost.SavedPicturesFolder, "SavedPic.jpg")));
+            Directory.Delete(PhoneHost.SavedPicturesFolder, true);
+        }
+    }
+
+    static class Visuals
+    {
+        /// <summary>The elements of type T below d (visual tree, depth first).</summary>
+        public static IEnumerable<T> Descendants<T>(DependencyObject d) where T : DependencyObject
+        {
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(d); i++)
+            {
+                DependencyObject child = VisualTreeHelper.GetChild(d, i);
+                if (child is T t) yield return t;
+                foreach (T below in Descendants<T>(child)) yield return below;
+            }
+        }
+    }
+}
