@@ -22,23 +22,11 @@ namespace Phone
     {
         readonly List<string> asked = new List<string>();
 
-        // HTTP requests the app started itself (HttpWebRequest) that have not got their answer yet:
-        // the phone keeps running while there are any, as a person would wait for the screen.
-        static int httpInFlight;
-        static readonly ActivityListener http = new ActivityListener
-        {
-            ShouldListenTo = source => source.Name == "System.Net.Http",
-            Sample = (ref ActivityCreationOptions<ActivityContext> options) => ActivitySamplingResult.AllData,
-            ActivityStarted = activity => Interlocked.Increment(ref httpInFlight),
-            ActivityStopped = activity => Interlocked.Decrement(ref httpInFlight),
-        };
-
         // The device the phone's lines go to (the last one started).
         static Device current;
 
         static Device()
         {
-            ActivitySource.AddActivityListener(http);
             PhoneHost.Asked += line =>
             {
                 Device d = current;
@@ -80,13 +68,7 @@ namespace Phone
         /// </summary>
         public static void Settle(int maxMs = 10000)
         {
-            var clock = Stopwatch.StartNew();
             PhoneHost.RunUntilIdle(maxMs);
-            while (Volatile.Read(ref httpInFlight) > 0 && clock.ElapsedMilliseconds < maxMs)
-            {
-                PhoneHost.Pump(20);
-                PhoneHost.RunUntilIdle((int)Math.Max(1, maxMs - clock.ElapsedMilliseconds));
-            }
         }
 
         /// <summary>DefaultTask NavigationPage of WMAppManifest.xml next to dornedex.dll.</summary>

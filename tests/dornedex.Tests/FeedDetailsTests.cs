@@ -1,4 +1,3 @@
-using System.Linq;
 using Microsoft.Phone.Controls;
 using Xunit;
 
@@ -11,11 +10,11 @@ namespace dornedex.Tests
         {
             Open("demo");
             phone.Do("select MainListBox 0");
-            string screen = phone.Do("select MainListBox 0");
+            phone.Do("select MainListBox 0");
             Assert.Equal("<meta name=\"viewport\" content=\"width=device-width\"/><style type=\"text/css\">body{font-family:Georgia;color:#212121}h1{font-size:20px}</style><h1>New opening hours</h1><p>From Monday we open at nine, caffè included.</p>",
                 phone.Find<WebBrowser>("webBrowser").SaveToString());
 
-            screen = phone.Do("click PrevButton");
+            string screen = phone.Do("click PrevButton");
             Assert.Contains("text PageTitle: New opening hours", screen);
             Assert.DoesNotContain("asked:", screen);
 

@@ -82,14 +82,29 @@ namespace Microsoft.Phone
         private static int _httpInFlight;
         private static long _lastHttpStop;
 
-        /// <summary>True once 750 ms passed since the last HTTP response came in (the app's own HttpWebRequest
-        /// callback may still be parsing it before it queues its result on the dispatcher).</summary>
+        private static long _cpuMarkAt;
+        private static TimeSpan _cpuMark;
+        private static bool _busy;
+
+        /// <summary>True once 750 ms passed since the last HTTP response came in and the process no longer keeps
+        /// half a core busy (the app's own HttpWebRequest callback may still be parsing the answer on another
+        /// thread before it queues its result on the dispatcher).</summary>
         private static bool HttpSettled
         {
             get
             {
                 long last = Volatile.Read(ref _lastHttpStop);
-                return last == 0 || (Stopwatch.GetTimestamp() - last) * 1000.0 / Stopwatch.Frequency >= 750;
+                if (last == 0) return true;
+                long now = Stopwatch.GetTimestamp();
+                double sinceMark = (now - _cpuMarkAt) * 1000.0 / Stopwatch.Frequency;
+                if (sinceMark >= 100)
+                {
+                    TimeSpan cpu = Process.GetCurrentProcess().TotalProcessorTime;
+                    _busy = (cpu - _cpuMark).TotalMilliseconds > sinceMark / 2;
+                    _cpuMark = cpu;
+                    _cpuMarkAt = now;
+                }
+                return !_busy && (now - last) * 1000.0 / Stopwatch.Frequency >= 750;
             }
         }
         private static IDisposable _httpWatch;
