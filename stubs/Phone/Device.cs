@@ -35,14 +35,11 @@ namespace Phone
             };
         }
 
-        /// <summary>The running app (the real dornedex.App).</summary>
-        public dornedex.App App { get; private set; }
-
         /// <summary>True once the back key has left the app or quit was given.</summary>
         public bool Closed { get; private set; }
 
         /// <summary>What the app asked of the phone since the last command.</summary>
-        public IReadOnlyList<string> Asked { get { lock (asked) return asked.ToList(); } }
+        IReadOnlyList<string> Asked { get { lock (asked) return asked.ToList(); } }
 
         /// <summary>
         /// The phone's start: creates App (its ctor loads App.xaml and wires the lifetime events),
@@ -55,24 +52,24 @@ namespace Phone
                 PhoneHost.Reset();
             var device = new Device();
             current = device;
-            device.App = new dornedex.App();
+            var app = new dornedex.App();
             PhoneHost.Launch();
-            device.App.RootFrame.Navigate(new Uri("/" + DefaultTaskPage(), UriKind.Relative));
+            app.RootFrame.Navigate(new Uri("/" + DefaultTaskPage(), UriKind.Relative));
             Settle();
             return device;
         }
 
         /// <summary>
         /// Runs the phone until nothing is queued and no HTTP request the app started is still
-        /// waiting for its answer (at most maxMs).
+        /// waiting for its answer (at most 10 s).
         /// </summary>
-        public static void Settle(int maxMs = 10000)
+        public static void Settle()
         {
-            PhoneHost.RunUntilIdle(maxMs);
+            PhoneHost.RunUntilIdle();
         }
 
         /// <summary>DefaultTask NavigationPage of WMAppManifest.xml next to dornedex.dll.</summary>
-        public static string DefaultTaskPage()
+        static string DefaultTaskPage()
         {
             string dir = Path.GetDirectoryName(typeof(dornedex.App).Assembly.Location);
             XDocument manifest = XDocument.Load(Path.Combine(dir, "WMAppManifest.xml"));
@@ -296,7 +293,7 @@ namespace Phone
 
         // ---- the screen ----
 
-        public PhoneApplicationPage Page { get { return PhoneHost.CurrentPage as PhoneApplicationPage; } }
+        PhoneApplicationPage Page { get { return PhoneHost.CurrentPage as PhoneApplicationPage; } }
 
         /// <summary>
         /// The current page's visible content as text lines in tree order, then its application

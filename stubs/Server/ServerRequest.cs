@@ -8,10 +8,7 @@ namespace dornedex.Server
     /// <summary>A request the stand-in server received, and what it answered.</summary>
     public sealed class ServerRequest
     {
-        public DateTime Time { get; internal set; }
         public string Method { get; internal set; }
-        /// <summary>The request target as sent: "/path?q" (origin-form) or "http://host/path?q" (proxy-form).</summary>
-        public string RawTarget { get; internal set; }
         /// <summary>True when the request line carried an absolute URI (the client used the server as its proxy).</summary>
         public bool ProxyForm { get; internal set; }
         /// <summary>Host the request was for (from the absolute URI or the Host header), without port.</summary>
@@ -20,7 +17,6 @@ namespace dornedex.Server
         public string Path { get; internal set; }
         /// <summary>Query string without '?', or "".</summary>
         public string Query { get; internal set; }
-        public IReadOnlyDictionary<string, string> Headers { get; internal set; }
         /// <summary>Request body as UTF-8 text ("" when none).</summary>
         public string Body { get; internal set; }
         /// <summary>Fields of an application/x-www-form-urlencoded body (or of the query for GET), decoded.</summary>
@@ -55,7 +51,6 @@ namespace dornedex.Server
     /// <summary>A push channel registration received on push/registerWindows/&lt;id&gt;.</summary>
     public sealed class PushRegistration
     {
-        public DateTime Time { get; internal set; }
         public string AppId { get; internal set; }
         public string DeviceUid { get; internal set; }
         public string AppName { get; internal set; }

@@ -50,7 +50,7 @@ namespace dornedex.Server
             DataDirectory = Path.GetFullPath(dataDirectory ?? DefaultDataDirectory());
         }
 
-        public static string DefaultDataDirectory()
+        static string DefaultDataDirectory()
         {
             string nextToAssembly = Path.Combine(Path.GetDirectoryName(typeof(StandInServer).Assembly.Location) ?? AppContext.BaseDirectory, "data");
             if (Directory.Exists(nextToAssembly)) return nextToAssembly;
@@ -60,13 +60,11 @@ namespace dornedex.Server
         public string DataDirectory { get; private set; }
         public int Port { get; private set; }
         /// <summary>http://127.0.0.1:port/ — give it to WebRequest.DefaultWebProxy / http_proxy.</summary>
-        public Uri ProxyUri { get { return new Uri("http://127.0.0.1:" + Port + "/"); } }
+        Uri ProxyUri { get { return new Uri("http://127.0.0.1:" + Port + "/"); } }
         /// <summary>A proxy pointing at this server, for WebRequest.DefaultWebProxy and HttpClient.DefaultProxy.</summary>
         public IWebProxy Proxy { get { return new WebProxy(ProxyUri); } }
         /// <summary>Where each request (and each push registration) is written as one line; null = nowhere.</summary>
         public TextWriter Output { get; set; }
-        /// <summary>Raised (on a server thread) after each request has been answered.</summary>
-        public event Action<ServerRequest> RequestReceived;
 
         /// <summary>App IDs in data/apps/.</summary>
         public IReadOnlyList<string> AppIds
@@ -85,9 +83,9 @@ namespace dornedex.Server
         public IReadOnlyList<PushRegistration> Registrations { get { lock (gate) return registrations.ToArray(); } }
 
         /// <summary>Waits until a request matching the test has been answered (also one already logged); null on timeout.</summary>
-        public ServerRequest WaitForRequest(Func<ServerRequest, bool> match, int timeoutMs = 10000)
+        public ServerRequest WaitForRequest(Func<ServerRequest, bool> match)
         {
-            var deadline = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+            var deadline = DateTime.UtcNow.AddMilliseconds(10000);
             while (true)
             {
                 lock (gate)
@@ -98,11 +96,6 @@ namespace dornedex.Server
                     Monitor.Wait(gate, left);
                 }
             }
-        }
-
-        public void ClearLog()
-        {
-            lock (gate) { requests.Clear(); registrations.Clear(); }
         }
 
         /// <summary>Listens on 127.0.0.1:port (0 = any free port) and returns the bound port.</summary>
@@ -144,7 +137,7 @@ namespace dornedex.Server
         }
 
         /// <summary>The JSON text sent for an app's "infos" or "styles", or null for an unknown id / part.</summary>
-        public string GetAppJson(string appId, string part)
+        string GetAppJson(string appId, string part)
         {
             if (string.IsNullOrEmpty(appId) || (part != "infos" && part != "styles")) return null;
             if (appId.IndexOfAny(new[] { '/', '\\' }) >= 0 || appId == "." || appId == "..") return null;
@@ -153,7 +146,7 @@ namespace dornedex.Server
         }
 
         /// <summary>Path (relative to data/) of the RSS file for a feed url (absolute or relative) or pid; null if none.</summary>
-        public string FindFeed(string url, int pid)
+        string FindFeed(string url, int pid)
         {
             string rel;
             if (pid != 0)
@@ -179,14 +172,6 @@ namespace dornedex.Server
             if (rel == null) return null;
             string full = DataPath(rel);
             return full != null && File.Exists(full) ? rel : null;
-        }
-
-        /// <summary>The XMLFeed JSON for a feed url (or pid), as sent with the given default thumb; null if no such feed.</summary>
-        public string GetFeedJson(string url, int pid = 0, string defaultThumb = "")
-        {
-            string rel = FindFeed(url, pid);
-            if (rel == null) return null;
-            return FeedConverter.Convert(File.ReadAllText(DataPath(rel), Encoding.UTF8), defaultThumb);
         }
 
         /// <summary>A blank placeholder PNG (1×1, light grey), made on the fly.</summary>
@@ -430,10 +415,7 @@ namespace dornedex.Server
         {
             var req = new ServerRequest
             {
-                Time = DateTime.UtcNow,
                 Method = method.ToUpperInvariant(),
-                RawTarget = target,
-                Headers = headers,
                 Body = Encoding.UTF8.GetString(body)
             };
             string pathAndQuery;
@@ -468,7 +450,7 @@ namespace dornedex.Server
         }
 
         /// <summary>Decodes a=b&amp;c=d (plus as space, %XX escapes); a later duplicate wins.</summary>
-        public static Dictionary<string, string> ParseForm(string text)
+        static Dictionary<string, string> ParseForm(string text)
         {
             var form = new Dictionary<string, string>(StringComparer.Ordinal);
             if (string.IsNullOrEmpty(text)) return form;
@@ -491,8 +473,6 @@ namespace dornedex.Server
             req.Note = resp.Note;
             lock (gate) { requests.Add(req); Monitor.PulseAll(gate); }
             WriteLine(req.ToString());
-            Action<ServerRequest> h = RequestReceived;
-            if (h != null) h(req);
         }
 
         void WriteLine(string line)
@@ -582,7 +562,6 @@ namespace dornedex.Server
         {
             var reg = new PushRegistration
             {
-                Time = DateTime.UtcNow,
                 AppId = appId,
                 DeviceUid = req.FormValue("deviceuid"),
                 AppName = req.FormValue("appname"),

@@ -37,8 +37,7 @@ namespace System.Windows
 {
     public class ApplicationUnhandledExceptionEventArgs : EventArgs
     {
-        public ApplicationUnhandledExceptionEventArgs(Exception ex, bool handled) { ExceptionObject = ex; Handled = handled; }
-        public Exception ExceptionObject { get; set; }
+        public ApplicationUnhandledExceptionEventArgs(bool handled) { Handled = handled; }
         public bool Handled { get; set; }
     }
 
@@ -78,7 +77,7 @@ namespace System.Windows
 
         internal bool RaiseUnhandledException(Exception ex)
         {
-            var args = new ApplicationUnhandledExceptionEventArgs(ex, false);
+            var args = new ApplicationUnhandledExceptionEventArgs(false);
             UnhandledException?.Invoke(this, args);
             return args.Handled;
         }

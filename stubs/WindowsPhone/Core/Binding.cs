@@ -1,4 +1,4 @@
-// Stand-in for Silverlight's data binding (System.Windows.Data.Binding, BindingExpression, IValueConverter; Windows Phone 8 SDK): path on the inherited DataContext (or Source), refreshed on DataContext change and INotifyPropertyChanged.
+// Stand-in for Silverlight's data binding (System.Windows.Data.Binding, BindingExpression; Windows Phone 8 SDK): path on the inherited DataContext (or Source), refreshed on DataContext change and INotifyPropertyChanged.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -18,20 +18,12 @@ namespace System.Windows.Data
 {
     public enum BindingMode { OneWay = 1, OneTime = 2, TwoWay = 3 }
 
-    public interface IValueConverter
-    {
-        object Convert(object value, Type targetType, object parameter, CultureInfo culture);
-        object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture);
-    }
-
     public class Binding
     {
         public Binding() { Mode = BindingMode.OneWay; }
         public Binding(string path) : this() { Path = new PropertyPath(path ?? ""); }
         public PropertyPath Path { get; set; }
         public BindingMode Mode { get; set; }
-        public IValueConverter Converter { get; set; }
-        public object ConverterParameter { get; set; }
         public object Source { get; set; }
     }
 
@@ -69,7 +61,6 @@ namespace System.Windows.Data
         }
 
         public Binding ParentBinding { get; private set; }
-        public object DataItem { get { return _source; } }
 
         internal void Detach() { Unlisten(); }
 
@@ -141,8 +132,6 @@ namespace System.Windows.Data
                 }
             }
             if (!ok) { SetTarget(DependencyProperty.UnsetValue); return; }
-            if (b.Converter != null)
-                value = b.Converter.Convert(value, _dp.PropertyType, b.ConverterParameter, CultureInfo.CurrentCulture);
             SetTarget(ConvertTo(value, _dp.PropertyType));
         }
 

@@ -241,7 +241,7 @@ namespace System.Windows.Controls
     public abstract class ButtonBase : ContentControl
     {
         public event RoutedEventHandler Click;
-        protected virtual void OnClick() { Click?.Invoke(this, new RoutedEventArgs { OriginalSource = this }); }
+        protected virtual void OnClick() { Click?.Invoke(this, new RoutedEventArgs()); }
         internal void PerformClick() { if (IsEnabled) OnClick(); }
 
         protected override Size MeasureOverride(Size availableSize)
@@ -270,7 +270,7 @@ namespace System.Windows.Controls
 
     public class TextBox : Control
     {
-        public static readonly DependencyProperty TextProperty = DependencyProperty.Reg<TextBox, string>("Text", "", (d, e) => ((TextBox)d).TextChanged?.Invoke(d, new TextChangedEventArgs { OriginalSource = d }));
+        public static readonly DependencyProperty TextProperty = DependencyProperty.Reg<TextBox, string>("Text", "", (d, e) => ((TextBox)d).TextChanged?.Invoke(d, new TextChangedEventArgs()));
         public static readonly DependencyProperty InputScopeProperty = DependencyProperty.Reg<TextBox, InputScope>("InputScope", layout: false);
         public static readonly DependencyProperty TextWrappingProperty = DependencyProperty.Reg<TextBox, TextWrapping>("TextWrapping", TextWrapping.NoWrap);
 

@@ -132,12 +132,6 @@ namespace System.Windows
             Changed(dp, oldValue, value);
         }
 
-        public void ClearValue(DependencyProperty dp)
-        {
-            if (_bindings != null && _bindings.Remove(dp, out var old)) old.Detach();
-            ClearValueInternal(dp);
-        }
-
         internal void ClearValueInternal(DependencyProperty dp)
         {
             if (!_local.ContainsKey(dp)) return;

@@ -229,13 +229,7 @@ namespace System.Windows.Controls
 
     public class SelectionChangedEventArgs : RoutedEventArgs
     {
-        public SelectionChangedEventArgs(IList removedItems, IList addedItems)
-        {
-            RemovedItems = removedItems ?? new List<object>();
-            AddedItems = addedItems ?? new List<object>();
-        }
-        public IList AddedItems { get; private set; }
-        public IList RemovedItems { get; private set; }
+        public SelectionChangedEventArgs() { }
     }
 
     public class ListBox : Selector
@@ -252,7 +246,6 @@ namespace System.Windows.Controls
     public class ListBoxItem : ContentControl
     {
         public static readonly DependencyProperty IsSelectedProperty = DependencyProperty.Reg<ListBoxItem, bool>("IsSelected", false, layout: false);
-        public bool IsSelected { get { return (bool)GetValue(IsSelectedProperty); } set { SetValue(IsSelectedProperty, value); } }
     }
 }
 
@@ -329,9 +322,7 @@ namespace System.Windows.Controls.Primitives
         {
             MarkContainers();
             if (oldIndex == newIndex && ReferenceEquals(oldItem, newItem)) return;
-            var removed = new List<object>(); if (oldIndex >= 0) removed.Add(oldItem);
-            var added = new List<object>(); if (newIndex >= 0) added.Add(newItem);
-            _raise(new SelectionChangedEventArgs(removed, added) { OriginalSource = _owner });
+            _raise(new SelectionChangedEventArgs());
         }
 
         private void Set(DependencyProperty dp, object v)

@@ -12,19 +12,11 @@ namespace System.Windows
         private static bool _inPass;
 
         internal static void Invalidate() { _dirty = true; }
-        internal static bool IsDirty { get { return _dirty; } }
 
         internal static void Reset()
         {
             _loaded.Clear();
             _dirty = true;
-        }
-
-        internal static void UpdateLayoutNow()
-        {
-            if (_inPass) return;
-            _dirty = true;
-            RunPass();
         }
 
         /// <summary>One layout pass if something changed. True if a pass ran.</summary>
@@ -86,14 +78,6 @@ namespace System.Windows
             double x = 0, y = 0;
             for (; e != null; e = e._visualParent) { x += e.VisualOffset.X; y += e.VisualOffset.Y; }
             return new Point(x, y);
-        }
-
-        internal static bool IsInLiveTree(UIElement e)
-        {
-            var root = Application.Current == null ? null : Application.Current.RootVisual;
-            if (root == null) return false;
-            for (; e != null; e = e._visualParent) if (e == root) return true;
-            return false;
         }
     }
 }

@@ -87,16 +87,10 @@ namespace System.Windows.Media
         public static readonly DependencyProperty ScaleYProperty = DependencyProperty.Reg<CompositeTransform, double>("ScaleY", 1.0, layout: false);
         public static readonly DependencyProperty TranslateXProperty = DependencyProperty.Reg<CompositeTransform, double>("TranslateX", layout: false);
         public static readonly DependencyProperty TranslateYProperty = DependencyProperty.Reg<CompositeTransform, double>("TranslateY", layout: false);
-        public static readonly DependencyProperty RotationProperty = DependencyProperty.Reg<CompositeTransform, double>("Rotation", layout: false);
-        public static readonly DependencyProperty CenterXProperty = DependencyProperty.Reg<CompositeTransform, double>("CenterX", layout: false);
-        public static readonly DependencyProperty CenterYProperty = DependencyProperty.Reg<CompositeTransform, double>("CenterY", layout: false);
         public double ScaleX { get { return (double)GetValue(ScaleXProperty); } set { SetValue(ScaleXProperty, value); } }
         public double ScaleY { get { return (double)GetValue(ScaleYProperty); } set { SetValue(ScaleYProperty, value); } }
         public double TranslateX { get { return (double)GetValue(TranslateXProperty); } set { SetValue(TranslateXProperty, value); } }
         public double TranslateY { get { return (double)GetValue(TranslateYProperty); } set { SetValue(TranslateYProperty, value); } }
-        public double Rotation { get { return (double)GetValue(RotationProperty); } set { SetValue(RotationProperty, value); } }
-        public double CenterX { get { return (double)GetValue(CenterXProperty); } set { SetValue(CenterXProperty, value); } }
-        public double CenterY { get { return (double)GetValue(CenterYProperty); } set { SetValue(CenterYProperty, value); } }
     }
 }
 

@@ -14,20 +14,17 @@ namespace System.Windows.Navigation
     public class NavigationEventArgs : EventArgs
     {
         public NavigationEventArgs(object content, Uri uri) { Content = content; Uri = uri; }
-        internal NavigationEventArgs(object content, Uri uri, NavigationMode mode) : this(content, uri) { NavigationMode = mode; IsNavigationInitiator = true; }
+        internal NavigationEventArgs(object content, Uri uri, NavigationMode mode) : this(content, uri) { NavigationMode = mode; }
         public object Content { get; private set; }
         public Uri Uri { get; private set; }
         public NavigationMode NavigationMode { get; private set; }
-        public bool IsNavigationInitiator { get; private set; }
     }
 
     public sealed class NavigatingCancelEventArgs : System.ComponentModel.CancelEventArgs
     {
-        public NavigatingCancelEventArgs(Uri uri, NavigationMode mode) { Uri = uri; NavigationMode = mode; IsCancelable = true; IsNavigationInitiator = true; }
+        public NavigatingCancelEventArgs(Uri uri, NavigationMode mode) { Uri = uri; NavigationMode = mode; }
         public Uri Uri { get; private set; }
         public NavigationMode NavigationMode { get; private set; }
-        public bool IsCancelable { get; private set; }
-        public bool IsNavigationInitiator { get; private set; }
     }
 
     public sealed class NavigationFailedEventArgs : EventArgs
@@ -41,7 +38,6 @@ namespace System.Windows.Navigation
     public delegate void NavigatedEventHandler(object sender, NavigationEventArgs e);
     public delegate void NavigatingCancelEventHandler(object sender, NavigatingCancelEventArgs e);
     public delegate void NavigationFailedEventHandler(object sender, NavigationFailedEventArgs e);
-    public delegate void LoadCompletedEventHandler(object sender, NavigationEventArgs e);
 
     public sealed class NavigationContext
     {
@@ -84,10 +80,8 @@ namespace System.Windows.Navigation
         public bool Navigate(Uri source) { return _frame.Navigate(source); }
         public void GoBack() { _frame.GoBack(); }
         public bool CanGoBack { get { return _frame.CanGoBack; } }
-        public Uri CurrentSource { get { return _frame.CurrentSource; } }
         public Uri Source { get { return _frame.Source; } set { _frame.Navigate(value); } }
         public IEnumerable<JournalEntry> BackStack { get { return _frame.BackStack; } }
-        public JournalEntry RemoveBackEntry() { return _frame.RemoveBackEntry(); }
 
         public event NavigatedEventHandler Navigated { add { _frame.Navigated += value; } remove { _frame.Navigated -= value; } }
         public event NavigatingCancelEventHandler Navigating { add { _frame.Navigating += value; } remove { _frame.Navigating -= value; } }
@@ -137,14 +131,6 @@ namespace System.Windows.Controls
         public IEnumerable<JournalEntry> BackStack
         {
             get { var l = new List<JournalEntry>(_back); l.Reverse(); return l; }
-        }
-
-        public JournalEntry RemoveBackEntry()
-        {
-            if (_back.Count == 0) return null;
-            var e = _back[_back.Count - 1];
-            _back.RemoveAt(_back.Count - 1);
-            return e;
         }
 
         public bool Navigate(Uri source)

@@ -68,14 +68,9 @@ namespace System.Windows.Controls
     {
         public static readonly DependencyProperty LeftProperty = DependencyProperty.Reg<Canvas, double>("Left", 0.0);
         public static readonly DependencyProperty TopProperty = DependencyProperty.Reg<Canvas, double>("Top", 0.0);
-        public static readonly DependencyProperty ZIndexProperty = DependencyProperty.Reg<Canvas, int>("ZIndex", 0);
 
         public static double GetLeft(UIElement element) { return (double)element.GetValue(LeftProperty); }
-        public static void SetLeft(UIElement element, double length) { element.SetValue(LeftProperty, length); }
         public static double GetTop(UIElement element) { return (double)element.GetValue(TopProperty); }
-        public static void SetTop(UIElement element, double length) { element.SetValue(TopProperty, length); }
-        public static int GetZIndex(UIElement element) { return (int)element.GetValue(ZIndexProperty); }
-        public static void SetZIndex(UIElement element, int value) { element.SetValue(ZIndexProperty, value); }
 
         protected override Size MeasureOverride(Size availableSize)
         {
@@ -151,7 +146,6 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty ColumnProperty = DependencyProperty.Reg<Grid, int>("Column", 0);
         public static readonly DependencyProperty RowSpanProperty = DependencyProperty.Reg<Grid, int>("RowSpan", 1);
         public static readonly DependencyProperty ColumnSpanProperty = DependencyProperty.Reg<Grid, int>("ColumnSpan", 1);
-        public static readonly DependencyProperty ShowGridLinesProperty = DependencyProperty.Reg<Grid, bool>("ShowGridLines", false, layout: false);
 
         private readonly RowDefinitionCollection _rows = new RowDefinitionCollection();
         private readonly ColumnDefinitionCollection _cols = new ColumnDefinitionCollection();
@@ -159,7 +153,6 @@ namespace System.Windows.Controls
 
         public RowDefinitionCollection RowDefinitions { get { return _rows; } }
         public ColumnDefinitionCollection ColumnDefinitions { get { return _cols; } }
-        public bool ShowGridLines { get { return (bool)GetValue(ShowGridLinesProperty); } set { SetValue(ShowGridLinesProperty, value); } }
 
         public static int GetRow(FrameworkElement element) { return (int)element.GetValue(RowProperty); }
         public static void SetRow(FrameworkElement element, int value) { element.SetValue(RowProperty, value); }
@@ -168,7 +161,6 @@ namespace System.Windows.Controls
         public static int GetRowSpan(FrameworkElement element) { return (int)element.GetValue(RowSpanProperty); }
         public static void SetRowSpan(FrameworkElement element, int value) { element.SetValue(RowSpanProperty, value); }
         public static int GetColumnSpan(FrameworkElement element) { return (int)element.GetValue(ColumnSpanProperty); }
-        public static void SetColumnSpan(FrameworkElement element, int value) { element.SetValue(ColumnSpanProperty, value); }
 
         private static DefinitionBase[] Build<T>(PresentationFrameworkCollection<T> defs, bool infinite) where T : DefinitionBase
         {
@@ -286,14 +278,12 @@ namespace System.Windows.Controls
     public class Border : FrameworkElement
     {
         public static readonly DependencyProperty BackgroundProperty = DependencyProperty.Reg<Border, Brush>("Background", layout: false);
-        public static readonly DependencyProperty BorderBrushProperty = DependencyProperty.Reg<Border, Brush>("BorderBrush", layout: false);
         public static readonly DependencyProperty BorderThicknessProperty = DependencyProperty.Reg<Border, Thickness>("BorderThickness");
         public static readonly DependencyProperty PaddingProperty = DependencyProperty.Reg<Border, Thickness>("Padding");
         public static readonly DependencyProperty CornerRadiusProperty = DependencyProperty.Reg<Border, CornerRadius>("CornerRadius", layout: false);
         private UIElement _child;
 
         public Brush Background { get { return (Brush)GetValue(BackgroundProperty); } set { SetValue(BackgroundProperty, value); } }
-        public Brush BorderBrush { get { return (Brush)GetValue(BorderBrushProperty); } set { SetValue(BorderBrushProperty, value); } }
         public Thickness BorderThickness { get { return (Thickness)GetValue(BorderThicknessProperty); } set { SetValue(BorderThicknessProperty, value); } }
         public Thickness Padding { get { return (Thickness)GetValue(PaddingProperty); } set { SetValue(PaddingProperty, value); } }
         public CornerRadius CornerRadius { get { return (CornerRadius)GetValue(CornerRadiusProperty); } set { SetValue(CornerRadiusProperty, value); } }

@@ -118,7 +118,6 @@ namespace Microsoft.Phone.Controls
 
         public event EventHandler<NavigatingEventArgs> Navigating;
         public event EventHandler<NavigationEventArgs> Navigated;
-        public event LoadCompletedEventHandler LoadCompleted;
 
         private void EnsureLoaded()
         {
@@ -142,11 +141,10 @@ namespace Microsoft.Phone.Controls
                 PhoneHost.Tell("WebBrowser: html " + Shorten(_html));
                 var args = new NavigationEventArgs(null, null);
                 Navigated?.Invoke(this, args);
-                LoadCompleted?.Invoke(this, args);
             });
         }
 
-        /// <summary>Navigating (cancellable), then the new address, Navigated and LoadCompleted.</summary>
+        /// <summary>Navigating (cancellable), then the new address and Navigated.</summary>
         internal void Go(Uri uri, bool followedLink)
         {
             var nav = new NavigatingEventArgs(uri);
@@ -157,7 +155,6 @@ namespace Microsoft.Phone.Controls
             PhoneHost.Tell("WebBrowser: " + (followedLink ? "link " : "") + uri.OriginalString);
             var args = new NavigationEventArgs(null, uri);
             Navigated?.Invoke(this, args);
-            LoadCompleted?.Invoke(this, args);
         }
 
         private static string Shorten(string s)
@@ -319,7 +316,7 @@ namespace System.Windows.Controls
             Dispatcher.BeginInvoke(() =>
             {
                 if (id != _openId) return;
-                MediaOpened?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
+                MediaOpened?.Invoke(this, new RoutedEventArgs());
                 if (AutoPlay || _playRequested) SetState(MediaElementState.Playing, "play");
                 else SetState(MediaElementState.Stopped, null);
             });
@@ -330,7 +327,7 @@ namespace System.Windows.Controls
             if (told != null) PhoneHost.Tell("MediaElement: " + told + " " + (Source == null ? "" : Source.OriginalString));
             if (_state == s) return;
             _state = s;
-            Dispatcher.BeginInvoke(() => CurrentStateChanged?.Invoke(this, new RoutedEventArgs { OriginalSource = this }));
+            Dispatcher.BeginInvoke(() => CurrentStateChanged?.Invoke(this, new RoutedEventArgs()));
         }
 
         public void Play()

@@ -67,10 +67,10 @@ namespace Microsoft.Phone
 
         /// <summary>Runs queued UI work, due timers and the layout pass until nothing is queued, no network work
         /// started through the stand-in (or by the app through HttpWebRequest) is pending and 150 ms passed quietly
-        /// (750 ms after an HTTP response). False if maxMs ran out first.</summary>
-        public static bool RunUntilIdle(int maxMs = 10000)
+        /// (750 ms after an HTTP response). False if 10 s ran out first.</summary>
+        public static bool RunUntilIdle()
         {
-            return Loop(maxMs, true);
+            return Loop(10000, true);
         }
 
         /// <summary>Keeps the phone running for ms milliseconds (timers fire).</summary>
@@ -235,7 +235,7 @@ namespace Microsoft.Phone
         {
             if (element == null || !Reachable(element)) return false;
             var b = Bounds(element);
-            var args = new System.Windows.Input.GestureEventArgs(new Point(b.X + b.Width / 2, b.Y + b.Height / 2)) { OriginalSource = element };
+            var args = new System.Windows.Input.GestureEventArgs(new Point(b.X + b.Width / 2, b.Y + b.Height / 2));
             Ui(() =>
             {
                 for (var x = element; x != null; x = x._visualParent)

@@ -130,6 +130,5 @@ namespace System.Windows
     public class RoutedEventArgs : EventArgs
     {
         public RoutedEventArgs() { }
-        public object OriginalSource { get; internal set; }
     }
 }

@@ -15,7 +15,6 @@ namespace System.Windows
 
         internal UIElement _visualParent;
         internal Point VisualOffset;
-        internal Rect LayoutSlot;
         internal bool IsLoadedInternal;
 
         public Visibility Visibility { get { return (Visibility)GetValue(VisibilityProperty); } set { SetValue(VisibilityProperty, value); } }
@@ -38,17 +37,12 @@ namespace System.Windows
 
         public void Arrange(Rect finalRect)
         {
-            LayoutSlot = finalRect;
             if (Visibility == Visibility.Collapsed) { RenderSize = new Size(0, 0); VisualOffset = new Point(finalRect.X, finalRect.Y); return; }
             RenderSize = ArrangeCore(finalRect);
         }
 
         internal virtual Size MeasureCore(Size availableSize) { return new Size(0, 0); }
         internal virtual Size ArrangeCore(Rect finalRect) { VisualOffset = new Point(finalRect.X, finalRect.Y); return new Size(finalRect.Width, finalRect.Height); }
-
-        public void InvalidateMeasure() { LayoutManager.Invalidate(); }
-        public void InvalidateArrange() { LayoutManager.Invalidate(); }
-        public void UpdateLayout() { LayoutManager.UpdateLayoutNow(); }
 
         // ---- visual tree ----
         internal virtual int VisualChildrenCount { get { return 0; } }
@@ -151,8 +145,8 @@ namespace System.Windows
 
         internal bool HasLayoutUpdated { get { return _layoutUpdated != null; } }
         internal void RaiseLayoutUpdated() { _layoutUpdated?.Invoke(this, EventArgs.Empty); }
-        internal void RaiseLoaded() { OnLoadedInternal(); Loaded?.Invoke(this, new RoutedEventArgs { OriginalSource = this }); }
-        internal void RaiseUnloaded() { OnUnloadedInternal(); Unloaded?.Invoke(this, new RoutedEventArgs { OriginalSource = this }); }
+        internal void RaiseLoaded() { OnLoadedInternal(); Loaded?.Invoke(this, new RoutedEventArgs()); }
+        internal void RaiseUnloaded() { OnUnloadedInternal(); Unloaded?.Invoke(this, new RoutedEventArgs()); }
         internal virtual void OnLoadedInternal() { }
         internal virtual void OnUnloadedInternal() { }
 

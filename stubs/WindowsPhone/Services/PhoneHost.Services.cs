@@ -34,7 +34,7 @@ namespace Microsoft.Phone
 
         /// <summary>Raises Activated. With instancePreserved false (tombstoned) State is replaced by a
         /// DataContractSerializer round trip of each value, as the phone keeps it over tombstoning.</summary>
-        public static void Activate(bool instancePreserved = true)
+        public static void Activate(bool instancePreserved)
         {
             var service = Service();
             if (!instancePreserved)
@@ -51,7 +51,7 @@ namespace Microsoft.Phone
                 }
                 service.State = copy;
             }
-            service.RaiseActivated(instancePreserved);
+            service.RaiseActivated();
         }
 
         /// <summary>Raises Closing (the app is leaving, e.g. back from its first page).</summary>
@@ -66,17 +66,6 @@ namespace Microsoft.Phone
             var button = bar.Buttons[index] as ApplicationBarIconButton;
             if (button == null || !button.IsEnabled) return false;
             button.RaiseClick();
-            return true;
-        }
-
-        /// <summary>Clicks menu item <paramref name="index"/> of the current page's ApplicationBar.</summary>
-        public static bool AppBarMenuClick(int index)
-        {
-            var bar = CurrentPage?.ApplicationBar;
-            if (bar == null || !bar.IsVisible || !bar.IsMenuEnabled || index < 0 || index >= bar.MenuItems.Count) return false;
-            var item = bar.MenuItems[index] as ApplicationBarMenuItem;
-            if (item == null || !item.IsEnabled) return false;
-            item.RaiseClick();
             return true;
         }
 
@@ -120,70 +109,47 @@ namespace Microsoft.Phone
             return fe == null ? new Point(0, 0) : new Point(fe.ActualWidth / 2, fe.ActualHeight / 2);
         }
 
-        /// <summary>A single tap at (x, y) on the element's (or first descendant's) GestureListener.</summary>
-        public static bool GestureTap(DependencyObject element, double x, double y)
-        {
-            var target = WithListener(element, out var l);
-            if (target == null) return false;
-            var at = new Point(x, y);
-            l.RaiseGestureBegin(target, new GestureEventArgs(target, at));
-            l.RaiseTap(target, new GestureEventArgs(target, at));
-            l.RaiseGestureCompleted(target, new GestureEventArgs(target, at));
-            return true;
-        }
-
         /// <summary>A double tap at (x, y): a tap, then a second touch that raises DoubleTap.</summary>
         public static bool DoubleTap(DependencyObject element, double x, double y)
         {
             var target = WithListener(element, out var l);
             if (target == null) return false;
             var at = new Point(x, y);
-            l.RaiseGestureBegin(target, new GestureEventArgs(target, at));
-            l.RaiseTap(target, new GestureEventArgs(target, at));
-            l.RaiseGestureCompleted(target, new GestureEventArgs(target, at));
-            l.RaiseGestureBegin(target, new GestureEventArgs(target, at));
-            l.RaiseDoubleTap(target, new GestureEventArgs(target, at));
-            l.RaiseGestureCompleted(target, new GestureEventArgs(target, at));
+            l.RaiseGestureBegin(target, new GestureEventArgs(at));
+            l.RaiseTap(target, new GestureEventArgs(at));
+            l.RaiseGestureCompleted(target, new GestureEventArgs(at));
+            l.RaiseGestureBegin(target, new GestureEventArgs(at));
+            l.RaiseDoubleTap(target, new GestureEventArgs(at));
+            l.RaiseGestureCompleted(target, new GestureEventArgs(at));
             return true;
         }
 
         /// <summary>A pinch about the element's centre, fingers 100 apart horizontally, ending at
-        /// <paramref name="ratio"/> times that distance in <paramref name="steps"/> PinchDelta events.</summary>
-        public static bool Pinch(DependencyObject element, double ratio, int steps = 1)
+        /// <paramref name="ratio"/> times that distance in one PinchDelta event.</summary>
+        public static bool Pinch(DependencyObject element, double ratio)
         {
             var target = WithListener(element, out var l);
             if (target == null) return false;
             var c = Centre(target);
-            steps = Math.Max(1, steps);
             Point F(double r, int sign) { return new Point(c.X + sign * 50 * r, c.Y); }
-            l.RaiseGestureBegin(target, new GestureEventArgs(target, c));
-            l.RaisePinchStarted(target, new PinchStartedGestureEventArgs(target, F(1, -1), F(1, 1)) { Distance = 100 });
-            double r = 1;
-            for (int i = 1; i <= steps; i++)
-            {
-                r = 1 + (ratio - 1) * i / steps;
-                l.RaisePinchDelta(target, new PinchGestureEventArgs(target, F(r, -1), F(r, 1), r));
-            }
-            l.RaisePinchCompleted(target, new PinchGestureEventArgs(target, F(r, -1), F(r, 1), r));
-            l.RaiseGestureCompleted(target, new GestureEventArgs(target, F(r, -1)));
+            l.RaiseGestureBegin(target, new GestureEventArgs(c));
+            l.RaisePinchStarted(target, new PinchStartedGestureEventArgs(F(1, -1), F(1, 1)));
+            double r = 1 + (ratio - 1);
+            l.RaisePinchDelta(target, new PinchGestureEventArgs(F(r, -1), F(r, 1), r));
+            l.RaiseGestureCompleted(target, new GestureEventArgs(F(r, -1)));
             return true;
         }
 
-        /// <summary>A drag from the element's centre by (dx, dy) in <paramref name="steps"/> DragDelta events.</summary>
-        public static bool Drag(DependencyObject element, double dx, double dy, int steps = 1)
+        /// <summary>A drag from the element's centre by (dx, dy) in one DragDelta event.</summary>
+        public static bool Drag(DependencyObject element, double dx, double dy)
         {
             var target = WithListener(element, out var l);
             if (target == null) return false;
             var c = Centre(target);
-            steps = Math.Max(1, steps);
-            l.RaiseGestureBegin(target, new GestureEventArgs(target, c));
-            l.RaiseDragStarted(target, new DragStartedGestureEventArgs(target, c,
-                Math.Abs(dx) >= Math.Abs(dy) ? System.Windows.Controls.Orientation.Horizontal : System.Windows.Controls.Orientation.Vertical));
-            for (int i = 1; i <= steps; i++)
-                l.RaiseDragDelta(target, new DragDeltaGestureEventArgs(target, new Point(c.X + dx * i / steps, c.Y + dy * i / steps), dx / steps, dy / steps));
+            l.RaiseGestureBegin(target, new GestureEventArgs(c));
             var end = new Point(c.X + dx, c.Y + dy);
-            l.RaiseDragCompleted(target, new DragCompletedGestureEventArgs(target, end, dx, dy));
-            l.RaiseGestureCompleted(target, new GestureEventArgs(target, end));
+            l.RaiseDragDelta(target, new DragDeltaGestureEventArgs(end, dx, dy));
+            l.RaiseGestureCompleted(target, new GestureEventArgs(end));
             return true;
         }
     }

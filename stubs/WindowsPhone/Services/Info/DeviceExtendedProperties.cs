@@ -1,4 +1,4 @@
-// Stand-in for Microsoft.Phone.Info.DeviceExtendedProperties (Windows Phone 8 SDK): a fixed 20-byte DeviceUniqueId per machine and a few fixed device strings.
+// Stand-in for Microsoft.Phone.Info.DeviceExtendedProperties (Windows Phone 8 SDK): a fixed 20-byte DeviceUniqueId per machine.
 using System;
 using System.IO;
 using System.Security.Cryptography;
@@ -15,18 +15,11 @@ namespace Microsoft.Phone.Info
             return value;
         }
 
-        public static bool TryGetValue(string propertyName, out object propertyValue)
+        static bool TryGetValue(string propertyName, out object propertyValue)
         {
             switch (propertyName)
             {
                 case "DeviceUniqueId": propertyValue = UniqueId(); return true;
-                case "DeviceName": propertyValue = "Stand-in Phone"; return true;
-                case "DeviceManufacturer": propertyValue = "dornedex stand-in"; return true;
-                case "DeviceFirmwareVersion": propertyValue = "8.0"; return true;
-                case "DeviceHardwareVersion": propertyValue = "1.0"; return true;
-                case "DeviceTotalMemory": propertyValue = 1024L * 1024 * 1024; return true;
-                case "ApplicationCurrentMemoryUsage": propertyValue = Environment.WorkingSet; return true;
-                case "ApplicationPeakMemoryUsage": propertyValue = Environment.WorkingSet; return true;
             }
             propertyValue = null;
             return false;

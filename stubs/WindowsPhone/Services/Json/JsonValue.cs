@@ -8,8 +8,6 @@ using Nodes = System.Text.Json.Nodes;
 
 namespace System.Json
 {
-    public enum JsonType { String, Number, Object, Array, Boolean }
-
     public abstract class JsonValue : IEnumerable
     {
         static readonly JsonSerializerOptions writeOptions = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
@@ -31,15 +29,7 @@ namespace System.Json
             return new JsonPrimitive(node);
         }
 
-        public abstract JsonType JsonType { get; }
-
-        public virtual int Count { get { throw new InvalidOperationException(); } }
-
         public virtual JsonValue this[string key] { get { throw new InvalidOperationException(); } }
-
-        public virtual JsonValue this[int index] { get { throw new InvalidOperationException(); } }
-
-        public virtual bool ContainsKey(string key) { throw new InvalidOperationException(); }
 
         public override string ToString() { return Node.ToJsonString(writeOptions); }
 
@@ -52,13 +42,10 @@ namespace System.Json
     {
         internal JsonObject(Nodes.JsonNode node) : base(node) { }
         Nodes.JsonObject Obj { get { return (Nodes.JsonObject)Node; } }
-        public override JsonType JsonType { get { return JsonType.Object; } }
-        public override int Count { get { return Obj.Count; } }
         public override JsonValue this[string key]
         {
             get { if (!Obj.TryGetPropertyValue(key, out var v)) throw new KeyNotFoundException(key); return Wrap(v); }
         }
-        public override bool ContainsKey(string key) { return Obj.ContainsKey(key); }
         public IEnumerator<KeyValuePair<string, JsonValue>> GetEnumerator()
         {
             foreach (var p in Obj) yield return new KeyValuePair<string, JsonValue>(p.Key, Wrap(p.Value));
@@ -70,9 +57,6 @@ namespace System.Json
     {
         internal JsonArray(Nodes.JsonNode node) : base(node) { }
         Nodes.JsonArray Arr { get { return (Nodes.JsonArray)Node; } }
-        public override JsonType JsonType { get { return JsonType.Array; } }
-        public override int Count { get { return Arr.Count; } }
-        public override JsonValue this[int index] { get { return Wrap(Arr[index]); } }
         public IEnumerator<JsonValue> GetEnumerator() { foreach (var n in Arr) yield return Wrap(n); }
         internal override IEnumerable Items() { using (var e = GetEnumerator()) while (e.MoveNext()) yield return e.Current; }
     }
@@ -80,17 +64,5 @@ namespace System.Json
     public class JsonPrimitive : JsonValue
     {
         internal JsonPrimitive(Nodes.JsonNode node) : base(node) { }
-        public override JsonType JsonType
-        {
-            get
-            {
-                switch (Node.GetValueKind())
-                {
-                    case JsonValueKind.String: return JsonType.String;
-                    case JsonValueKind.Number: return JsonType.Number;
-                    default: return JsonType.Boolean;
-                }
-            }
-        }
     }
 }

@@ -8,7 +8,7 @@ namespace System.Device.Location
 
     public enum GeoPositionStatus { Ready, Initializing, NoData, Disabled }
 
-    public class GeoCoordinate : IEquatable<GeoCoordinate>
+    public class GeoCoordinate
     {
         public static readonly GeoCoordinate Unknown = new GeoCoordinate();
 
@@ -22,11 +22,6 @@ namespace System.Device.Location
 
         public double Latitude { get; set; }
         public double Longitude { get; set; }
-        public double Altitude { get; set; }
-        public double HorizontalAccuracy { get; set; } = double.NaN;
-        public double VerticalAccuracy { get; set; } = double.NaN;
-        public double Speed { get; set; } = double.NaN;
-        public double Course { get; set; } = double.NaN;
         public bool IsUnknown { get { return double.IsNaN(Latitude) || double.IsNaN(Longitude); } }
 
         // Great-circle distance in metres.
@@ -38,19 +33,12 @@ namespace System.Device.Location
             double a = Math.Pow(Math.Sin(dLat / 2), 2) + Math.Cos(Latitude * d) * Math.Cos(other.Latitude * d) * Math.Pow(Math.Sin(dLon / 2), 2);
             return r * 2 * Math.Atan2(Math.Sqrt(a), Math.Sqrt(1 - a));
         }
-
-        public bool Equals(GeoCoordinate other) { return other != null && Latitude.Equals(other.Latitude) && Longitude.Equals(other.Longitude); }
-        public override bool Equals(object obj) { return Equals(obj as GeoCoordinate); }
-        public override int GetHashCode() { return Latitude.GetHashCode() ^ Longitude.GetHashCode(); }
-        public override string ToString() { return IsUnknown ? "Unknown" : Latitude + ", " + Longitude; }
     }
 
     public class GeoPosition<T>
     {
-        public GeoPosition() { }
-        public GeoPosition(DateTimeOffset timestamp, T position) { Timestamp = timestamp; Location = position; }
+        public GeoPosition(T position) { Location = position; }
         public T Location { get; set; }
-        public DateTimeOffset Timestamp { get; set; }
     }
 
     public class GeoPositionChangedEventArgs<T> : EventArgs
@@ -65,46 +53,32 @@ namespace System.Device.Location
         public GeoPositionStatus Status { get; private set; }
     }
 
-    public class GeoCoordinateWatcher : IDisposable
+    public class GeoCoordinateWatcher
     {
         static readonly List<GeoCoordinateWatcher> started = new List<GeoCoordinateWatcher>();
         GeoCoordinate lastReported;
 
-        public GeoCoordinateWatcher() : this(GeoPositionAccuracy.Default) { }
-        public GeoCoordinateWatcher(GeoPositionAccuracy desiredAccuracy) { DesiredAccuracy = desiredAccuracy; }
+        public GeoCoordinateWatcher(GeoPositionAccuracy desiredAccuracy) { }
 
-        public GeoPositionAccuracy DesiredAccuracy { get; private set; }
         public double MovementThreshold { get; set; }
         public GeoPositionStatus Status { get; private set; } = GeoPositionStatus.Disabled;
-        public GeoPosition<GeoCoordinate> Position { get; private set; } = new GeoPosition<GeoCoordinate>(DateTimeOffset.MinValue, GeoCoordinate.Unknown);
+        public GeoPosition<GeoCoordinate> Position { get; private set; } = new GeoPosition<GeoCoordinate>(GeoCoordinate.Unknown);
 
         public event EventHandler<GeoPositionChangedEventArgs<GeoCoordinate>> PositionChanged;
         public event EventHandler<GeoPositionStatusChangedEventArgs> StatusChanged;
 
-        public void Start() { Start(false); }
-
-        public void Start(bool suppressPermissionPrompt)
+        public void Start()
         {
             lock (started) { if (started.Contains(this)) return; started.Add(this); }
             SetStatus(GeoPositionStatus.Initializing);
         }
-
-        public bool TryStart(bool suppressPermissionPrompt, TimeSpan timeout) { Start(suppressPermissionPrompt); return true; }
-
-        public void Stop()
-        {
-            lock (started) { if (!started.Remove(this)) return; }
-            SetStatus(GeoPositionStatus.Disabled);
-        }
-
-        public void Dispose() { Stop(); }
 
         internal static List<GeoCoordinateWatcher> Started() { lock (started) return new List<GeoCoordinateWatcher>(started); }
 
         // A fix from the host: Ready on the first one, PositionChanged unless within MovementThreshold of the last reported fix.
         internal void Fix(GeoCoordinate where)
         {
-            Position = new GeoPosition<GeoCoordinate>(DateTimeOffset.Now, where);
+            Position = new GeoPosition<GeoCoordinate>(where);
             if (Status != GeoPositionStatus.Ready) SetStatus(GeoPositionStatus.Ready);
             if (lastReported != null && lastReported.GetDistanceTo(where) < MovementThreshold) return;
             lastReported = where;

@@ -5,17 +5,12 @@ using Microsoft.Phone;
 
 namespace Microsoft.Xna.Framework.Media
 {
-    public sealed class Picture : IDisposable
+    public sealed class Picture
     {
-        internal Picture(string name, string path) { Name = name; Path = path; Date = DateTime.Now; }
-        public string Name { get; private set; }
-        public DateTime Date { get; private set; }
-        internal string Path { get; private set; }
-        public Stream GetImage() { return File.OpenRead(Path); }
-        public void Dispose() { }
+        internal Picture() { }
     }
 
-    public sealed class MediaLibrary : IDisposable
+    public sealed class MediaLibrary
     {
         public Picture SavePicture(string name, Stream source)
         {
@@ -25,7 +20,7 @@ namespace Microsoft.Xna.Framework.Media
             return SavePicture(name, buffer.ToArray());
         }
 
-        public Picture SavePicture(string name, byte[] imageBuffer)
+        Picture SavePicture(string name, byte[] imageBuffer)
         {
             if (string.IsNullOrEmpty(name)) throw new ArgumentNullException(nameof(name));
             if (imageBuffer == null) throw new ArgumentNullException(nameof(imageBuffer));
@@ -37,9 +32,7 @@ namespace Microsoft.Xna.Framework.Media
             for (int i = 1; File.Exists(path); i++) path = System.IO.Path.Combine(folder, baseName + " (" + i + ")" + ext);
             File.WriteAllBytes(path, imageBuffer);
             PhoneHost.Tell("MediaLibrary.SavePicture: " + name + " (" + imageBuffer.Length + " bytes) -> " + path);
-            return new Picture(name, path);
+            return new Picture();
         }
-
-        public void Dispose() { }
     }
 }

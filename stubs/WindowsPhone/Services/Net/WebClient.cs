@@ -19,11 +19,7 @@ namespace System.Net
 
     public class WebClient
     {
-        volatile HttpWebRequest request;
-        volatile bool cancelled;
-
-        public Uri BaseAddress { get; set; }
-        public bool IsBusy { get; private set; }
+        bool IsBusy { get; set; }
 
         public event OpenReadCompletedEventHandler OpenReadCompleted;
 
@@ -33,9 +29,7 @@ namespace System.Net
         {
             if (address == null) throw new ArgumentNullException(nameof(address));
             if (IsBusy) throw new NotSupportedException("WebClient does not support concurrent I/O operations.");
-            if (!address.IsAbsoluteUri && BaseAddress != null) address = new Uri(BaseAddress, address);
             IsBusy = true;
-            cancelled = false;
             Interlocked.Increment(ref PhoneHost.PendingNetwork);
             Task.Run(() =>
             {
@@ -43,7 +37,7 @@ namespace System.Net
                 Exception error = null;
                 try
                 {
-                    request = (HttpWebRequest)WebRequest.Create(address);
+                    var request = (HttpWebRequest)WebRequest.Create(address);
                     using (var response = request.GetResponse())
                     using (var body = response.GetResponseStream())
                     {
@@ -54,8 +48,7 @@ namespace System.Net
                     }
                 }
                 catch (Exception ex) { error = ex; }
-                bool wasCancelled = cancelled;
-                var args = new OpenReadCompletedEventArgs(wasCancelled ? null : result, wasCancelled ? null : error, wasCancelled, userState);
+                var args = new OpenReadCompletedEventArgs(result, error, false, userState);
                 try
                 {
                     System.Windows.Deployment.Current.Dispatcher.BeginInvoke(() =>
@@ -66,12 +59,6 @@ namespace System.Net
                 }
                 finally { Interlocked.Decrement(ref PhoneHost.PendingNetwork); }
             });
-        }
-
-        public void CancelAsync()
-        {
-            cancelled = true;
-            try { request?.Abort(); } catch (Exception) { }
         }
     }
 }

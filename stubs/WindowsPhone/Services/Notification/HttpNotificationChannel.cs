@@ -1,7 +1,6 @@
 // Stand-in for Microsoft.Phone.Notification (Windows Phone 8 SDK): HttpNotificationChannel with a loopback channel URI on Open and toasts given by the host; events come on the thread pool as on the phone.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Threading;
 
 namespace Microsoft.Phone.Notification
@@ -28,44 +27,25 @@ namespace Microsoft.Phone.Notification
         public IDictionary<string, string> Collection { get; private set; }
     }
 
-    public class HttpNotification
-    {
-        public Stream Body { get; internal set; }
-        public HttpNotificationChannel Channel { get; internal set; }
-    }
-
-    public class HttpNotificationEventArgs : EventArgs
-    {
-        internal HttpNotificationEventArgs(HttpNotification n) { Notification = n; }
-        public HttpNotification Notification { get; private set; }
-    }
-
-    public class HttpNotificationChannel : IDisposable
+    public class HttpNotificationChannel
     {
         // The phone keeps channels by name for the app; here, for the process.
         static readonly Dictionary<string, HttpNotificationChannel> channels = new Dictionary<string, HttpNotificationChannel>();
 
-        public HttpNotificationChannel(string channelName) : this(channelName, null) { }
-
-        public HttpNotificationChannel(string channelName, string serviceName)
+        public HttpNotificationChannel(string channelName)
         {
             if (string.IsNullOrEmpty(channelName)) throw new ArgumentNullException(nameof(channelName));
             lock (channels)
                 if (channels.ContainsKey(channelName)) throw new InvalidOperationException("A channel named " + channelName + " already exists.");
             ChannelName = channelName;
-            ServiceName = serviceName;
         }
 
         public string ChannelName { get; private set; }
-        public string ServiceName { get; private set; }
         public Uri ChannelUri { get; private set; }
-        public bool IsShellToastBound { get; private set; }
-        public bool IsShellTileBound { get; private set; }
 
         public event EventHandler<NotificationChannelUriEventArgs> ChannelUriUpdated;
         public event EventHandler<NotificationChannelErrorEventArgs> ErrorOccurred;
         public event EventHandler<NotificationEventArgs> ShellToastNotificationReceived;
-        public event EventHandler<HttpNotificationEventArgs> HttpNotificationReceived;
 
         public static HttpNotificationChannel Find(string channelName)
         {
@@ -93,43 +73,20 @@ namespace Microsoft.Phone.Notification
         public void BindToShellToast()
         {
             if (ChannelUri == null) throw new InvalidOperationException("The channel is not open.");
-            IsShellToastBound = true;
             PhoneHost.Tell("HttpNotificationChannel: " + ChannelName + " bound to shell toast");
         }
-
-        public void UnbindToShellToast() { IsShellToastBound = false; }
-
-        public void BindToShellTile()
-        {
-            if (ChannelUri == null) throw new InvalidOperationException("The channel is not open.");
-            IsShellTileBound = true;
-            PhoneHost.Tell("HttpNotificationChannel: " + ChannelName + " bound to shell tile");
-        }
-
-        public void UnbindToShellTile() { IsShellTileBound = false; }
 
         public void Close()
         {
             lock (channels) if (channels.TryGetValue(ChannelName, out var c) && c == this) channels.Remove(ChannelName);
             ChannelUri = null;
-            IsShellToastBound = IsShellTileBound = false;
         }
-
-        public void Dispose() { }
 
         internal void RaiseToast(IDictionary<string, string> collection)
         {
             var args = new NotificationEventArgs(collection);
             Later(() => ShellToastNotificationReceived?.Invoke(this, args));
         }
-
-        internal void RaiseRaw(byte[] body)
-        {
-            var args = new HttpNotificationEventArgs(new HttpNotification { Body = new MemoryStream(body, false), Channel = this });
-            Later(() => HttpNotificationReceived?.Invoke(this, args));
-        }
-
-        internal void RaiseError(NotificationChannelErrorEventArgs args) { Later(() => ErrorOccurred?.Invoke(this, args)); }
 
         // Raised on a thread-pool thread, counted as pending network work until the handler returns.
         static void Later(Action raise)

@@ -8,11 +8,7 @@ namespace Microsoft.Phone.Shell
 
     public sealed class LaunchingEventArgs : EventArgs { }
 
-    public sealed class ActivatedEventArgs : EventArgs
-    {
-        internal ActivatedEventArgs(bool preserved) { IsApplicationInstancePreserved = preserved; }
-        public bool IsApplicationInstancePreserved { get; private set; }
-    }
+    public sealed class ActivatedEventArgs : EventArgs { }
 
     public sealed class DeactivatedEventArgs : EventArgs { }
 
@@ -20,7 +16,7 @@ namespace Microsoft.Phone.Shell
 
     public class PhoneApplicationService
     {
-        IdleDetectionMode userIdle = IdleDetectionMode.Enabled, appIdle = IdleDetectionMode.Enabled;
+        IdleDetectionMode userIdle = IdleDetectionMode.Enabled;
 
         // Created by App.xaml's ApplicationLifetimeObjects, as on the phone.
         public PhoneApplicationService() { Current = this; }
@@ -35,19 +31,13 @@ namespace Microsoft.Phone.Shell
             set { userIdle = value; PhoneHost.Tell("UserIdleDetectionMode: " + value); }
         }
 
-        public IdleDetectionMode ApplicationIdleDetectionMode
-        {
-            get { return appIdle; }
-            set { appIdle = value; PhoneHost.Tell("ApplicationIdleDetectionMode: " + value); }
-        }
-
         public event EventHandler<LaunchingEventArgs> Launching;
         public event EventHandler<ActivatedEventArgs> Activated;
         public event EventHandler<DeactivatedEventArgs> Deactivated;
         public event EventHandler<ClosingEventArgs> Closing;
 
         internal void RaiseLaunching() { Launching?.Invoke(this, new LaunchingEventArgs()); }
-        internal void RaiseActivated(bool preserved) { Activated?.Invoke(this, new ActivatedEventArgs(preserved)); }
+        internal void RaiseActivated() { Activated?.Invoke(this, new ActivatedEventArgs()); }
         internal void RaiseDeactivated() { Deactivated?.Invoke(this, new DeactivatedEventArgs()); }
         internal void RaiseClosing() { Closing?.Invoke(this, new ClosingEventArgs()); }
     }

@@ -5,18 +5,16 @@ namespace Microsoft.Phone.Tasks
 {
     public sealed class WebBrowserTask
     {
-        public Uri Uri { get; set; }
         [Obsolete("Use Uri")] public string URL { get; set; }
 #pragma warning disable CS0618
-        public void Show() { PhoneHost.Tell("WebBrowserTask: " + (Uri != null ? Uri.OriginalString : URL)); }
+        public void Show() { PhoneHost.Tell("WebBrowserTask: " + URL); }
 #pragma warning restore CS0618
     }
 
     public sealed class PhoneCallTask
     {
         public string PhoneNumber { get; set; }
-        public string DisplayName { get; set; }
-        public void Show() { PhoneHost.Tell("PhoneCallTask: " + PhoneNumber + (string.IsNullOrEmpty(DisplayName) ? "" : " (" + DisplayName + ")")); }
+        public void Show() { PhoneHost.Tell("PhoneCallTask: " + PhoneNumber); }
     }
 
     public sealed class SmsComposeTask
@@ -29,8 +27,6 @@ namespace Microsoft.Phone.Tasks
     public sealed class EmailComposeTask
     {
         public string To { get; set; }
-        public string Cc { get; set; }
-        public string Bcc { get; set; }
         public string Subject { get; set; }
         public string Body { get; set; }
         public void Show() { PhoneHost.Tell("EmailComposeTask: to=" + To + " subject=" + Subject + " body=" + Body); }
