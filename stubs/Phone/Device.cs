@@ -55,17 +55,8 @@ namespace Phone
             var app = new dornedex.App();
             PhoneHost.Launch();
             app.RootFrame.Navigate(new Uri("/" + DefaultTaskPage(), UriKind.Relative));
-            Settle();
-            return device;
-        }
-
-        /// <summary>
-        /// Runs the phone until nothing is queued and no HTTP request the app started is still
-        /// waiting for its answer (at most 10 s).
-        /// </summary>
-        public static void Settle()
-        {
             PhoneHost.RunUntilIdle();
+            return device;
         }
 
         /// <summary>DefaultTask NavigationPage of WMAppManifest.xml next to dornedex.dll.</summary>
@@ -89,8 +80,6 @@ namespace Phone
             try
             {
                 note = Command(line);
-                if (!Closed)
-                    Settle();
             }
             catch (Exception ex)
             {
@@ -184,6 +173,7 @@ namespace Phone
                     return null;
                 case "wait":
                     PhoneHost.Pump((int)((words.Count > 1 ? Double(words[1]) : 1) * 1000));
+                    PhoneHost.RunUntilIdle();
                     return null;
                 case "screen":
                     return null;

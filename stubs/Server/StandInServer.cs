@@ -25,7 +25,7 @@ namespace dornedex.Server
     /// the RSS 2.0 file data/&lt;url path&gt; (or the one data/feeds/pids.txt names for the pid)
     /// converted by FeedConverter; empty body when md5 matches; 404 when there is no such feed.</item>
     /// <item>POST push/registerWindows/&lt;id&gt; (deviceuid, appname, url, version): recorded in Registrations.</item>
-    /// <item>GET app/getInfosWindows/&lt;id&gt;/infos|styles: the same JSON; GET ad/getAd/&lt;id&gt;: data/ad.html.</item>
+    /// <item>GET ad/getAd/&lt;id&gt;: data/ad.html.</item>
     /// <item>any other GET: the file under data/; a missing image (.png .jpg .jpeg .gif) is a blank
     /// placeholder PNG, missing media (.mp3 .mp4 .wmv .wma .aac .m4a) an empty body; else 404.</item>
     /// </list>
@@ -499,13 +499,6 @@ namespace dornedex.Server
 
             if (req.Method != "GET" && req.Method != "HEAD") return Text(405, "GET\n", null);
 
-            if (path.StartsWith("app/getInfosWindows/", StringComparison.OrdinalIgnoreCase))
-            {
-                string rest = path.Substring("app/getInfosWindows/".Length);
-                int slash = rest.LastIndexOf('/');
-                string json = slash > 0 ? GetAppJson(rest.Substring(0, slash), rest.Substring(slash + 1)) : null;
-                return json == null ? Text(404, "no such app\n", "unknown app " + rest) : Json(json, "config " + rest);
-            }
             if (path.StartsWith("ad/getAd/", StringComparison.OrdinalIgnoreCase))
             {
                 string id = path.Substring("ad/getAd/".Length);
@@ -533,9 +526,7 @@ namespace dornedex.Server
             string json = GetAppJson(appId, part);
             if (json == null) return Text(404, "no such app\n", "config: unknown app or part in url=" + url);
             string note = "config " + appId + " " + part + (md5 == "" ? " (no md5)" : " md5=" + md5);
-            if (md5 != "" && string.Equals(md5, Md5Hex(json), StringComparison.OrdinalIgnoreCase))
-                return new Response { ContentType = "application/json; charset=utf-8", NotModified = true, Note = note };
-            return Json(json, note);
+            return JsonUnlessCached(json, md5, note);
         }
 
         Response GetFeed(ServerRequest req)
@@ -553,9 +544,7 @@ namespace dornedex.Server
             if (rel == null) return Text(404, "no such feed\n", note + " -> no such feed");
             string json = FeedConverter.Convert(File.ReadAllText(DataPath(rel), Encoding.UTF8), req.FormValue("thumb") ?? "");
             note += " -> " + rel;
-            if (md5 != "" && string.Equals(md5, Md5Hex(json), StringComparison.OrdinalIgnoreCase))
-                return new Response { ContentType = "application/json; charset=utf-8", NotModified = true, Note = note };
-            return Json(json, note);
+            return JsonUnlessCached(json, md5, note);
         }
 
         Response Register(ServerRequest req, string appId)
@@ -610,6 +599,14 @@ namespace dornedex.Server
         static Response Text(int status, string text, string note)
         {
             return new Response { Status = status, Body = Encoding.UTF8.GetBytes(text), Note = note };
+        }
+
+        /// <summary>The app's md5 rule: an empty body when md5 is that of the text the client already holds.</summary>
+        static Response JsonUnlessCached(string json, string md5, string note)
+        {
+            if (md5 != "" && string.Equals(md5, Md5Hex(json), StringComparison.OrdinalIgnoreCase))
+                return new Response { ContentType = "application/json; charset=utf-8", NotModified = true, Note = note };
+            return Json(json, note);
         }
 
         static Response Json(string json, string note)

@@ -38,7 +38,6 @@ namespace dornedex.Tests
             PhoneHost.SavedPicturesFolder = Path.Combine(Path.GetTempPath(), "dornedex-test-pictures-" + Path.GetRandomFileName());
             phone.Do("click ShareButton");
             PhoneHost.Click(Visuals.Descendants<ButtonBase>(phone.Find("SharePanel")).Single(b => (string)b.Content == "Save"));
-            Device.Settle();
             Assert.Equal(StandInServer.PlaceholderPng(), File.ReadAllBytes(Path.Combine(PhoneHost.SavedPicturesFolder, "SavedPic.jpg")));
             Directory.Delete(PhoneHost.SavedPicturesFolder, true);
         }

@@ -12,6 +12,7 @@ using Microsoft.Phone.Controls;
 
 namespace Microsoft.Phone
 {
+    // Each person's action (in this part and the services part) runs the phone until idle before it returns.
     public static partial class PhoneHost
     {
         private static readonly List<Exception> _unhandled = new List<Exception>();
@@ -99,7 +100,7 @@ namespace Microsoft.Phone
                 double sinceMark = (now - _cpuMarkAt) * 1000.0 / Stopwatch.Frequency;
                 if (sinceMark >= 100)
                 {
-                    TimeSpan cpu = Process.GetCurrentProcess().TotalProcessorTime;
+                    TimeSpan cpu = Environment.CpuUsage.TotalTime;
                     _busy = (cpu - _cpuMark).TotalMilliseconds > sinceMark / 2;
                     _cpuMark = cpu;
                     _cpuMarkAt = now;

@@ -30,7 +30,7 @@ namespace Microsoft.Phone
         public static void Launch() { Service().RaiseLaunching(); }
 
         /// <summary>Raises Deactivated (the app is sent to the background; State is kept).</summary>
-        public static void Deactivate() { Service().RaiseDeactivated(); }
+        public static void Deactivate() { Service().RaiseDeactivated(); RunUntilIdle(); }
 
         /// <summary>Raises Activated. With instancePreserved false (tombstoned) State is replaced by a
         /// DataContractSerializer round trip of each value, as the phone keeps it over tombstoning.</summary>
@@ -52,6 +52,7 @@ namespace Microsoft.Phone
                 service.State = copy;
             }
             service.RaiseActivated();
+            RunUntilIdle();
         }
 
         /// <summary>Raises Closing (the app is leaving, e.g. back from its first page).</summary>
@@ -66,6 +67,7 @@ namespace Microsoft.Phone
             var button = bar.Buttons[index] as ApplicationBarIconButton;
             if (button == null || !button.IsEnabled) return false;
             button.RaiseClick();
+            RunUntilIdle();
             return true;
         }
 
@@ -75,6 +77,7 @@ namespace Microsoft.Phone
             var where = new GeoCoordinate(latitude, longitude);
             var watchers = GeoCoordinateWatcher.Started();
             foreach (var w in watchers) w.Fix(where);
+            RunUntilIdle();
             return watchers.Count;
         }
 
@@ -86,6 +89,7 @@ namespace Microsoft.Phone
             Tell("Toast: " + text1 + " | " + text2 + " (" + channels.Count + " open channel(s))");
             foreach (var c in channels)
                 c.RaiseToast(new Dictionary<string, string> { { "wp:Text1", text1 ?? "" }, { "wp:Text2", text2 ?? "" } });
+            RunUntilIdle();
             return channels.Count;
         }
 
@@ -121,6 +125,7 @@ namespace Microsoft.Phone
             l.RaiseGestureBegin(target, new GestureEventArgs(at));
             l.RaiseDoubleTap(target, new GestureEventArgs(at));
             l.RaiseGestureCompleted(target, new GestureEventArgs(at));
+            RunUntilIdle();
             return true;
         }
 
@@ -134,9 +139,9 @@ namespace Microsoft.Phone
             Point F(double r, int sign) { return new Point(c.X + sign * 50 * r, c.Y); }
             l.RaiseGestureBegin(target, new GestureEventArgs(c));
             l.RaisePinchStarted(target, new PinchStartedGestureEventArgs(F(1, -1), F(1, 1)));
-            double r = 1 + (ratio - 1);
-            l.RaisePinchDelta(target, new PinchGestureEventArgs(F(r, -1), F(r, 1), r));
-            l.RaiseGestureCompleted(target, new GestureEventArgs(F(r, -1)));
+            l.RaisePinchDelta(target, new PinchGestureEventArgs(F(ratio, -1), F(ratio, 1), ratio));
+            l.RaiseGestureCompleted(target, new GestureEventArgs(F(ratio, -1)));
+            RunUntilIdle();
             return true;
         }
 
@@ -150,6 +155,7 @@ namespace Microsoft.Phone
             var end = new Point(c.X + dx, c.Y + dy);
             l.RaiseDragDelta(target, new DragDeltaGestureEventArgs(end, dx, dy));
             l.RaiseGestureCompleted(target, new GestureEventArgs(end));
+            RunUntilIdle();
             return true;
         }
     }
