@@ -273,8 +273,8 @@ namespace dornedex
         {
 			if (MainListBox.SelectedIndex == (-1))
 				return;
-			// Reads from the shared feed items by the list's selected index.
-			XMLItem s = App.xmlFeedViewModel.Items[MainListBox.SelectedIndex];
+			// The item the list shows, which may come from a search's filtered view model.
+			XMLItem s = (XMLItem)MainListBox.SelectedItem;
 
             // A null show value does nothing. "none" also does nothing, "link" opens the browser,
             // and any other value opens the detail page by index.
@@ -290,9 +290,9 @@ namespace dornedex
                 }
                 else
                 {
-                    // The detail page receives only the index, so it must read the same
-                    // App.xmlFeedViewModel.
-                    NavigationService.Navigate(new Uri("/XMLFeedsDetailsPage.xaml?selectedItem=" + MainListBox.SelectedIndex, UriKind.Relative));
+                    // The detail page receives only the index, so it is the item's index in
+                    // App.xmlFeedViewModel, which that page reads.
+                    NavigationService.Navigate(new Uri("/XMLFeedsDetailsPage.xaml?selectedItem=" + App.xmlFeedViewModel.Items.IndexOf(s), UriKind.Relative));
                 }
             }
 			// Reset selected index to -1 (no selection)

@@ -189,12 +189,14 @@ namespace dornedex
                 string selectedItem = "";                
                 if (NavigationContext.QueryString.TryGetValue("selectedItem", out selectedItem))
                 {
+                    // The pivot gets its items first: it selects item 0 then, and
+                    // pivotGallery_SelectionChanged would overwrite the index read here.
+                    pivotGallery.DataContext = App.xmlFeedViewModel;
                     // Index comes from the calling list; an empty or out-of-range value throws
                     // before anything is shown.
                     selIndex = int.Parse(selectedItem);
                     selFeed = App.xmlFeedViewModel.Items[selIndex];
                     PageTitle.DataContext = selFeed;
-                    pivotGallery.DataContext = App.xmlFeedViewModel;
                     pivotGallery.SelectedIndex = selIndex;
                     progressBar1.IsIndeterminate = false;
                     progressBar1.Visibility = Visibility.Collapsed;
@@ -237,6 +239,18 @@ namespace dornedex
             // Forward step wraps the last item to 0: with 5 items, (4 + 1 + 5) % 5 = 0.
             int index = (pivotGallery.SelectedIndex + 1 + pivotGallery.Items.Count()) % pivotGallery.Items.Count();
             pivotGallery.SelectedIndex = index;
+        }
+
+        /// <summary>
+        /// Prev, Next and swipes change the pivot only; the title, share and save follow it here.
+        /// </summary>
+        private void pivotGallery_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (pivotGallery.SelectedIndex < 0)
+                return;
+            selIndex = pivotGallery.SelectedIndex;
+            selFeed = App.xmlFeedViewModel.Items[selIndex];
+            PageTitle.DataContext = selFeed;
         }
 
         private void ApplicationBarIconButton_Click_Share_Open(object sender, EventArgs e)

@@ -231,10 +231,10 @@ namespace dornedex
 
         protected override void OnBackKeyPress(CancelEventArgs e)
         {
-            // Unlike the gallery page, only the category entry and the shared feed are dropped
-            // here; tabsPath is not changed.
+            // As on the gallery page, the category and tab entries and the shared feed are dropped.
             App.path.RemoveAt(App.path.Count - 1);
             App.xmlFeedViewModel = null;
+            if (App.tabsPath != null && App.tabsPath.Count > 0) App.tabsPath.RemoveAt(App.tabsPath.Count - 1);
             e.Cancel = false;
 
         }
@@ -243,6 +243,7 @@ namespace dornedex
         {
             App.path.RemoveAt(App.path.Count - 1);
             App.xmlFeedViewModel = null;
+            if (App.tabsPath != null && App.tabsPath.Count > 0) App.tabsPath.RemoveAt(App.tabsPath.Count - 1);
             NavigationService.GoBack();
         }
 

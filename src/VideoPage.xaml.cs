@@ -128,9 +128,10 @@ namespace dornedex
 
         protected override void OnBackKeyPress(CancelEventArgs e)
         {
-            // Only the category entry is popped; the shared feed model and tabsPath are kept for
-            // the parent list page.
+            // The category and tab entries are popped; the shared feed model is kept for the
+            // parent list page.
             App.path.RemoveAt(App.path.Count - 1);
+            if (App.tabsPath != null && App.tabsPath.Count > 0) App.tabsPath.RemoveAt(App.tabsPath.Count - 1);
             e.Cancel = false;
 
         }
@@ -138,6 +139,7 @@ namespace dornedex
         private void Back_Click(object sender, EventArgs e)
         {
             App.path.RemoveAt(App.path.Count - 1);
+            if (App.tabsPath != null && App.tabsPath.Count > 0) App.tabsPath.RemoveAt(App.tabsPath.Count - 1);
             NavigationService.GoBack();
 
         }

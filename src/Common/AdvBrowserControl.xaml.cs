@@ -66,6 +66,7 @@ namespace dornedex.Common
                 WebBrowserTask task = new WebBrowserTask();
                 task.URL = e.Uri.ToString();
                 task.Show();
+                e.Cancel = true;
             }
         }
 

@@ -114,6 +114,7 @@ namespace dornedex.Common
                 transform.TranslateX = 0;
                 transform.TranslateY = 0;
                 transform.ScaleX = transform.ScaleY = 1;
+                _imageScale = 1;
                 _imageTranslation = new System.Windows.Point(0, 0);
             }
         }
@@ -144,6 +145,7 @@ namespace dornedex.Common
                 transform.TranslateX = 0;
                 transform.TranslateY = 0;
                 transform.ScaleX = transform.ScaleY = 1;
+                _imageScale = 1;
                 _imageTranslation = new System.Windows.Point(0, 0);
             }
         }

@@ -15,7 +15,9 @@ namespace dornedex.Tests
             PhoneHost.AdvanceTime(30000);
             Assert.Equal(69, phone.Find("advBrowser").Height);
 
-            Assert.Contains("asked: WebBrowserTask: http://www.example.com/offer", phone.Do("link advBrowser http://www.example.com/offer"));
+            screen = phone.Do("link advBrowser http://www.example.com/offer");
+            Assert.Contains("asked: WebBrowserTask: http://www.example.com/offer", screen);
+            Assert.Contains("browser advBrowser: http://www.mobileplatform.example/ad/getAd/demo", screen);
         }
     }
 }

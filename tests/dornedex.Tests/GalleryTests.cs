@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
+using System.IO.IsolatedStorage;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Media;
-using dornedex.Server;
 using Microsoft.Phone;
 using Phone;
 using Xunit;
@@ -26,6 +24,7 @@ namespace dornedex.Tests
             Assert.Contains("pivot pivotGallery: item 3 of 4", screen);
             screen = phone.Do("click NextButton");
             Assert.Contains("pivot pivotGallery: item 0 of 4", screen);
+            Assert.Contains("text PageTitle: The square", screen);
             Assert.Contains("image itemImage: http://www.mobileplatform.example/images/gallery/1.png", screen);
 
             var zoom = (CompositeTransform)phone.Find("itemImage").RenderTransform;
@@ -33,12 +32,17 @@ namespace dornedex.Tests
             Assert.Equal(2, zoom.ScaleX);
             phone.Do("gesture itemImage doubletap 100 100");
             Assert.Equal(1, zoom.ScaleX);
+            phone.Do("gesture itemImage pinch 1.5");
+            Assert.Equal(1.5, zoom.ScaleX);
 
-            // The share panel's Save button has no x:Name: a finger finds it by its text.
+            // Save writes the cached image of the picture shown, here marked to tell it apart.
+            byte[] shown = { 1, 2, 3 };
+            using (var cached = IsolatedStorageFile.GetUserStoreForApplication().OpenFile("CachedImages\\" + MD5Core.GetHashString(App.xmlFeedViewModel.Items[0].content), FileMode.Create))
+                cached.Write(shown, 0, shown.Length);
             PhoneHost.SavedPicturesFolder = Path.Combine(Path.GetTempPath(), "dornedex-test-pictures-" + Path.GetRandomFileName());
             phone.Do("click ShareButton");
-            PhoneHost.Click(Visuals.Descendants<ButtonBase>(phone.Find("SharePanel")).Single(b => (string)b.Content == "Save"));
-            Assert.Equal(StandInServer.PlaceholderPng(), File.ReadAllBytes(Path.Combine(PhoneHost.SavedPicturesFolder, "SavedPic.jpg")));
+            phone.Do("click SaveButton");
+            Assert.Equal(shown, File.ReadAllBytes(Path.Combine(PhoneHost.SavedPicturesFolder, "SavedPic.jpg")));
             Directory.Delete(PhoneHost.SavedPicturesFolder, true);
         }
     }

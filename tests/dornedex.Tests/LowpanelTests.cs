@@ -17,6 +17,12 @@ namespace dornedex.Tests
             Assert.Matches(@"item 4 \(col 4, row 0\):\s+image: .*\s+text: More", screen);
             phone.Find("TabBarControl.item0bg"); // a collapsed (not highlighted) one throws
 
+            // Back from a tab pops it, so the same tab opens again; its own tab bar leads Home.
+            Assert.StartsWith("=== StreamingPage", phone.Do("select TabBarControl.TabBarListBox 3"));
+            phone.Do("back");
+            Assert.StartsWith("=== StreamingPage", phone.Do("select TabBarControl.TabBarListBox 3"));
+            Assert.StartsWith("=== WebPage", phone.Do("select TabBarControl.TabBarListBox 0"));
+
             screen = phone.Do("select TabBarControl.TabBarListBox 4");
             Assert.StartsWith("=== SubCategoriesPage", screen);
             Assert.Contains("text PageTitle: More", screen);

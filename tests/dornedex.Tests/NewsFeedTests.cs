@@ -26,6 +26,8 @@ namespace dornedex.Tests
             screen = phone.Do("click SearchOkButton");
             Assert.Contains("list MainListBox: 1 items", screen);
             Assert.Contains("text: Summer festival", screen);
+            Assert.Contains("text PageTitle: Summer festival", phone.Do("select MainListBox 0"));
+            phone.Do("back");
 
             phone.Do("tap OptionsButton");
             screen = phone.Do("click RefreshButton");
