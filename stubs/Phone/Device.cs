@@ -168,7 +168,7 @@ namespace Phone
                     PhoneHost.Deactivate();
                     return null;
                 case "activate":
-                    // "activate tombstoned": the process was not kept, State comes back serialized.
+                    // "activate tombstoned": the process was not kept; the app starts over and State comes back serialized.
                     PhoneHost.Activate(!(words.Count > 1 && words[1].ToLowerInvariant() == "tombstoned"));
                     return null;
                 case "wait":

@@ -10,18 +10,19 @@ namespace dornedex.Tests
             Open("demo");
             phone.Do("select MainListBox 2");
             phone.Do("deactivate");
-            // Tombstoned: the process is gone and App's statics with it; Activated must restore them.
-            App.path = null;
-            App.tabsPath = null;
-            App.configViewModel = null;
-            App.xmlFeedViewModel = null;
-            phone.Do("activate tombstoned");
+            // Tombstoned: the app starts over with its statics new; Activated must restore them.
+            string screen = phone.Do("activate tombstoned");
+            Assert.StartsWith("=== ImagesGalleryPage", screen);
+            Assert.Contains("list MainListBox: 4 items", screen);
 
-            string screen = phone.Do("select MainListBox 1");
+            screen = phone.Do("select MainListBox 1");
             Assert.Contains("text PageTitle: The river", screen);
             Assert.Contains("pivot pivotGallery: item 1 of 4", screen);
+            Assert.Contains("image itemImage: http://www.mobileplatform.example/images/gallery/2.png", screen);
             phone.Do("back");
-            Assert.StartsWith("=== MainPage", phone.Do("back"));
+            screen = phone.Do("back");
+            Assert.StartsWith("=== MainPage", screen);
+            Assert.Contains("text: Photos", screen);
         }
     }
 }

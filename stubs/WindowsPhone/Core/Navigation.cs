@@ -152,6 +152,13 @@ namespace System.Windows.Controls
             });
         }
 
+        /// <summary>The phone's restart after a tombstone: the old frame's back stack comes back as addresses
+        /// only, and its current page is made anew from its address.</summary>
+        internal void Restore(Frame old)
+        {
+            foreach (var entry in old._back) _back.Add(new JournalEntry(entry.Source, null));
+            Navigate(old.CurrentSource);
+        }
 
         internal virtual void OnPageShown(Page page, bool isNew) { }
 
@@ -166,13 +173,15 @@ namespace System.Windows.Controls
                 current.RaiseNavigatingFrom(navigating);
                 if (navigating.Cancel) return;
             }
-            Page page;
+            Page page = null;
             if (mode == NavigationMode.Back)
             {
                 _back.Remove(entry);
                 page = entry.Page;
             }
-            else
+            // a page gone back to after a tombstone has only its address: it is made anew
+            bool isNew = page == null;
+            if (isNew)
             {
                 try
                 {
@@ -199,7 +208,7 @@ namespace System.Windows.Controls
             _source = uri;
             CurrentSource = uri;
             Content = page;
-            OnPageShown(page, mode != NavigationMode.Back);
+            OnPageShown(page, isNew);
             Navigated?.Invoke(this, args);
             page.RaiseNavigatedTo(args);
         }

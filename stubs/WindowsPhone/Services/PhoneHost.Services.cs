@@ -1,9 +1,10 @@
-// Stand-in for the phone itself (host side, services part): lifetime events, application bar clicks, GPS fixes, toasts, toolkit gestures, the saved-pictures folder, and the pending-network counter.
+// Stand-in for the phone itself (host side, services part): lifetime events (a tombstoned app restarted), application bar clicks, GPS fixes, toasts, toolkit gestures, the saved-pictures folder, and the pending-network counter.
 using System;
 using System.Collections.Generic;
 using System.Device.Location;
 using System.IO;
-using System.Runtime.Serialization;
+using System.Reflection;
+using System.Runtime.Serialization.Json;
 using System.Windows;
 using System.Windows.Media;
 using Microsoft.Phone.Controls;
@@ -32,27 +33,54 @@ namespace Microsoft.Phone
         /// <summary>Raises Deactivated (the app is sent to the background; State is kept).</summary>
         public static void Deactivate() { Service().RaiseDeactivated(); RunUntilIdle(); }
 
-        /// <summary>Raises Activated. With instancePreserved false (tombstoned) State is replaced by a
-        /// DataContractSerializer round trip of each value, as the phone keeps it over tombstoning.</summary>
+        /// <summary>Raises Activated. With instancePreserved false (tombstoned) the app's process was gone: the app
+        /// starts over as if new (its statics at their initial values, a new App, no Launching), State comes back
+        /// serialized as the phone keeps it, and the frame shows the page that was current, made anew from its
+        /// address, over a back stack of addresses only.</summary>
         public static void Activate(bool instancePreserved)
         {
-            var service = Service();
-            if (!instancePreserved)
+            if (instancePreserved)
             {
-                var copy = new Dictionary<string, object>();
-                foreach (var pair in service.State)
-                {
-                    if (pair.Value == null) { copy[pair.Key] = null; continue; }
-                    var serializer = new DataContractSerializer(pair.Value.GetType());
-                    var buffer = new MemoryStream();
-                    serializer.WriteObject(buffer, pair.Value);
-                    buffer.Position = 0;
-                    copy[pair.Key] = serializer.ReadObject(buffer);
-                }
-                service.State = copy;
+                Service().RaiseActivated();
+                RunUntilIdle();
+                return;
             }
-            service.RaiseActivated();
+            var saved = new List<(string Key, Type Type, byte[] Json)>();
+            foreach (var pair in Service().State)
+            {
+                var buffer = new MemoryStream();
+                if (pair.Value != null) new DataContractJsonSerializer(pair.Value.GetType()).WriteObject(buffer, pair.Value);
+                saved.Add((pair.Key, pair.Value?.GetType(), buffer.ToArray()));
+            }
+            var oldFrame = Frame;
+            Type appType = Application.Current.GetType();
+            Reset();
+            RestartStatics(appType.Assembly);
+            Activator.CreateInstance(appType);
+            var state = new Dictionary<string, object>();
+            foreach (var (key, type, json) in saved)
+                state[key] = type == null ? null : new DataContractJsonSerializer(type).ReadObject(new MemoryStream(json));
+            Service().State = state;
+            Service().RaiseActivated();
+            Frame.Restore(oldFrame);
             RunUntilIdle();
+        }
+
+        // A new process: every static field of the app's assembly back at its initial value. Readonly ones (set
+        // once, by their type's initializer, which in the app sets nothing else) keep theirs; the initializers of
+        // the other types run again, called through their code's address since reflection runs one only once.
+        static unsafe void RestartStatics(Assembly app)
+        {
+            foreach (Type type in app.GetTypes())
+            {
+                bool readOnly = false;
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.IsInitOnly) readOnly = true;
+                    else if (!field.IsLiteral) field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+                }
+                if (!readOnly && type.TypeInitializer != null) ((delegate*<void>)type.TypeInitializer.MethodHandle.GetFunctionPointer())();
+            }
         }
 
         /// <summary>Raises Closing (the app is leaving, e.g. back from its first page).</summary>
