@@ -50,6 +50,8 @@ namespace Phone
         {
             if (Application.Current != null)
                 PhoneHost.Reset();
+            // A new process: the app's statics start at their initial values.
+            PhoneHost.RestartStatics(typeof(dornedex.App).Assembly);
             var device = new Device();
             current = device;
             var app = new dornedex.App();

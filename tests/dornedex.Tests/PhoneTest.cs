@@ -26,15 +26,6 @@ namespace dornedex.Tests
             WebRequest.DefaultWebProxy = server.Proxy;
             HttpClient.DefaultProxy = server.Proxy;
             CleanStore();
-            // The phone starts the app in a new process: the statics its pages change start over.
-            App.xmlFeedViewModel = null;
-            App.latitude = App.longitude = "";
-            App.alternateRowColor = true;
-            App.alternateRowColorGrid = App.feedIndex = 0;
-            App.appID = "YOUR_APP_ID";
-            App.advURL = App.baseURL + App.advPath + App.appID;
-            App.jsonURL = App.baseURL + App.jsonPath + App.appID;
-            App.pushURL = App.baseURL + App.pushPath + App.appID;
             phone = Device.Start();
         }
 

@@ -69,7 +69,7 @@ namespace Microsoft.Phone
         // A new process: every static field of the app's assembly back at its initial value. Readonly ones (set
         // once, by their type's initializer, which in the app sets nothing else) keep theirs; the initializers of
         // the other types run again, called through their code's address since reflection runs one only once.
-        static unsafe void RestartStatics(Assembly app)
+        public static unsafe void RestartStatics(Assembly app)
         {
             foreach (Type type in app.GetTypes())
             {
