@@ -433,8 +433,7 @@ namespace dornedex
 
         /// <summary>
         /// This runs only on a fresh start. When the app comes back after being tombstoned,
-        /// Activated runs instead. deviceuid is then not set, no location watcher is created, and
-        /// latitude and longitude stay empty.
+        /// Activated runs instead, and sets up deviceuid and the location watcher itself.
         /// </summary>
         private void Application_Launching(object sender, LaunchingEventArgs e)
         {
@@ -493,6 +492,18 @@ namespace dornedex
         // This code will not execute when the application is first launched
         private void Application_Activated(object sender, ActivatedEventArgs e)
         {
+            // After a tombstone this is a new App that never ran Launching: no watcher yet, and
+            // deviceuid is empty again.
+            if (watcher == null)
+            {
+                deviceuid = Convert.ToBase64String((byte[])DeviceExtendedProperties.GetValue("DeviceUniqueId"));
+                watcher = new GeoCoordinateWatcher(GeoPositionAccuracy.Default);
+                watcher.MovementThreshold = 20;
+                watcher.StatusChanged += watcher_StatusChanged;
+                watcher.PositionChanged += watcher_PositionChanged;
+                watcher.Start();
+            }
+
             // Each entry is restored only if present and of the expected type. Otherwise the
             // current static value is kept.
             if (PhoneApplicationService.Current.State.ContainsKey("path"))

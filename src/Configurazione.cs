@@ -166,16 +166,22 @@ namespace dornedex
                         var responseStream = webResponse.GetResponseStream();
                         var streamReader = new StreamReader(responseStream);
                         string newJson = streamReader.ReadToEnd();
+                        //Stream closing
+                        responseStream.Close();
+                        streamReader.Close();
+                        webResponse.Close();
 						
 						Configurazione newConfig=null;
 						
 						// An empty reply with a cached file reuses the cached json. A non-empty
-						// reply replaces the cache before it is parsed, so a malformed reply is
-						// also saved.
+						// reply is parsed before it replaces the cache, so a malformed reply is
+						// never saved.
 						if(isf.FileExists(App.jsonFileName) && newJson.Equals("") ){
 						//nulla da fare ho il file scaricato
 						newConfig = Configurazione.LoadConfig(json);
 						}else if(!newJson.Equals("")){
+						//load delle info di configurazione
+						newConfig = Configurazione.LoadConfig(newJson);
 						//ho ricevuto un risultato valido dal server, salvo il nuovo JSON in Isolated Storage
 						try
 						{
@@ -187,9 +193,6 @@ namespace dornedex
 						{
 							Debug.WriteLine(ex.Message);
 						}
-
-						//load delle info di configurazione
-						newConfig = Configurazione.LoadConfig(newJson);
 						}else{
 						//il JSON è vuoto non mi è stata caricata alcuna configurazione precedente
 						newConfig = Configurazione.LoadConfig("");
@@ -216,6 +219,10 @@ namespace dornedex
                                     var responseStreamStyles = webResponseStyles.GetResponseStream();
                                     var streamReaderStyles = new StreamReader(responseStreamStyles);
                                     string newJsonStyles = streamReaderStyles.ReadToEnd();
+                                    //Stream closing
+                                    responseStreamStyles.Close();
+                                    streamReaderStyles.Close();
+                                    webResponseStyles.Close();
 
                                     if (isf.FileExists(App.jsonStylesFileName) && newJsonStyles.Equals(""))
                                     {
@@ -228,6 +235,8 @@ namespace dornedex
                                     }
                                     else if (!newJsonStyles.Equals(""))
                                     {
+                                        // Parsed before it replaces the cache, as the configuration is.
+                                        ConfigurazioneStyles newStyles = Configurazione.LoadConfigStyles(newJsonStyles);
                                         //ho ricevuto un risultato valido dal server, salvo il nuovo JSON in Isolated Storage
                                         try
                                         {
@@ -240,48 +249,45 @@ namespace dornedex
                                             Debug.WriteLine(ex.Message);
                                         }
                                         if(newConfig != null)
-                                            newConfig.styles = Configurazione.LoadConfigStyles(newJsonStyles);
+                                            newConfig.styles = newStyles;
                                         callback(newConfig);
                                     }
                                     else
                                     {
                                         //il JSON è vuoto non mi è stata caricata alcuna configurazione precedente
                                     }
-                                    //Stream closing
-                                    responseStreamStyles.Close();
-                                    streamReaderStyles.Close();
-                                    webResponseStyles.Close();
                                 }
-                                catch (WebException ex)
+                                catch (Exception ex)
                                 {
                                     if (isf.FileExists(App.jsonStylesFileName))
                                     {
                                         if(newConfig != null)
                                             newConfig.styles = Configurazione.LoadConfigStyles(jsonStyles);
-                                        // If the styles request fails, the callback fires only
-                                        // when cached styles exist.
                                         callback(newConfig);
                                     }
+                                    // With no cached styles the configuration is still handed
+                                    // on, and ProcessConfigResult gives it the default styles.
+                                    else
+                                        callback(newConfig);
                                     
                                     Debug.WriteLine(ex.Message);
                                 }
                             }, webRequestStyles);
                         }, webRequestStyles);
-                        //Stream closing
-                        responseStream.Close();
-                        streamReader.Close();
-                        webResponse.Close();
 					}
-					catch (WebException ex)
+					catch (Exception ex)
 					{
-						// If the main request fails, the callback fires only when both cache files
-						// exist; otherwise the caller is never notified.
+						// If the main request fails, or its reply does not parse, the cached
+						// configuration is used when both cache files exist; otherwise the caller
+						// is told with a null configuration.
 						if (isf.FileExists(App.jsonFileName) && isf.FileExists(App.jsonStylesFileName))
 						{
 							Configurazione newConfig = Configurazione.LoadConfig(json);
 							newConfig.styles = Configurazione.LoadConfigStyles(jsonStyles);
 							callback(newConfig);
 						}
+						else
+							callback(null);
                         Debug.WriteLine(ex.Message);
 					}
 				}, webRequest);

@@ -124,14 +124,15 @@ namespace dornedex
             string fsize = "21";
             string fam = "Segoe WP";
             // The font setting is four words separated by single spaces, with the size ending in
-            // "px". For example, "normal bold 24px Segoe" gives size 24. Fewer than four words, or
-            // a size without "px", makes this throw.
-            if (App.configViewModel.Styles.style.header2_title_font_windows != null)
+            // "px". For example, "normal bold 24px Segoe" gives size 24. A setting of fewer than
+            // four words is ignored; a size without "px" keeps the default, and the family is the
+            // rest.
+            if (App.configViewModel.Styles.style.header2_title_font_windows != null && App.configViewModel.Styles.style.header2_title_font_windows.Split(' ').Length >= 4)
             {
-                string[] sp = App.configViewModel.Styles.style.header2_title_font_windows.Split(' ');
-                bold = sp[0]; styl = sp[1]; fsize = sp[2]; fam = sp[3];
-                int ind = fsize.IndexOf("px");
-                fsize = fsize.Remove(ind, 2);
+                string[] sp = App.configViewModel.Styles.style.header2_title_font_windows.Split(new char[] { ' ' }, 4);
+                bold = sp[0]; styl = sp[1]; fam = sp[3];
+                int ind = sp[2].IndexOf("px");
+                if (ind >= 0) fsize = sp[2].Remove(ind, 2);
             }
             if (bold.Equals("normal")) PageTitle.FontStyle = FontStyles.Normal;
             else PageTitle.FontStyle = FontStyles.Italic;
@@ -191,12 +192,12 @@ namespace dornedex
             if (App.configViewModel.Styles.style.cat_desc_color != null) c2 = App.configViewModel.Styles.style.cat_desc_color;
             if (App.configViewModel.Styles.style.cat_desc_alpha != null) a2 = App.configViewModel.Styles.style.cat_desc_alpha;
 
-            if (App.configViewModel.Styles.style.cat_title_font_windows != null)
+            if (App.configViewModel.Styles.style.cat_title_font_windows != null && App.configViewModel.Styles.style.cat_title_font_windows.Split(' ').Length >= 4)
             {
-                string[] sp = App.configViewModel.Styles.style.cat_title_font_windows.Split(' ');
-                styl1 = sp[0]; bold1 = sp[1]; fsize1 = sp[2]; fam1 = sp[3];
-                int ind = fsize1.IndexOf("px");
-                fsize1 = fsize1.Remove(ind, 2);
+                string[] sp = App.configViewModel.Styles.style.cat_title_font_windows.Split(new char[] { ' ' }, 4);
+                styl1 = sp[0]; bold1 = sp[1]; fam1 = sp[3];
+                int ind = sp[2].IndexOf("px");
+                if (ind >= 0) fsize1 = sp[2].Remove(ind, 2);
             }
             // Any value other than "normal" is turned into the keyword the XAML template expects.
             if (!styl1.Equals("normal")) styl1 = "italic";
@@ -206,12 +207,12 @@ namespace dornedex
             size1 = (int)(Double.Parse(fsize1, System.Globalization.CultureInfo.InvariantCulture) * App.fontMultiplier);
 
 
-            if (App.configViewModel.Styles.style.cat_desc_font_windows != null)
+            if (App.configViewModel.Styles.style.cat_desc_font_windows != null && App.configViewModel.Styles.style.cat_desc_font_windows.Split(' ').Length >= 4)
             {
-                string[] sp = App.configViewModel.Styles.style.cat_desc_font_windows.Split(' ');
-                styl2 = sp[0]; bold2 = sp[1]; fsize2 = sp[2]; fam2 = sp[3];
-                int ind = fsize2.IndexOf("px");
-                fsize2 = fsize2.Remove(ind, 2);
+                string[] sp = App.configViewModel.Styles.style.cat_desc_font_windows.Split(new char[] { ' ' }, 4);
+                styl2 = sp[0]; bold2 = sp[1]; fam2 = sp[3];
+                int ind = sp[2].IndexOf("px");
+                if (ind >= 0) fsize2 = sp[2].Remove(ind, 2);
             }
             if (!styl2.Equals("normal")) styl2 = "italic";
             if (!bold2.Equals("normal")) bold2 = "bold";
@@ -277,8 +278,8 @@ namespace dornedex
             else if (val.type.Equals("map"))
             {
                 WebBrowserTask task = new WebBrowserTask();
-                // The value is appended as raw text to the map search query.
-                task.URL = "http://maps.google.com/?q=" + val.value;
+                // The value is escaped as one map search query value.
+                task.URL = "http://maps.google.com/?q=" + Uri.EscapeDataString(val.value);
                 task.Show();
             }
             // Clearing the selection lets the same entry be tapped again.

@@ -104,23 +104,22 @@ namespace dornedex
             string page_title_font_style = "normal";
             string page_title_font_size = "21";
             string page_title_font_family = "Segoe WP";
-            if (App.configViewModel.Styles.style.header2_title_font_windows != null)
+            if (App.configViewModel.Styles.style.header2_title_font_windows != null && App.configViewModel.Styles.style.header2_title_font_windows.Split(' ').Length >= 4)
             {
                 // The setting is expected as four space-separated tokens in the order style,
                 // weight, size, family, with the size ending in "px", e.g. "italic bold 24px
-                // Arial". Fewer tokens, or a size without "px", throws here.
-                string[] page_title_font_windows = App.configViewModel.Styles.style.header2_title_font_windows.Split(' ');
+                // Arial". Fewer tokens are ignored; a size without "px" keeps the default.
+                string[] page_title_font_windows = App.configViewModel.Styles.style.header2_title_font_windows.Split(new char[] { ' ' }, 4);
 
                 page_title_font_style = page_title_font_windows[0];
                 page_title_font_weight = page_title_font_windows[1];
-				page_title_font_size = page_title_font_windows[2];
                 page_title_font_family = page_title_font_windows[3];
 
                 //remove px
-                int index = page_title_font_size.IndexOf("px");
+                int index = page_title_font_windows[2].IndexOf("px");
                 // Strips the two characters of "px" so the size parses as a number, e.g. "24px"
-                // becomes "24".
-                page_title_font_size = page_title_font_size.Remove(index, 2);
+                // becomes "24"; a keyword such as "medium" keeps the default.
+                if (index >= 0) page_title_font_size = page_title_font_windows[2].Remove(index, 2);
             }
             if (page_title_font_style.Equals("normal")) this.PageTitle.FontStyle = FontStyles.Normal;
             else this.PageTitle.FontStyle = FontStyles.Italic;
@@ -157,19 +156,18 @@ namespace dornedex
             if (App.configViewModel.Styles.style.feed_desc_alpha != null) feed_desc_alpha = App.configViewModel.Styles.style.feed_desc_alpha;
 
             // Font
-            if (App.configViewModel.Styles.style.feed_title_font_windows != null)
+            if (App.configViewModel.Styles.style.feed_title_font_windows != null && App.configViewModel.Styles.style.feed_title_font_windows.Split(' ').Length >= 4)
             {
                 // Same four-token format as the page title: style, weight, size with "px", family.
-                string[] feed_title_font_windows = App.configViewModel.Styles.style.feed_title_font_windows.Split(' ');
+                string[] feed_title_font_windows = App.configViewModel.Styles.style.feed_title_font_windows.Split(new char[] { ' ' }, 4);
 
                 feed_title_font_style = feed_title_font_windows[0];
                 feed_title_font_weight = feed_title_font_windows[1];
-                feed_title_font_size = feed_title_font_windows[2];
                 feed_title_font_family = feed_title_font_windows[3];
 
                 // remove px
-                int index = feed_title_font_size.IndexOf("px");
-                feed_title_font_size = feed_title_font_size.Remove(index, 2);
+                int index = feed_title_font_windows[2].IndexOf("px");
+                if (index >= 0) feed_title_font_size = feed_title_font_windows[2].Remove(index, 2);
             }
 
             // Anything other than "normal" collapses to "italic" or "bold", so the template only
@@ -183,18 +181,17 @@ namespace dornedex
             
             // The description font follows the same four-token rule and "px" stripping as the
             // title.
-            if (App.configViewModel.Styles.style.feed_desc_font_windows != null)
+            if (App.configViewModel.Styles.style.feed_desc_font_windows != null && App.configViewModel.Styles.style.feed_desc_font_windows.Split(' ').Length >= 4)
             {
-                string[] feed_desc_font_windows = App.configViewModel.Styles.style.feed_desc_font_windows.Split(' ');
+                string[] feed_desc_font_windows = App.configViewModel.Styles.style.feed_desc_font_windows.Split(new char[] { ' ' }, 4);
 
                 feed_desc_font_style = feed_desc_font_windows[0];
                 feed_desc_font_weight = feed_desc_font_windows[1];
-                feed_desc_font_size = feed_desc_font_windows[2];
                 feed_desc_font_family = feed_desc_font_windows[3];
 
                 // remove px
-                int index = feed_desc_font_size.IndexOf("px");
-                feed_desc_font_size = feed_desc_font_size.Remove(index, 2);
+                int index = feed_desc_font_windows[2].IndexOf("px");
+                if (index >= 0) feed_desc_font_size = feed_desc_font_windows[2].Remove(index, 2);
             }
 
             if (!feed_desc_font_style.Equals("normal")) feed_desc_font_style = "italic";
@@ -372,8 +369,8 @@ namespace dornedex
         {
             if (selCategory.option.add != null)
             {
-                // The add value is appended to the query string as it stands.
-                this.NavigationService.Navigate(new Uri("/SharePage.xaml?addurl=" + selCategory.option.add, UriKind.Relative));
+                // The add value is escaped so its own query string stays in the one value.
+                this.NavigationService.Navigate(new Uri("/SharePage.xaml?addurl=" + Uri.EscapeDataString(selCategory.option.add), UriKind.Relative));
                 this.OptionsPanel.Visibility = System.Windows.Visibility.Collapsed;
             }
         }

@@ -99,21 +99,19 @@ namespace dornedex
             string fsize = "21";
             string ffamily = "Segoe WP";
 
-            if (App.configViewModel.Styles.style.header2_title_font_windows != null)
+            if (App.configViewModel.Styles.style.header2_title_font_windows != null && App.configViewModel.Styles.style.header2_title_font_windows.Split(' ').Length >= 4)
             {
                 // Expected form is "style weight size family", e.g. "italic bold 24px Segoe": four
-                // space-separated parts, or the indexing throws. A family name with a space keeps
-                // only its first word.
-                string[] mystyle = App.configViewModel.Styles.style.header2_title_font_windows.Split(' ');
+                // space-separated parts, or the setting is ignored. The family is the rest of the
+                // string, spaces included.
+                string[] mystyle = App.configViewModel.Styles.style.header2_title_font_windows.Split(new char[] { ' ' }, 4);
                 style = mystyle[0];
                 weight = mystyle[1];
-                fsize = mystyle[2];
                 ffamily = mystyle[3];
 
-                int fIndex = fsize.IndexOf("px");
-                // Strips "px", so "24px" becomes "24"; a size without "px" gives IndexOf -1 and
-                // Remove throws.
-                fsize = fsize.Remove(fIndex, 2);
+                int fIndex = mystyle[2].IndexOf("px");
+                // Strips "px", so "24px" becomes "24"; a size without "px" keeps the default.
+                if (fIndex >= 0) fsize = mystyle[2].Remove(fIndex, 2);
             }            
 
             // Any style other than "normal" is treated as italic, and below, any weight other than
@@ -163,7 +161,7 @@ namespace dornedex
                     int postsPageSize = selCategory.option.pid;                    
                     // The callback may run off the UI thread, so all control updates go through
                     // the Dispatcher. The progress bar is hidden even when the feed came back
-                    // empty.
+                    // empty; the footer, whose buttons act on an item, only when it has one.
                     Action updateUI = new Action(delegate()
                     {
                         Dispatcher.BeginInvoke(() =>
@@ -175,10 +173,10 @@ namespace dornedex
                                 PageTitle.DataContext = selFeed;
                                 pivotGallery.DataContext = App.xmlFeedViewModel;
                                 pivotGallery.SelectedIndex = selIndex;
+                                Footer.Visibility = Visibility.Visible;
                             }
                             progressBar1.IsIndeterminate = false;
                             progressBar1.Visibility = Visibility.Collapsed;
-                            Footer.Visibility = Visibility.Visible;
                         });
                     });
                     App.xmlFeedViewModel = new XMLFeedViewModel(urlfeed, postsPageSize, updateUI);                    
@@ -262,9 +260,8 @@ namespace dornedex
         {
             SharePanel.Visibility = Visibility.Collapsed;
             WebBrowserTask browser = new WebBrowserTask();
-            // Link and title are joined into the query string unescaped, so '&' or spaces in them
-            // change what the share service receives.
-            browser.URL = "http://api.addthis.com/oexchange/0.8/offer?url="+selFeed.link+"&title="+selFeed.title;          
+            // The link and title are escaped so they stay single query values.
+            browser.URL = "http://api.addthis.com/oexchange/0.8/offer?url="+Uri.EscapeDataString(selFeed.link ?? "")+"&title="+Uri.EscapeDataString(selFeed.title ?? "");          
             browser.Show();
         }
 
@@ -295,13 +292,21 @@ namespace dornedex
                 {
                     IsolatedStorageFileStream isfs = isf.OpenFile(cachedImagesDirectory + "\\" + MD5Core.GetHashString(selFeed.content), System.IO.FileMode.Open, System.IO.FileAccess.Read);                   
                     MediaLibrary library = new MediaLibrary();
-                    // Every save uses the same file name; the stream is closed only if SavePicture
-                    // returns without throwing.
-                    Picture pic = library.SavePicture("SavedPic.jpg", isfs);
-                    isfs.Close();
+                    // Every save uses the same file name; the stream is closed whether or not
+                    // SavePicture throws.
+                    try
+                    {
+                        Picture pic = library.SavePicture("SavedPic.jpg", isfs);
+                    }
+                    finally
+                    {
+                        isfs.Close();
+                    }
                 }
             }
-            catch (IsolatedStorageException isfex)
+            // A picture that cannot be saved, for example while the phone is connected to a PC,
+            // only closes the panel.
+            catch (Exception isfex)
             {
                 Debug.WriteLine(isfex.Message);
             }

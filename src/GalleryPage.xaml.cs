@@ -81,15 +81,16 @@ namespace dornedex
             // Defaults used when no title font is configured: normal style, normal weight, 21 px,
             // Segoe WP.
             string header2_title_weight = "normal", header2_title_style = "normal", header2_title_size = "21", header2_title_fontfamily = "Segoe WP";
-            if (App.configViewModel.Styles.style.header2_title_font_windows != null)
+            if (App.configViewModel.Styles.style.header2_title_font_windows != null && App.configViewModel.Styles.style.header2_title_font_windows.Split(' ').Length >= 4)
             {
                 // The font setting must hold four space-separated parts in the order style,
                 // weight, size, family, and the size must contain "px". Example: "italic bold 24px
-                // Arial" gives size "24". Fewer parts or a size without "px" throws here.
-                String[] headerfont = App.configViewModel.Styles.style.header2_title_font_windows.Split(new Char[] { ' ' });
-                header2_title_style = headerfont[0]; header2_title_weight = headerfont[1]; header2_title_size = headerfont[2]; header2_title_fontfamily = headerfont[3];
-                int index = header2_title_size.IndexOf("px");
-                header2_title_size = header2_title_size.Remove(index, 2);
+                // Arial" gives size "24". Fewer parts are ignored; a size without "px" keeps the
+                // default.
+                String[] headerfont = App.configViewModel.Styles.style.header2_title_font_windows.Split(new Char[] { ' ' }, 4);
+                header2_title_style = headerfont[0]; header2_title_weight = headerfont[1]; header2_title_fontfamily = headerfont[3];
+                int index = headerfont[2].IndexOf("px");
+                if (index >= 0) header2_title_size = headerfont[2].Remove(index, 2);
             }
             // Any style other than "normal" becomes italic, and any weight other than "normal"
             // becomes bold.

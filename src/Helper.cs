@@ -41,7 +41,7 @@ namespace dornedex
                 else
                 {
                     Uri uri;
-                    if (!url.StartsWith("http://"))
+                    if (!url.StartsWith("http"))
                         uri = new Uri(App.baseURL + url, UriKind.Absolute);
                     else
                         uri = new Uri(url, UriKind.Absolute);

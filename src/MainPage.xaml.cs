@@ -50,7 +50,8 @@ namespace dornedex
 		/// <summary>
 		/// Posts this device's push channel URI to App.pushURL together with App.deviceuid, the
 		/// manifest Title and the assembly version. The response body is read but never used, and a
-		/// WebException is only written to the debug output.
+		/// WebException, on opening the request or on the response, is only written to the debug
+		/// output.
 		/// </summary>
 		void pushRegister(String url)
 		{
@@ -62,7 +63,16 @@ namespace dornedex
 			// nothing in this method may touch UI elements.
 			IAsyncResult asr = webRequest.BeginGetRequestStream(ar =>
 			 {
-				 Stream requestStream = webRequest.EndGetRequestStream(ar);
+				 Stream requestStream;
+				 try
+				 {
+					 requestStream = webRequest.EndGetRequestStream(ar);
+				 }
+				 catch (WebException e)
+				 {
+					 Debug.WriteLine(e.Message);
+					 return;
+				 }
 			
 				 AssemblyName assemblyName = new AssemblyName(Assembly.GetExecutingAssembly().FullName);
 				 
@@ -98,6 +108,8 @@ namespace dornedex
 						
 						StreamReader reader = new StreamReader(dataStream);
 						string responseFromServer = reader.ReadToEnd();
+						reader.Close();
+						response.Close();
 					
 						}
 						catch(WebException e)
@@ -113,9 +125,10 @@ namespace dornedex
 		
 		/// <summary>
 		/// Merges the downloaded style over the defaults declared above. The *_font_windows strings
-		/// are split on single spaces into exactly four fields: style, weight, size and family. For
+		/// are split on single spaces into four fields: style, weight, size and family. For
 		/// example, "italic bold 18px Arial" gives style italic, weight bold, size 18 and family
-		/// Arial. With fewer than four fields, or with no "px" in the size, this throws.
+		/// Arial. A string of fewer than four fields is ignored. A size with no "px", such as medium,
+		/// keeps the default, and the family is the rest of the string, spaces included.
 		/// </summary>
 		void CreateFontStyle()
 		{
@@ -128,16 +141,15 @@ namespace dornedex
 			if (App.configViewModel.Styles.style.cat_desc_alpha != null) cat_desc_alpha = App.configViewModel.Styles.style.cat_desc_alpha;
 
 			
-			if (App.configViewModel.Styles.style.cat_title_font_windows != null) {
-				String[] arr = App.configViewModel.Styles.style.cat_title_font_windows.Split(' ');
+			if (App.configViewModel.Styles.style.cat_title_font_windows != null && App.configViewModel.Styles.style.cat_title_font_windows.Split(' ').Length >= 4) {
+				String[] arr = App.configViewModel.Styles.style.cat_title_font_windows.Split(new char[] { ' ' }, 4);
 				// Any style other than "normal" is collapsed to italic further down, and any
 				// weight other than "normal" is collapsed to bold.
 				cat_title_font_style = arr[0];
 				cat_title_font_weight = arr[1];
-				cat_title_font_size = arr[2];
 				cat_title_font_family = arr[3];
-				int index = cat_title_font_size.IndexOf("px");
-				cat_title_font_size = cat_title_font_size.Remove(index, 2);
+				int index = arr[2].IndexOf("px");
+				if (index >= 0) cat_title_font_size = arr[2].Remove(index, 2);
 			}
 			if (!cat_title_font_style.Equals("normal")) cat_title_font_style = "italic";
 			if (!cat_title_font_weight.Equals("normal")) cat_title_font_weight = "bold";
@@ -147,14 +159,13 @@ namespace dornedex
 			// locale is.
 			cat_title_font_size2 = (int)(Double.Parse(cat_title_font_size, CultureInfo.InvariantCulture) * App.fontMultiplier);
 			
-			if (App.configViewModel.Styles.style.cat_desc_font_windows != null) {
-				String[] arr = App.configViewModel.Styles.style.cat_desc_font_windows.Split(' ');
+			if (App.configViewModel.Styles.style.cat_desc_font_windows != null && App.configViewModel.Styles.style.cat_desc_font_windows.Split(' ').Length >= 4) {
+				String[] arr = App.configViewModel.Styles.style.cat_desc_font_windows.Split(new char[] { ' ' }, 4);
 				cat_desc_font_style = arr[0];
 				cat_desc_font_weight = arr[1];
-				cat_desc_font_size = arr[2];
 				cat_desc_font_family = arr[3];
-				int index = cat_desc_font_size.IndexOf("px");
-				cat_desc_font_size = cat_desc_font_size.Remove(index, 2);
+				int index = arr[2].IndexOf("px");
+				if (index >= 0) cat_desc_font_size = arr[2].Remove(index, 2);
 			}
 			if (!cat_desc_font_style.Equals("normal")) cat_desc_font_style = "italic";
 			if (!cat_desc_font_weight.Equals("normal")) cat_desc_font_weight = "bold";
@@ -323,9 +334,9 @@ namespace dornedex
 
 			Categoria selected = App.configViewModel.Categories[MainListBox.SelectedIndex];
 			
-			// Entries with neither an option nor children are inert, and disabled entries are
-			// ignored too.
-			if ((selected.option == null) && (selected.child == null)) return;
+			// Entries with neither an option nor children (none or an empty array) are inert, and
+			// disabled entries are ignored too.
+			if ((selected.option == null) && ((selected.child == null) || (selected.child.Length == 0))) return;
 		
 			if ((selected.pageoption != null) && (selected.pageoption.disabled == 1)) 
 				return;
@@ -333,7 +344,7 @@ namespace dornedex
 			
 			// A category with children always opens the sub-category list, whatever its option
 			// type is.
-			if ((selected.child.Length>0) || (selected.option.type == null))
+			if (((selected.child != null) && (selected.child.Length>0)) || (selected.option.type == null))
 			{
 				this.NavigationService.Navigate(new Uri("/SubCategoriesPage.xaml",
 					UriKind.Relative));

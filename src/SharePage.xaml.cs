@@ -40,21 +40,19 @@ namespace dornedex
 
             string weight = "normal", style = "normal", font_size = "21", font_family = "Segoe WP";
 
-            if (App.configViewModel.Styles.style.header2_title_font_windows != null)
+            if (App.configViewModel.Styles.style.header2_title_font_windows != null && App.configViewModel.Styles.style.header2_title_font_windows.Split(' ').Length >= 4)
             {
                 // Needs four space-separated parts in the order style, weight, size, family, e.g.
-                // "italic bold 18px Arial". Fewer parts throw, and a family name with spaces keeps
-                // only its first word.
-                String[] fonts = App.configViewModel.Styles.style.header2_title_font_windows.Split(' ');
+                // "italic bold 18px Arial". Fewer parts are ignored; the family is the rest of the
+                // string, spaces included.
+                String[] fonts = App.configViewModel.Styles.style.header2_title_font_windows.Split(new char[] { ' ' }, 4);
                 style = fonts[0];
                 weight = fonts[1];
-                font_size = fonts[2];
                 font_family = fonts[3];
                 
-                // Size must contain "px": "18px" becomes "18". Without it IndexOf returns -1 and
-                // Remove throws.
-                int index = font_size.IndexOf("px");
-                font_size = font_size.Remove(index, 2);
+                // "18px" becomes "18"; a size without "px" keeps the default.
+                int index = fonts[2].IndexOf("px");
+                if (index >= 0) font_size = fonts[2].Remove(index, 2);
             }
 
             // Any value other than "normal" means italic here and bold for weight.
@@ -97,17 +95,17 @@ namespace dornedex
                 if (navigateFormat.Equals("facebook"))
                 {
                     if (NavigationContext.QueryString.TryGetValue("url", out navigateTo))
-                        webBrowser.Navigate(new Uri("http://www.facebook.com/sharer.php?u=" + navigateTo));
+                        webBrowser.Navigate(new Uri("http://www.facebook.com/sharer.php?u=" + Uri.EscapeDataString(navigateTo)));
                 }
                 else if (navigateFormat.Equals("twitter"))
                 {
                     if (NavigationContext.QueryString.TryGetValue("url", out navigateTo))
-                        webBrowser.Navigate(new Uri("http://twitter.com/share?via=SampleStudio&related=SampleStudioNews&url=" + navigateTo + "&text=I+like+app"));
+                        webBrowser.Navigate(new Uri("http://twitter.com/share?via=SampleStudio&related=SampleStudioNews&url=" + Uri.EscapeDataString(navigateTo) + "&text=I+like+app"));
                 }
                 else if (navigateFormat.Equals("buzz"))
                 {
                     if (NavigationContext.QueryString.TryGetValue("url", out navigateTo))
-                        webBrowser.Navigate(new Uri("http://www.google.com/buzz/post?url=" + navigateTo));
+                        webBrowser.Navigate(new Uri("http://www.google.com/buzz/post?url=" + Uri.EscapeDataString(navigateTo)));
                 }
             }
             else if (NavigationContext.QueryString.TryGetValue("addurl", out navigateTo))

@@ -98,12 +98,12 @@ namespace dornedex
             if (App.configViewModel.Styles.style.header2_title_alpha != null)
                 PageTitle.Foreground.Opacity = Double.Parse(App.configViewModel.Styles.style.header2_title_alpha, CultureInfo.InvariantCulture);
             string header2_title_weight = "normal", header2_title_style = "normal", header2_title_size = "21", header2_title_fontfamily = "Segoe WP";
-            if (App.configViewModel.Styles.style.header2_title_font_windows != null)
+            if (App.configViewModel.Styles.style.header2_title_font_windows != null && App.configViewModel.Styles.style.header2_title_font_windows.Split(' ').Length >= 4)
             {
-                String[] headerfont = App.configViewModel.Styles.style.header2_title_font_windows.Split(new Char[] { ' ' });
-                header2_title_style = headerfont[0]; header2_title_weight = headerfont[1]; header2_title_size = headerfont[2]; header2_title_fontfamily = headerfont[3];
-                int index = header2_title_size.IndexOf("px");
-                header2_title_size = header2_title_size.Remove(index, 2);
+                String[] headerfont = App.configViewModel.Styles.style.header2_title_font_windows.Split(new Char[] { ' ' }, 4);
+                header2_title_style = headerfont[0]; header2_title_weight = headerfont[1]; header2_title_fontfamily = headerfont[3];
+                int index = headerfont[2].IndexOf("px");
+                if (index >= 0) header2_title_size = headerfont[2].Remove(index, 2);
             }
             if (header2_title_style.Equals("normal"))
                 PageTitle.FontStyle = FontStyles.Normal;
@@ -155,14 +155,14 @@ namespace dornedex
                 description = App.configViewModel.Styles.style.feed_desc_color;
             if (App.configViewModel.Styles.style.feed_desc_alpha != null)
                 description_alpha = App.configViewModel.Styles.style.feed_desc_alpha;
-            if (App.configViewModel.Styles.style.feed_title_font_windows != null)
+            if (App.configViewModel.Styles.style.feed_title_font_windows != null && App.configViewModel.Styles.style.feed_title_font_windows.Split(' ').Length >= 4)
             {
                 // Same four-part "style weight sizepx family" format as the header font; a shorter
-                // value or a size without "px" throws.
-                String[] titlefont = App.configViewModel.Styles.style.feed_title_font_windows.Split(new Char[] { ' ' });
-                title_style = titlefont[0]; title_weight = titlefont[1]; title_size = titlefont[2]; title_fontfamily = titlefont[3];
-                int index = title_size.IndexOf("px");
-                title_size = title_size.Remove(index, 2);                
+                // value is ignored, and a size without "px" keeps the default.
+                String[] titlefont = App.configViewModel.Styles.style.feed_title_font_windows.Split(new Char[] { ' ' }, 4);
+                title_style = titlefont[0]; title_weight = titlefont[1]; title_fontfamily = titlefont[3];
+                int index = titlefont[2].IndexOf("px");
+                if (index >= 0) title_size = titlefont[2].Remove(index, 2);                
             }
 
             // Values are reduced to "normal", "italic" or "bold" because they are written straight
@@ -175,12 +175,12 @@ namespace dornedex
             // multiplier of 1.5 gives 22.
             title_fontsize = (int)(Double.Parse(title_size, CultureInfo.InvariantCulture) * App.fontMultiplier);
 
-            if (App.configViewModel.Styles.style.feed_desc_font_windows != null)
+            if (App.configViewModel.Styles.style.feed_desc_font_windows != null && App.configViewModel.Styles.style.feed_desc_font_windows.Split(' ').Length >= 4)
             {
-                String[] descfont = App.configViewModel.Styles.style.feed_desc_font_windows.Split(new Char[] { ' ' });
-                description_style = descfont[0]; description_weight = descfont[1]; description_size = descfont[2]; description_fontfamily = descfont[3];
-                int index = description_size.IndexOf("px");
-                description_size = description_size.Remove(index, 2);
+                String[] descfont = App.configViewModel.Styles.style.feed_desc_font_windows.Split(new Char[] { ' ' }, 4);
+                description_style = descfont[0]; description_weight = descfont[1]; description_fontfamily = descfont[3];
+                int index = descfont[2].IndexOf("px");
+                if (index >= 0) description_size = descfont[2].Remove(index, 2);
             }
 
             if (!description_style.Equals("normal"))
@@ -281,8 +281,10 @@ namespace dornedex
             // If playback is currently active, stop the media
             if (mediaElement1.CurrentState == System.Windows.Media.MediaElementState.Playing )
             {
-                // Stop playback
+                // Stop playback, and the play button starts it again
                 mediaElement1.Stop();
+                ((ApplicationBarIconButton)ApplicationBar.Buttons[0]).IconUri =
+                    new Uri("/Images/play.png", UriKind.Relative);
 
             }
         }

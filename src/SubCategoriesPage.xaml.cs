@@ -151,21 +151,20 @@ namespace dornedex
             string header2_title_font_size = "21";
             string header2_title_font_family = "Segoe WP";
 
-            if (App.configViewModel.Styles.style.header2_title_font_windows != null)
+            if (App.configViewModel.Styles.style.header2_title_font_windows != null && App.configViewModel.Styles.style.header2_title_font_windows.Split(' ').Length >= 4)
             {
                 // Font spec is four space-separated parts: style, weight, size with a "px" suffix,
-                // family, e.g. "italic bold 24px Segoe WP" gives size "24". Fewer parts or a size
-                // without "px" throws here.
-                String[] fontProperties = App.configViewModel.Styles.style.header2_title_font_windows.Split(' ');
+                // family, e.g. "italic bold 24px Segoe WP" gives size "24". Fewer parts are
+                // ignored; a size without "px" keeps the default.
+                String[] fontProperties = App.configViewModel.Styles.style.header2_title_font_windows.Split(new char[] { ' ' }, 4);
 
                 header2_title_font_style = fontProperties[0];
                 header2_title_font_weight = fontProperties[1];
-                header2_title_font_size = fontProperties[2];
                 header2_title_font_family = fontProperties[3];
 
                 // Strips "px" so the size parses as a number.
-                int index = header2_title_font_size.IndexOf("px");
-                header2_title_font_size = header2_title_font_size.Remove(index, 2);
+                int index = fontProperties[2].IndexOf("px");
+                if (index >= 0) header2_title_font_size = fontProperties[2].Remove(index, 2);
             }
 
             // Any style other than "normal" is treated as italic, and any weight other than
@@ -225,16 +224,15 @@ namespace dornedex
 
 
             // font style
-            if (App.configViewModel.Styles.style.cat_title_font_windows != null)
+            if (App.configViewModel.Styles.style.cat_title_font_windows != null && App.configViewModel.Styles.style.cat_title_font_windows.Split(' ').Length >= 4)
             {
-                String[] fontProperties = App.configViewModel.Styles.style.cat_title_font_windows.Split(' ');
+                String[] fontProperties = App.configViewModel.Styles.style.cat_title_font_windows.Split(new char[] { ' ' }, 4);
                 cat_title_font_style = fontProperties[0];
                 cat_title_font_weight = fontProperties[1];
-                cat_title_font_size = fontProperties[2];
                 cat_title_font_family = fontProperties[3];
 
-                int index = cat_title_font_size.IndexOf("px");
-                cat_title_font_size = cat_title_font_size.Remove(index, 2);
+                int index = fontProperties[2].IndexOf("px");
+                if (index >= 0) cat_title_font_size = fontProperties[2].Remove(index, 2);
             }
 
             // Normalised to the two values the template builders are given: "italic" or "normal".
@@ -248,16 +246,15 @@ namespace dornedex
             cat_title_font_size2 = (int) (double.Parse(cat_title_font_size, System.Globalization.CultureInfo.InvariantCulture) * App.fontMultiplier);
 
 
-            if (App.configViewModel.Styles.style.cat_desc_font_windows != null)
+            if (App.configViewModel.Styles.style.cat_desc_font_windows != null && App.configViewModel.Styles.style.cat_desc_font_windows.Split(' ').Length >= 4)
             {
-                String[] fontProperties = App.configViewModel.Styles.style.cat_desc_font_windows.Split(' ');
+                String[] fontProperties = App.configViewModel.Styles.style.cat_desc_font_windows.Split(new char[] { ' ' }, 4);
                 cat_desc_font_style = fontProperties[0];
                 cat_desc_font_weight = fontProperties[1];
-                cat_desc_font_size = fontProperties[2];
                 cat_desc_font_family = fontProperties[3];
 
-                int index = cat_desc_font_size.IndexOf("px");
-                cat_desc_font_size = cat_desc_font_size.Remove(index, 2);
+                int index = fontProperties[2].IndexOf("px");
+                if (index >= 0) cat_desc_font_size = fontProperties[2].Remove(index, 2);
             }
 
             if (!cat_desc_font_style.Equals("normal"))
@@ -331,10 +328,10 @@ namespace dornedex
 
             Categoria selChild = selCategory.child[MainListBox.SelectedIndex];
 
-            // Entries with neither an option nor children, or marked disabled, do nothing; they
-            // also leave the selection set, so tapping the same entry again raises no
-            // SelectionChanged.
-            if ((selChild.option == null && selChild.child == null) ||
+            // Entries with neither an option nor children (none or an empty array), or marked
+            // disabled, do nothing; they also leave the selection set, so tapping the same entry
+            // again raises no SelectionChanged.
+            if ((selChild.option == null && (selChild.child == null || selChild.child.Length == 0)) ||
                 (selChild.pageoption != null && selChild.pageoption.disabled == 1))
                 return;
 
@@ -359,7 +356,7 @@ namespace dornedex
             }
             else if (selChild.option.type.Equals("xml"))
             {
-                // An xml option without urltype does nothing except the path pushes already made.
+                // An xml option without urltype opens nothing and takes the path pushes back.
                 if (selChild.option.urltype != null)
                 {
                     if (selChild.option.urltype.Equals("image"))
@@ -398,6 +395,7 @@ namespace dornedex
                         else NavigationService.Navigate(new Uri("/XMLFeedsPage.xaml", UriKind.Relative));
                     }
                 }
+                else popPath();
             }
             else if (selChild.option.type.Equals("video"))
             {
@@ -408,21 +406,22 @@ namespace dornedex
                 NavigationService.Navigate(new Uri("/WebPage.xaml?type=text", UriKind.Relative));
             else if (selChild.option.type.Equals("site"))
             {
-                // A site option without open does nothing, yet path and tabsPath have already been
-                // pushed.
+                // A site option without open opens nothing and takes the path pushes back.
                 if (selChild.option.open != null)
                 {
                     if (selChild.option.open.Equals("outside"))
                     {
-                        // The outside browser leaves this page in place, but the entry pushed onto
-                        // path stays there.
+                        // The outside browser leaves this page in place, so the entry pushed onto
+                        // path is taken back.
                         var task = new WebBrowserTask();
                         task.URL = selChild.option.CompleteUrl;
                         task.Show();
+                        popPath();
                     }
                     else
                         NavigationService.Navigate(new Uri("/WebPage.xaml?type=site", UriKind.Relative));
                 }
+                else popPath();
             }
             else if (selChild.option.type.Equals("special"))
             {
@@ -430,12 +429,25 @@ namespace dornedex
                 {
                     if (selChild.option.subtype.Equals("contact"))
                         NavigationService.Navigate(new Uri("/ContactsPage.xaml", UriKind.Relative));
+                    else popPath();
                 }
+                else popPath();
             }
+            else popPath();
 
             // Resetting to -1 lets the same entry be tapped again later; the -1 guard at the top
             // skips the event this reset raises.
             MainListBox.SelectedIndex = -1;
+        }
+
+        /// <summary>
+        /// Takes back the entries pushed for a selection that opened no page.
+        /// </summary>
+        private void popPath()
+        {
+            App.path.RemoveAt(App.path.Count - 1);
+            if (App.tabsPath != null && App.tabsPath.Count > 0)
+                App.tabsPath.RemoveAt(App.tabsPath.Count - 1);
         }
 
         /// <summary>

@@ -91,12 +91,12 @@ namespace dornedex
             if (App.configViewModel.Styles.style.header2_title_alpha != null)
                 PageTitle.Foreground.Opacity = Double.Parse(App.configViewModel.Styles.style.header2_title_alpha, CultureInfo.InvariantCulture);
             string header2_title_weight = "normal", header2_title_style = "normal", header2_title_size = "21", header2_title_fontfamily = "Segoe WP";
-            if (App.configViewModel.Styles.style.header2_title_font_windows != null)
+            if (App.configViewModel.Styles.style.header2_title_font_windows != null && App.configViewModel.Styles.style.header2_title_font_windows.Split(' ').Length >= 4)
             {
-                String[] headerfont = App.configViewModel.Styles.style.header2_title_font_windows.Split(new Char[] { ' ' });
-                header2_title_style = headerfont[0]; header2_title_weight = headerfont[1]; header2_title_size = headerfont[2]; header2_title_fontfamily = headerfont[3];
-                int index = header2_title_size.IndexOf("px");
-                header2_title_size = header2_title_size.Remove(index, 2);
+                String[] headerfont = App.configViewModel.Styles.style.header2_title_font_windows.Split(new Char[] { ' ' }, 4);
+                header2_title_style = headerfont[0]; header2_title_weight = headerfont[1]; header2_title_fontfamily = headerfont[3];
+                int index = headerfont[2].IndexOf("px");
+                if (index >= 0) header2_title_size = headerfont[2].Remove(index, 2);
             }
             if (header2_title_style.Equals("normal"))
                 PageTitle.FontStyle = FontStyles.Normal;

@@ -107,22 +107,19 @@ namespace dornedex
             string font_style = "normal";
             string font_size = "21";
             string font_type = "Segoe WP";
-            if (App.configViewModel.Styles.style.header2_title_font_windows != null)
+            if (App.configViewModel.Styles.style.header2_title_font_windows != null && App.configViewModel.Styles.style.header2_title_font_windows.Split(' ').Length >= 4)
             {
                 // The expected format is "style weight sizepx family", for example "italic bold
-                // 18px Arial", which gives Italic, Bold and 18 * fontMultiplier. Exactly four
-                // space-separated tokens are read, so only the first word of the family name is
-                // used.
-                string[] font_params = App.configViewModel.Styles.style.header2_title_font_windows.Split(' ');
+                // 18px Arial", which gives Italic, Bold and 18 * fontMultiplier. The family is
+                // the rest of the string after the third space.
+                string[] font_params = App.configViewModel.Styles.style.header2_title_font_windows.Split(new char[] { ' ' }, 4);
                 font_style = font_params[0];
                 font_weight = font_params[1];
-                font_size = font_params[2];
                 font_type = font_params[3]; 
 
-                // The size token must contain "px", because its index is passed straight to
-                // Remove.
-                int index = font_size.IndexOf("px");
-                font_size = font_size.Remove(index, 2);
+                // A size token without "px" keeps the default.
+                int index = font_params[2].IndexOf("px");
+                if (index >= 0) font_size = font_params[2].Remove(index, 2);
             }
 
             // Any value other than "normal" gives Italic here, and Bold for the weight below.

@@ -96,10 +96,10 @@ namespace dornedex
                     if (!absXML.StartsWith("http"))
                         absXML = App.baseURL + absXML;
 
-                    // The thumb and coordinate values are appended without URL encoding, unlike
-                    // url and md5.
+                    // The coordinate values are appended without URL encoding, unlike url, md5 and
+                    // thumb.
                     postData = "url=" + HttpUtility.UrlEncode(absXML) + "&md5=" + HttpUtility.UrlEncode(md5) + "&thumb=" + 
-                        App.configViewModel.Styles.style.defaultimg + "&id=" + App.appID + "&latitude=" + App.latitude + "&longitude=" + App.longitude;
+                        HttpUtility.UrlEncode(App.configViewModel.Styles.style.defaultimg) + "&id=" + App.appID + "&latitude=" + App.latitude + "&longitude=" + App.longitude;
                 }
                 else
                 {
@@ -118,6 +118,9 @@ namespace dornedex
                         Stream output = response.GetResponseStream();
                         StreamReader reader = new StreamReader(output);
                         string txtresult = reader.ReadToEnd();
+                        output.Close();
+                        reader.Close();
+                        response.Close();
 
                         XMLFeed resultFeed = null;
 
@@ -132,11 +135,17 @@ namespace dornedex
                         }
                         else if (!txtresult.Equals(""))
                         {
+                            // The reply is parsed before it is cached, so a reply that does not
+                            // parse never replaces a good cached copy.
+                            if (selCategory != null)
+                                LoadChild(txtresult, selCategory);
+                            else
+                                resultFeed = XMLFeed.LoadFeed(txtresult);
+
                             try
                             {
                                 // FileMode.Create truncates, so the newest reply always replaces
-                                // the cached copy; a write failure is only logged and the reply is
-                                // still parsed.
+                                // the cached copy; a write failure is only logged.
                                 StreamWriter streamWriter = new StreamWriter(isf.OpenFile(MD5Core.GetHashString(xmlUrl), System.IO.FileMode.Create, FileAccess.Write));
                                 streamWriter.Write(txtresult);
                                 streamWriter.Close();
@@ -145,25 +154,16 @@ namespace dornedex
                             {
                                 System.Diagnostics.Debug.WriteLine(e.Message);
                             }
-
-                            if (selCategory != null)
-                                LoadChild(txtresult, selCategory);
-                            else
-                                resultFeed = XMLFeed.LoadFeed(txtresult);
                         }
                         else
                         {
-                            // Empty reply and no cache file: an empty string is passed to the
-                            // parsers, which decide what that yields.
+                            // Empty reply and no cache file: the parsers throw on an empty string,
+                            // and the catch below reports that no feed came.
                             if (selCategory != null)
                                 LoadChild("", selCategory);
                             else
                                 resultFeed = XMLFeed.LoadFeed("");
                         }
-
-                        output.Close();
-                        reader.Close();
-                        response.Close();
 
                         // Sub-category loads fill selCategory.child in place and only signal
                         // completion; feed loads hand back the parsed feed.
@@ -172,12 +172,12 @@ namespace dornedex
                         else
                             callback(resultFeed);
                     }
-                    catch (WebException e)
+                    catch (Exception e)
                     {
 
-                        // On a network failure the cached copy is used if one exists; with no
-                        // cache neither callback is ever called, so the caller gets no completion
-                        // signal.
+                        // On a network failure, or a reply that does not parse, the cached copy is
+                        // used if one exists; with no cache the caller is still called back, with
+                        // no feed.
                         if (isf.FileExists(MD5Core.GetHashString(xmlUrl)))
                         {
                             XMLFeed resultFeed = null;
@@ -190,6 +190,10 @@ namespace dornedex
                             else
                                 callback(resultFeed);
                         }
+                        else if (selCategory != null)
+                            callback2();
+                        else
+                            callback(null);
                         System.Diagnostics.Debug.WriteLine(e.Message);
                     }
                 }, webRequest);
@@ -214,8 +218,8 @@ namespace dornedex
         {
             get
             {
-                // A null thumb throws here; only an empty string yields no image.
-                if (!thumb.Equals(""))
+                // A null or empty thumb yields no image.
+                if (!String.IsNullOrEmpty(thumb))
                 {
                     string absImg;
                     if (thumb.StartsWith("http"))
@@ -285,7 +289,7 @@ namespace dornedex
         {
             get
             {
-                if (!content.Equals(""))
+                if (!String.IsNullOrEmpty(content))
                 {
                     string absImg;
                     if (content.StartsWith("http"))

@@ -97,18 +97,17 @@ namespace dornedex
             string font_style = "normal";
             string font_size = "21";
             string font_type = "Segoe WP";
-            if (App.configViewModel.Styles.style.header2_title_font_windows != null)
+            if (App.configViewModel.Styles.style.header2_title_font_windows != null && App.configViewModel.Styles.style.header2_title_font_windows.Split(' ').Length >= 4)
             {
                 // Same four-token "style weight sizepx family" format as the header title, for
                 // example "normal bold 24px Arial".
-                string[] font_params = App.configViewModel.Styles.style.header2_title_font_windows.Split(' ');
+                string[] font_params = App.configViewModel.Styles.style.header2_title_font_windows.Split(new char[] { ' ' }, 4);
                 font_style = font_params[0];
                 font_weight = font_params[1];
-                font_size = font_params[2];
                 font_type = font_params[3]; 
 
-                int index = font_size.IndexOf("px");
-                font_size = font_size.Remove(index, 2);
+                int index = font_params[2].IndexOf("px");
+                if (index >= 0) font_size = font_params[2].Remove(index, 2);
             }
 
             if (font_style.Equals("normal"))
@@ -171,13 +170,15 @@ namespace dornedex
                         Dispatcher.BeginInvoke(() =>
                         {
                             // An empty feed leaves selFeed and showType null. The progress bar
-                            // still goes away and the footer appears.
+                            // still goes away; the footer, whose buttons act on an item, stays
+                            // hidden.
                             if (App.xmlFeedViewModel != null && App.xmlFeedViewModel.Items.Count > 0)
                             {
                                 selIndex = 0;
                                 selFeed = App.xmlFeedViewModel.Items[selIndex];
                                 showType = selFeed.show;
                                 PageTitle.DataContext = selFeed;
+                                Footer.Visibility = Visibility.Visible;
                             }
 
                             // If the browser is not loaded yet, webBrowser_Loaded will show the
@@ -192,7 +193,6 @@ namespace dornedex
 
                             progressBar1.IsIndeterminate = false;
                             progressBar1.Visibility = Visibility.Collapsed;
-                            Footer.Visibility = Visibility.Visible;
                         });
                     };
                     App.xmlFeedViewModel = new XMLFeedViewModel(url, pid, callback);

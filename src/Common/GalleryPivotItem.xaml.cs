@@ -314,6 +314,8 @@ namespace dornedex.Common
             {
                 myTransform.ScaleY = myTransform.ScaleX = 1;
                 myTransform.TranslateY = myTransform.TranslateX = 0;
+                _imageScale = _previousScale = 1;
+                _imageTranslation = new System.Windows.Point(0, 0);
             }
         }
     }

@@ -11,14 +11,12 @@ namespace dornedex.Common
 	/// </summary>
 	public class MenuMultiColumnPanel : Panel
 	{
-		private bool bl;
-		
 		public bool Mainpage {
 			get {
-				return bl;
+				return (bool)GetValue(MainpageProperty);
 			}
 			set {
-				bl = value;
+				SetValue(MainpageProperty, value);
 			}
 		}
 		/// <summary>
@@ -91,7 +89,8 @@ namespace dornedex.Common
 		}
 		
 		/// <summary>
-		/// Children are measured with the full available size, not ColumnWidth. The desired width
+		/// Children are measured with the full available width, not ColumnWidth, and an unbounded
+		/// height, so each reports its natural height. The desired width
 		/// is always ColumnWidth * Columns, regardless of how many children there are.
 		/// </summary>
 		protected override Size MeasureOverride(Size availableSize)
@@ -111,7 +110,7 @@ namespace dornedex.Common
 					var child = this.Children[start + i];
 					if (child != null)
 					{
-						child.Measure(availableSize);
+						child.Measure(infiniteSize);
 						height = Math.Max(height, child.DesiredSize.Height);
 					}
 				}
@@ -154,8 +153,8 @@ namespace dornedex.Common
 		}
 		
 		/// <summary>
-		/// These dependency properties are registered, but the CLR properties above are backed by a
-		/// plain field and computed values instead.
+		/// These dependency properties are registered. Mainpage reads and writes its own, so markup
+		/// and bindings reach it; Columns and ColumnWidth are computed instead.
 		/// </summary>
 		public static readonly DependencyProperty MainpageProperty =
 			DependencyProperty.Register("Mainpage", typeof(bool), typeof(MenuMultiColumnPanel),

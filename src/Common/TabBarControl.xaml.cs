@@ -131,11 +131,12 @@ namespace dornedex.Common
                 Categoria selectedItem = App.configViewModel.Categories[(sender as ListBox).SelectedIndex];
                 App.path.Add(selectedItem);
                  
-                    // A disabled page is still added to the paths but no navigation happens.
+                    // A disabled page opens nothing, so it leaves the paths as they were.
                     if (selectedItem.pageoption != null && selectedItem.pageoption.disabled == 1)
                     {
+                        removeLastTab();
                     }
-                    else if (selectedItem.child.Length > 0 || selectedItem.option.type == null)
+                    else if ((selectedItem.child != null && selectedItem.child.Length > 0) || selectedItem.option.type == null)
                     {
                         // go to the element page
                         (Application.Current.RootVisual as PhoneApplicationFrame).Navigate(new Uri("/SubCategoriesPage.xaml?time=" + DateTime.Now, UriKind.Relative));
@@ -186,6 +187,7 @@ namespace dornedex.Common
                                         (Application.Current.RootVisual as PhoneApplicationFrame).Navigate(new Uri("/XMLFeedsPage.xaml?time=" + DateTime.Now, UriKind.Relative));
                                 }
                             }
+                            else removeLastTab();
                         }
                         else if (selectedItem.option.type.Equals("text"))
                         {
@@ -202,10 +204,13 @@ namespace dornedex.Common
                                     WebBrowserTask webTask = new WebBrowserTask();
                                     webTask.URL = selectedItem.option.CompleteUrl;
                                     webTask.Show();
+                                    // No page opened, so the same tab can be tapped again.
+                                    removeLastTab();
                                 }
                                 else
                                     (Application.Current.RootVisual as PhoneApplicationFrame).Navigate(new Uri("/WebPage.xaml?type=site&time=" + DateTime.Now, UriKind.Relative));
                             }
+                            else removeLastTab();
                         }
                         else if (selectedItem.option.type.Equals("special"))
                         {
@@ -213,12 +218,24 @@ namespace dornedex.Common
                             {
                                 if (selectedItem.option.subtype.Equals("contact"))
                                     (Application.Current.RootVisual as PhoneApplicationFrame).Navigate(new Uri("/ContactsPage.xaml?time=" + DateTime.Now, UriKind.Relative));
+                                else removeLastTab();
                             }
+                            else removeLastTab();
                         }
+                        else removeLastTab();
                     }
                 
                 (sender as ListBox).SelectedIndex = -1;
             }
+        }
+
+        /// <summary>
+        /// Takes back the tab and category recorded for a tap that opened no page.
+        /// </summary>
+        private void removeLastTab()
+        {
+            App.tabsPath.RemoveAt(App.tabsPath.Count - 1);
+            App.path.RemoveAt(App.path.Count - 1);
         }
     }
 }

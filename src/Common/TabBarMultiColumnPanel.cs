@@ -74,7 +74,7 @@ namespace dornedex.Common
 
                     if (element != null)
                     {
-                        element.Measure(availableSize);
+                        element.Measure(availableElementSize);
                         rowHeight = Math.Max(rowHeight, element.DesiredSize.Height);
                     }
                 }

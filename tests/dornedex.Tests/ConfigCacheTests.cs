@@ -20,14 +20,24 @@ namespace dornedex.Tests
             ServerRequest again = LastConfigRequest();
             Assert.Equal(StandInServer.Md5Hex(Cached(App.jsonFileName)), again.FormValue("md5"));
             Assert.True(again.NotModified);
-            Assert.Contains("list MainListBox: 12 items", screen);
+            Assert.Contains("list MainListBox: 13 items", screen);
 
             server.Stop();
             phone = Device.Start();
             screen = Open("demo");
-            Assert.Contains("list MainListBox: 12 items", screen);
+            Assert.Contains("list MainListBox: 13 items", screen);
             Assert.Contains("text: Closed", screen);
             Assert.Contains("image InfoButton", screen);
+        }
+
+        [Fact]
+        public void AConfigurationThatDoesNotParseIsNotCached()
+        {
+            using (ServerWith(data => File.WriteAllText(Path.Combine(data, "apps/demo/infos.json"), "{\"layout\": \"grid\", \"categories\": [")))
+            {
+                Assert.Contains("list MainListBox: 0 items", Open("demo"));
+                Assert.False(IsolatedStorageFile.GetUserStoreForApplication().FileExists(App.jsonFileName));
+            }
         }
 
         ServerRequest LastConfigRequest()

@@ -1,3 +1,4 @@
+using System.IO;
 using Microsoft.Phone.Controls;
 using Xunit;
 
@@ -52,6 +53,19 @@ namespace dornedex.Tests
             Assert.Contains("browser webBrowser: html <style type=\"text/css\">p{margin:4px}h2{color:#0D47A1}</style><h2>First headline</h2>", screen);
             Assert.Contains(server.Requests, r => r.Path == "feedconverter/get" && r.FormValue("url") == "http://www.mobileplatform.example/feeds/headlines.xml");
             Assert.Contains("text PageTitle: Second headline", phone.Do("click NextButton"));
+        }
+
+        [Fact]
+        public void ASliderWithNoItemsShowsNoFooter()
+        {
+            using (ServerWith(data => File.WriteAllText(Path.Combine(data, "feeds/headlines.xml"), "<rss version=\"2.0\"><channel><title>Headlines</title></channel></rss>")))
+            {
+                Open("demo");
+                string screen = phone.Do("select MainListBox 1");
+                Assert.StartsWith("=== XMLFeedsDetailsPage", screen);
+                Assert.DoesNotContain("progress", screen);
+                Assert.DoesNotContain("ShareButton", screen);
+            }
         }
     }
 }

@@ -37,13 +37,24 @@ namespace dornedex.Tests
 
             // Save writes the cached image of the picture shown, here marked to tell it apart.
             byte[] shown = { 1, 2, 3 };
-            using (var cached = IsolatedStorageFile.GetUserStoreForApplication().OpenFile("CachedImages\\" + MD5Core.GetHashString(App.xmlFeedViewModel.Items[0].content), FileMode.Create))
+            IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication();
+            string cachedFile = "CachedImages\\" + MD5Core.GetHashString(App.xmlFeedViewModel.Items[0].content);
+            using (var cached = store.OpenFile(cachedFile, FileMode.Create))
                 cached.Write(shown, 0, shown.Length);
             PhoneHost.SavedPicturesFolder = Path.Combine(Path.GetTempPath(), "dornedex-test-pictures-" + Path.GetRandomFileName());
             phone.Do("click ShareButton");
             phone.Do("click SaveButton");
             Assert.Equal(shown, File.ReadAllBytes(Path.Combine(PhoneHost.SavedPicturesFolder, "SavedPic.jpg")));
             Directory.Delete(PhoneHost.SavedPicturesFolder, true);
+
+            // A save that fails (here the pictures folder cannot be made) closes the panel and the file.
+            File.WriteAllText(PhoneHost.SavedPicturesFolder, "");
+            phone.Do("click ShareButton");
+            string failed = phone.Do("click SaveButton");
+            Assert.DoesNotContain("exception", failed);
+            Assert.DoesNotContain("SaveButton", failed);
+            using (store.OpenFile(cachedFile, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+            File.Delete(PhoneHost.SavedPicturesFolder);
         }
     }
 

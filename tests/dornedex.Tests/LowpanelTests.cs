@@ -23,6 +23,10 @@ namespace dornedex.Tests
             Assert.StartsWith("=== StreamingPage", phone.Do("select TabBarControl.TabBarListBox 3"));
             Assert.StartsWith("=== WebPage", phone.Do("select TabBarControl.TabBarListBox 0"));
 
+            // A tab that opens the browser opens no page, so it can be tapped again.
+            Assert.Contains("asked: WebBrowserTask: http://www.mobileplatform.example/pages/blog.html", phone.Do("select TabBarControl.TabBarListBox 2"));
+            Assert.Contains("asked: WebBrowserTask: http://www.mobileplatform.example/pages/blog.html", phone.Do("select TabBarControl.TabBarListBox 2"));
+
             screen = phone.Do("select TabBarControl.TabBarListBox 4");
             Assert.StartsWith("=== SubCategoriesPage", screen);
             Assert.Contains("text PageTitle: More", screen);
@@ -31,6 +35,11 @@ namespace dornedex.Tests
             Assert.Contains("text: Links", screen);
             phone.Find("TabBarControl.item4bg");
             Assert.Throws<ArgumentException>(() => phone.Find("TabBarControl.item0bg"));
+
+            // So does an entry that opens the browser: back from its list leads to More.
+            phone.Do("select MainListBox 2");
+            Assert.Contains("asked: WebBrowserTask: http://www.mobileplatform.example/pages/blog.html", phone.Do("select MainListBox 1"));
+            Assert.Contains("text PageTitle: More", phone.Do("back"));
         }
     }
 }

@@ -29,6 +29,11 @@ namespace dornedex.Tests
             screen = phone.Do("select MainListBox 11");
             Assert.StartsWith("=== MainPage", screen);
             Assert.DoesNotContain("asked:", screen);
+
+            // Neither an option nor children (an empty array): nothing happens either.
+            screen = phone.Do("select MainListBox 12");
+            Assert.StartsWith("=== MainPage", screen);
+            Assert.DoesNotContain("exception", screen);
         }
 
         /// <summary>The background of item i's cell on the main list, as "colour opacity".</summary>

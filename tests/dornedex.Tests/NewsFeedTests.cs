@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -87,6 +88,18 @@ namespace dornedex.Tests
             screen = phone.Do("select MainListBox 0");
             Assert.Contains("list MainListBox: 4 items", screen);
             Assert.Contains("text: Summer festival", screen);
+        }
+
+        [Fact]
+        public void AFeedThatCannotBeHadEndsTheProgress()
+        {
+            using (ServerWith(data => File.Delete(Path.Combine(data, "feeds/news.xml"))))
+            {
+                Open("demo");
+                string screen = phone.Do("select MainListBox 0");
+                Assert.Contains("list MainListBox: 0 items", screen);
+                Assert.DoesNotContain("progress", screen);
+            }
         }
     }
 }

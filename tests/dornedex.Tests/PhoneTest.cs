@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.IO.IsolatedStorage;
 using System.Net;
 using System.Net.Http;
@@ -19,6 +20,7 @@ namespace dornedex.Tests
     {
         protected readonly StandInServer server = new StandInServer();
         protected Device phone;
+        string dataCopy;
 
         protected PhoneTest()
         {
@@ -36,6 +38,26 @@ namespace dornedex.Tests
             return phone.Do("click button1");
         }
 
+        /// <summary>
+        /// A second server, on a copy of the data that change alters, and the app pointed at it.
+        /// </summary>
+        protected StandInServer ServerWith(Action<string> change)
+        {
+            dataCopy = Path.Combine(Path.GetTempPath(), "dornedex-data-" + Path.GetRandomFileName());
+            foreach (string file in Directory.GetFiles(server.DataDirectory, "*", SearchOption.AllDirectories))
+            {
+                string copy = Path.Combine(dataCopy, Path.GetRelativePath(server.DataDirectory, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            change(dataCopy);
+            var other = new StandInServer(dataCopy);
+            other.Start();
+            WebRequest.DefaultWebProxy = other.Proxy;
+            HttpClient.DefaultProxy = other.Proxy;
+            return other;
+        }
+
         protected static void CleanStore()
         {
             IsolatedStorageFile isf = IsolatedStorageFile.GetUserStoreForApplication();
@@ -51,6 +73,7 @@ namespace dornedex.Tests
         {
             server.Dispose();
             CleanStore();
+            if (dataCopy != null) Directory.Delete(dataCopy, true);
         }
     }
 }

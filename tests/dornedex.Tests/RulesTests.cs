@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
 using System.Windows;
 using System.Windows.Controls;
-using dornedex.Server;
 using Xunit;
 
 namespace dornedex.Tests
@@ -92,35 +89,34 @@ namespace dornedex.Tests
         {
             Open("demo");
             phone.Do("select MainListBox 4");
-            // header2: "italic bold 24px Arial"; feed title "normal bold 20px Georgia", description "italic normal 14px Georgia".
+            // header2: "italic bold 24px Segoe WP"; feed title "normal bold 20px Georgia", description "italic normal 14px Georgia".
             var title = phone.Find<TextBlock>("PageTitle");
-            Assert.Equal(new object[] { FontStyles.Italic, FontWeights.Bold, 36.0, "Arial" }, new object[] { title.FontStyle, title.FontWeight, title.FontSize, title.FontFamily.Source });
+            Assert.Equal(new object[] { FontStyles.Italic, FontWeights.Bold, 36.0, "Segoe WP" }, new object[] { title.FontStyle, title.FontWeight, title.FontSize, title.FontFamily.Source });
             TextBlock[] texts = Visuals.Descendants<TextBlock>(phone.Item("MainListBox", 0)).ToArray();
             Assert.Equal(new object[] { FontStyles.Normal, FontWeights.Bold, 30.0, "Georgia" }, new object[] { texts[0].FontStyle, texts[0].FontWeight, texts[0].FontSize, texts[0].FontFamily.Source });
             Assert.Equal(new object[] { FontStyles.Italic, FontWeights.Normal, 21.0, "Georgia" }, new object[] { texts[1].FontStyle, texts[1].FontWeight, texts[1].FontSize, texts[1].FontFamily.Source });
+
+            // Category description "normal normal medium Arial" (a contact's value): a size keyword keeps the default 15.
+            phone.Do("back");
+            phone.Do("select MainListBox 9");
+            TextBlock value = Visuals.Descendants<TextBlock>(phone.Item("MainListBox", 0)).ElementAt(1);
+            Assert.Equal(new object[] { 22.0, "Arial" }, new object[] { value.FontSize, value.FontFamily.Source });
         }
 
         [Fact]
-        public void FontStringWithFewerThanFourFieldsThrows()
+        public void FontStringWithFewerThanFourFieldsKeepsTheDefaults()
         {
-            string data = Path.Combine(Path.GetTempPath(), "dornedex-data-" + Path.GetRandomFileName());
-            foreach (string file in Directory.GetFiles(server.DataDirectory, "*", SearchOption.AllDirectories))
+            using (ServerWith(data =>
             {
-                string copy = Path.Combine(data, Path.GetRelativePath(server.DataDirectory, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(file, copy);
-            }
-            string styles = Path.Combine(data, "apps", "demo", "styles.json");
-            File.WriteAllText(styles, File.ReadAllText(styles).Replace("\"header2_title_font_windows\": \"italic bold 24px Arial\"", "\"header2_title_font_windows\": \"bold 24px Arial\""));
-            using (var other = new StandInServer(data))
+                string styles = Path.Combine(data, "apps/demo/styles.json");
+                File.WriteAllText(styles, File.ReadAllText(styles).Replace("italic bold 24px Segoe WP", "bold 24px Arial"));
+            }))
             {
-                other.Start();
-                WebRequest.DefaultWebProxy = other.Proxy;
-                HttpClient.DefaultProxy = other.Proxy;
                 Open("demo");
-                Assert.Contains("IndexOutOfRangeException", phone.Do("select MainListBox 4"));
+                Assert.DoesNotContain("exception", phone.Do("select MainListBox 4"));
+                var title = phone.Find<TextBlock>("PageTitle");
+                Assert.Equal(new object[] { FontStyles.Normal, FontWeights.Normal, 31.5, "Segoe WP" }, new object[] { title.FontStyle, title.FontWeight, title.FontSize, title.FontFamily.Source });
             }
-            Directory.Delete(data, true);
         }
     }
 }

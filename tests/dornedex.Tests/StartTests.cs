@@ -12,7 +12,7 @@ namespace dornedex.Tests
 
             screen = Open("demo");
             Assert.StartsWith("=== MainPage", screen);
-            Assert.Contains("list MainListBox: 12 items", screen);
+            Assert.Contains("list MainListBox: 13 items", screen);
             Assert.Contains("text: News", screen);
             Assert.Contains("text: Closed", screen);
         }

@@ -28,6 +28,13 @@ namespace dornedex.Tests
             screen = phone.Do("tap BackButton");
             Assert.Contains("text PageTitle: Layouts", screen);
             Assert.Contains("item 2 (col 0, row 1):", screen);
+
+            // An entry with neither an option nor children (an empty array) does nothing.
+            phone.Do("select MainListBox 4");
+            screen = phone.Do("select MainListBox 2");
+            Assert.DoesNotContain("exception", screen);
+            Assert.Contains("text PageTitle: Plain list", screen);
+            Assert.Contains("text PageTitle: Layouts", phone.Do("back"));
             Assert.StartsWith("=== MainPage", phone.Do("back"));
         }
     }
