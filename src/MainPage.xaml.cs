@@ -388,32 +388,33 @@ namespace dornedex
 								this.NavigationService.Navigate(new Uri("/XMLFeedsPage.xaml",
 						                                         UriKind.Relative));
 					}
-				}
+				} else App.path.RemoveAt(App.path.Count - 1);
 			} else if (selected.option.type.Equals("text")) {
 				this.NavigationService.Navigate(new Uri("/WebPage.xaml?type=text",
 						                                         UriKind.Relative));
 			} else if (selected.option.type.Equals("site")) {
 				// Sites marked "outside" open in the system browser. Everything else loads inside
-				// WebPage.xaml.
+				// WebPage.xaml. A tap that opens no page takes its App.path entry back.
 				if (selected.option.open != null) {
 					if (selected.option.open.Equals("outside")) {
 						WebBrowserTask webBrowserTask = new WebBrowserTask();
 						
 						webBrowserTask.URL = selected.option.CompleteUrl;
 						webBrowserTask.Show();	
+						App.path.RemoveAt(App.path.Count - 1);
 					} else {
 						this.NavigationService.Navigate(new Uri("/WebPage.xaml?type=site",
 						                                         UriKind.Relative));
 					}
-				}
+				} else App.path.RemoveAt(App.path.Count - 1);
 			} else if (selected.option.type.Equals("special")) {
 				if (selected.option.subtype != null) {
 					if (selected.option.subtype.Equals("contact")) {
 						this.NavigationService.Navigate(new Uri("/ContactsPage.xaml",
 						                                         UriKind.Relative));
-					}
-				}
-			}
+					} else App.path.RemoveAt(App.path.Count - 1);
+				} else App.path.RemoveAt(App.path.Count - 1);
+			} else App.path.RemoveAt(App.path.Count - 1);
 			// Clearing the selection lets the same entry be tapped again after returning to this
 			// page. That clearing re-enters this handler with -1, which the first check absorbs.
 			MainListBox.SelectedIndex = -1;

@@ -34,6 +34,11 @@ namespace dornedex.Tests
             screen = phone.Do("select MainListBox 12");
             Assert.StartsWith("=== MainPage", screen);
             Assert.DoesNotContain("exception", screen);
+
+            // The browser opened for a site leaves no entry behind: the cells keep the app's colours.
+            Assert.Contains("asked: WebBrowserTask", phone.Do("select MainListBox 8"));
+            phone.Do("rotate");
+            Assert.Contains("#FF1E4E79 0.3", new[] { Stripe(0), Stripe(1), Stripe(2), Stripe(3) });
         }
 
         /// <summary>The background of item i's cell on the main list, as "colour opacity".</summary>
