@@ -57,10 +57,10 @@ namespace dornedex
                             // The whole file is copied into memory before SetSource, so the
                             // isolated storage stream can be disposed straight away and no file
                             // handle stays open.
-                            byte[] bytearraytest = new byte[inFile.Length];
-                            inFile.Read(bytearraytest, 0, bytearraytest.Length);
+                            byte[] imageBytes = new byte[inFile.Length];
+                            inFile.Read(imageBytes, 0, imageBytes.Length);
                             inFile.Dispose();
-                            MemoryStream ms = new MemoryStream(bytearraytest);
+                            MemoryStream ms = new MemoryStream(imageBytes);
 
                             bitmap.SetSource(ms);
                         }
@@ -355,9 +355,9 @@ namespace dornedex
                         IsolatedStorageFileStream inFile = isf.OpenFile(hashFileName, FileMode.Create);
                         // e.Result.Length is cast to int, so the whole image must fit in a single
                         // array. The Read is assumed to fill the buffer in one call.
-                        byte[] bytearraytest = new byte[e.Result.Length];
-                        e.Result.Read(bytearraytest, 0, (int)e.Result.Length);
-                        inFile.Write(bytearraytest, 0, bytearraytest.Length);
+                        byte[] imageBytes = new byte[e.Result.Length];
+                        e.Result.Read(imageBytes, 0, (int)e.Result.Length);
+                        inFile.Write(imageBytes, 0, imageBytes.Length);
                         inFile.Dispose();
                         inFile.Close();
                     }

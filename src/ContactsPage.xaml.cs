@@ -130,13 +130,13 @@ namespace dornedex
             if (App.configViewModel.Styles.style.header2_title_font_windows != null && App.configViewModel.Styles.style.header2_title_font_windows.Split(' ').Length >= 4)
             {
                 string[] sp = App.configViewModel.Styles.style.header2_title_font_windows.Split(new char[] { ' ' }, 4);
-                bold = sp[0]; styl = sp[1]; fam = sp[3];
+                styl = sp[0]; bold = sp[1]; fam = sp[3];
                 int ind = sp[2].IndexOf("px");
                 if (ind >= 0) fsize = sp[2].Remove(ind, 2);
             }
-            if (bold.Equals("normal")) PageTitle.FontStyle = FontStyles.Normal;
+            if (styl.Equals("normal")) PageTitle.FontStyle = FontStyles.Normal;
             else PageTitle.FontStyle = FontStyles.Italic;
-            if (styl.Equals("normal")) PageTitle.FontWeight = FontWeights.Normal;
+            if (bold.Equals("normal")) PageTitle.FontWeight = FontWeights.Normal;
             else PageTitle.FontWeight = FontWeights.Bold;
             // The size is scaled by App.fontMultiplier. For example, 21 × 1.5 gives 31.5.
             PageTitle.FontSize = Double.Parse(fsize, System.Globalization.CultureInfo.InvariantCulture) * App.fontMultiplier;

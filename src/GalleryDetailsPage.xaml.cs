@@ -158,7 +158,7 @@ namespace dornedex
                 if (App.xmlFeedViewModel == null)
                 {
                     string urlfeed = selCategory.option.url;
-                    int postsPageSize = selCategory.option.pid;                    
+                    int pid = selCategory.option.pid;                    
                     // The callback may run off the UI thread, so all control updates go through
                     // the Dispatcher. The progress bar is hidden even when the feed came back
                     // empty; the footer, whose buttons act on an item, only when it has one.
@@ -179,7 +179,7 @@ namespace dornedex
                             progressBar1.Visibility = Visibility.Collapsed;
                         });
                     });
-                    App.xmlFeedViewModel = new XMLFeedViewModel(urlfeed, postsPageSize, updateUI);                    
+                    App.xmlFeedViewModel = new XMLFeedViewModel(urlfeed, pid, updateUI);                    
                 }
             }
             else

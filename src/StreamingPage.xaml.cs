@@ -142,17 +142,17 @@ namespace dornedex
         {
             // Defaults: opaque black text at alpha 1.0, titles 21 px and descriptions 15 px in
             // Segoe WP, normal style and weight.
-            string title = "#FF000000", description = "#FF000000", title_alpha = "1.0", description_alpha = "1.0";
+            string title_color = "#FF000000", description_color = "#FF000000", title_alpha = "1.0", description_alpha = "1.0";
             string title_weight = "normal", title_style = "normal", title_size = "21", title_fontfamily = "Segoe WP";
             string description_weight = "normal", description_style = "normal", description_size = "15", description_fontfamily = "Segoe WP";
             
             int title_fontsize = 21, description_fontsize = 15;
             if (App.configViewModel.Styles.style.feed_title_color != null)
-                title = App.configViewModel.Styles.style.feed_title_color;
+                title_color = App.configViewModel.Styles.style.feed_title_color;
             if (App.configViewModel.Styles.style.feed_title_alpha != null)
                 title_alpha = App.configViewModel.Styles.style.feed_title_alpha;
             if (App.configViewModel.Styles.style.feed_desc_color != null)
-                description = App.configViewModel.Styles.style.feed_desc_color;
+                description_color = App.configViewModel.Styles.style.feed_desc_color;
             if (App.configViewModel.Styles.style.feed_desc_alpha != null)
                 description_alpha = App.configViewModel.Styles.style.feed_desc_alpha;
             if (App.configViewModel.Styles.style.feed_title_font_windows != null && App.configViewModel.Styles.style.feed_title_font_windows.Split(' ').Length >= 4)
@@ -191,8 +191,8 @@ namespace dornedex
             description_fontsize = (int)(Double.Parse(description_size, CultureInfo.InvariantCulture) * App.fontMultiplier);
             // The category's option image is passed into the generated list template along with
             // the text styles.
-            string str = dornedex.App.CreateListDataTemplateFeeds(selCategory.option.img, title_alpha, title,
-                    title_weight, title_style, title_fontsize, title_fontfamily, description_alpha, description, description_weight,
+            string str = dornedex.App.CreateListDataTemplateFeeds(selCategory.option.img, title_alpha, title_color,
+                    title_weight, title_style, title_fontsize, title_fontfamily, description_alpha, description_color, description_weight,
                     description_style, description_fontsize, description_fontfamily); 
 
           DataTemplate d = (DataTemplate)System.Windows.Markup.XamlReader.Load(str);

@@ -106,7 +106,7 @@ namespace dornedex
             string font_weight = "normal";
             string font_style = "normal";
             string font_size = "21";
-            string font_type = "Segoe WP";
+            string font_family = "Segoe WP";
             if (App.configViewModel.Styles.style.header2_title_font_windows != null && App.configViewModel.Styles.style.header2_title_font_windows.Split(' ').Length >= 4)
             {
                 // The expected format is "style weight sizepx family", for example "italic bold
@@ -115,7 +115,7 @@ namespace dornedex
                 string[] font_params = App.configViewModel.Styles.style.header2_title_font_windows.Split(new char[] { ' ' }, 4);
                 font_style = font_params[0];
                 font_weight = font_params[1];
-                font_type = font_params[3]; 
+                font_family = font_params[3]; 
 
                 // A size token without "px" keeps the default.
                 int index = font_params[2].IndexOf("px");
@@ -136,7 +136,7 @@ namespace dornedex
             // With the default "21" and a fontMultiplier of 1.5, the title size is 31.5.
             PageTitle.FontSize = (double.Parse(font_size, System.Globalization.CultureInfo.InvariantCulture)) * App.fontMultiplier;
 
-            PageTitle.FontFamily = new System.Windows.Media.FontFamily(font_type); 
+            PageTitle.FontFamily = new System.Windows.Media.FontFamily(font_family); 
 
         }
 

@@ -36,13 +36,13 @@ namespace dornedex
 
         public static void LoadChild(string json, Categoria selCategory)
         {
-            JsonValue json2 = JsonValue.Parse(json);
+            JsonValue parsed = JsonValue.Parse(json);
 
             List<Categoria> categorias =  new List<Categoria>();
 
             // Each entry of the top-level "items" array is re-serialized and deserialized on its
             // own as a Categoria; the resulting array replaces any previous children.
-            foreach (JsonValue cat in json2["items"])
+            foreach (JsonValue cat in parsed["items"])
             {
                 categorias.Add(JSONHelper.Deserialize<Categoria>(cat.ToString()));
             }
@@ -51,7 +51,7 @@ namespace dornedex
             selCategory.items = LoadFeed(json).items;
         }
 
-        public static void DownloadFeed(Action<XMLFeed> callback, Action callback2, string xmlUrl, int pid, Categoria selCategory)
+        public static void DownloadFeed(Action<XMLFeed> callback, Action childCallback, string xmlUrl, int pid, Categoria selCategory)
         {
             IsolatedStorageFile isf;
             // Stays empty when there is no cached copy or it cannot be read, which sends an empty
@@ -168,7 +168,7 @@ namespace dornedex
                         // Sub-category loads fill selCategory.child in place and only signal
                         // completion; feed loads hand back the parsed feed.
                         if (selCategory != null)
-                            callback2();
+                            childCallback();
                         else
                             callback(resultFeed);
                     }
@@ -186,12 +186,12 @@ namespace dornedex
                             else
                                 resultFeed = XMLFeed.LoadFeed(feed);
                             if (selCategory != null)
-                                callback2();
+                                childCallback();
                             else
                                 callback(resultFeed);
                         }
                         else if (selCategory != null)
-                            callback2();
+                            childCallback();
                         else
                             callback(null);
                         System.Diagnostics.Debug.WriteLine(e.Message);

@@ -96,7 +96,7 @@ namespace dornedex
             string font_weight = "normal";
             string font_style = "normal";
             string font_size = "21";
-            string font_type = "Segoe WP";
+            string font_family = "Segoe WP";
             if (App.configViewModel.Styles.style.header2_title_font_windows != null && App.configViewModel.Styles.style.header2_title_font_windows.Split(' ').Length >= 4)
             {
                 // Same four-token "style weight sizepx family" format as the header title, for
@@ -104,7 +104,7 @@ namespace dornedex
                 string[] font_params = App.configViewModel.Styles.style.header2_title_font_windows.Split(new char[] { ' ' }, 4);
                 font_style = font_params[0];
                 font_weight = font_params[1];
-                font_type = font_params[3]; 
+                font_family = font_params[3]; 
 
                 int index = font_params[2].IndexOf("px");
                 if (index >= 0) font_size = font_params[2].Remove(index, 2);
@@ -122,7 +122,7 @@ namespace dornedex
 
             PageTitle.FontSize = (double.Parse(font_size, System.Globalization.CultureInfo.InvariantCulture)) * App.fontMultiplier;
 
-            PageTitle.FontFamily = new System.Windows.Media.FontFamily(font_type);
+            PageTitle.FontFamily = new System.Windows.Media.FontFamily(font_family);
             
             if (App.configViewModel.Styles.style.footer_prev_img != null)
             {
@@ -225,14 +225,14 @@ namespace dornedex
         private string prepareFeedContent(XMLItem feed)
         {
             string content = feed.content;
-            string cssRules = "<style type=\"text/css\">";
+            string styleTag = "<style type=\"text/css\">";
             // If the content already starts with a style block, the CSS is inserted right after
             // its opening tag. Otherwise a new block is added. For example, "<p>x</p>" becomes
             // header + "<style type=\"text/css\">" + css + "</style><p>x</p>".
-            if (content.StartsWith(cssRules))
-                content = content.Substring(0, cssRules.Length) + App.xmlFeedViewModel.Infos.css + content.Substring(cssRules.Length);
+            if (content.StartsWith(styleTag))
+                content = content.Substring(0, styleTag.Length) + App.xmlFeedViewModel.Infos.css + content.Substring(styleTag.Length);
             else
-                content = cssRules + App.xmlFeedViewModel.Infos.css + "</style>" + content;
+                content = styleTag + App.xmlFeedViewModel.Infos.css + "</style>" + content;
             content = App.xmlFeedViewModel.Infos.header + content;
             return content;
         }

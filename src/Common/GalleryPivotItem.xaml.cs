@@ -251,7 +251,7 @@ namespace dornedex.Common
         /// </summary>
         private void LayoutRoot_LayoutUpdated(object sender, EventArgs e)
         {
-            Categoria config = App.path[App.path.Count - 1];
+            Categoria category = App.path[App.path.Count - 1];
                 if (myTransform.ScaleX <= 1) 
                 {
                     PhoneApplicationFrame rootFrame = Application.Current.RootVisual as PhoneApplicationFrame;
@@ -266,7 +266,7 @@ namespace dornedex.Common
                         }
                         default: {
                                 LayoutRoot.Width = 480;
-                                if (config.layout != null && config.layout.Equals("slider")) 
+                                if (category.layout != null && category.layout.Equals("slider")) 
                                     LayoutRoot.Height = 559;
                                 else 
                                     LayoutRoot.Height = 639;
@@ -283,7 +283,7 @@ namespace dornedex.Common
         /// </summary>
         private void itemImage_LayoutUpdated(object sender, EventArgs e) 
         {
-            Categoria config = App.path[App.path.Count - 1];
+            Categoria category = App.path[App.path.Count - 1];
             if (myTransform.ScaleX <= 1)
             {
                     double width = itemImage.ActualWidth * myTransform.ScaleX;
@@ -302,7 +302,7 @@ namespace dornedex.Common
                         default:
                             {
                                 itemImage.Width = 480;
-                                if (config.layout != null && config.layout.Equals("slider")) 
+                                if (category.layout != null && category.layout.Equals("slider")) 
                                     itemImage.Height = 559;
                                 else 
                                     itemImage.Height = 639;

@@ -129,9 +129,9 @@ namespace dornedex.ViewModels
                     {
                         IsolatedStorageFileStream inFile = isf.OpenFile(hashFileName, FileMode.Create);
                         BitmapImage readbitmap = new BitmapImage();
-                        byte[] bytearraytest = new byte[e.Result.Length];
-                        e.Result.Read(bytearraytest, 0, (int)e.Result.Length);
-                        inFile.Write(bytearraytest, 0, bytearraytest.Length);
+                        byte[] imageBytes = new byte[e.Result.Length];
+                        e.Result.Read(imageBytes, 0, (int)e.Result.Length);
+                        inFile.Write(imageBytes, 0, imageBytes.Length);
                         inFile.Dispose();
                         inFile.Close();
                     }

@@ -54,13 +54,12 @@ namespace dornedex.ViewModels
                 ProcessFeedResult(resultFeed);
                 callback();
             };
-            // The same callback is passed as the failure path, so on a network error with a cached
-            // copy it runs without ProcessFeedResult, and Items stays the empty collection created
-            // above.
+            // With no category DownloadFeed calls only _callback, whether the feed came or not;
+            // callback also fills the childCallback place, which is left uncalled here.
             XMLFeed.DownloadFeed(_callback, callback, xmlUrl, pid, null);
         }
 
-        //constructor to get feed from bookmarks
+        //constructor to filter a loaded feed by a search text
         public XMLFeedViewModel(ObservableCollection<XMLItem> itemsCollection, string search)
         {
             Items = new ObservableCollection<XMLItem>();
