@@ -341,7 +341,7 @@ namespace dornedex
             // On a failed download nothing is stored, so the next read of Img tries again.
             if (e.Error == null)
             {
-                string filename = (String)img;
+                string filename = img;
                 try
                 {
                     String hashFileName = MD5Core.GetHashString(filename);

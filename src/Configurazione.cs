@@ -46,20 +46,17 @@ namespace dornedex
         //get della configurazione dal modello JSON
         public static Configurazione LoadConfigurazione()
         {
-            Configurazione conf=new Configurazione();
             StreamResourceInfo sri = Application.GetResourceStream(new Uri(@"config", UriKind.Relative));
             StreamReader sr = new StreamReader(sri.Stream);
             String info2Parse = sr.ReadToEnd();
-            conf = JSONHelper.Deserialize<Configurazione>(info2Parse);
-            return conf;
+            return JSONHelper.Deserialize<Configurazione>(info2Parse);
         }
 		
 		//carico la configurazione da un JSON string variable
 		public static Configurazione LoadConfig(string json)
 		{
-			Configurazione conf=new Configurazione();
 			//convert JSON in Configurazione object
-			conf = JSONHelper.Deserialize<Configurazione>(json);
+			Configurazione conf = JSONHelper.Deserialize<Configurazione>(json);
             // Only the lowpanel layout has a fixed slot count. Given more than 5 categories, the
             // first 4 are kept and a fifth "More" entry holds the rest; for example 7 categories
             // become 4 plus More with 3 children. Exactly 5 are left as they are.
@@ -93,10 +90,8 @@ namespace dornedex
 		//carico i dati del file Styles
 		public static ConfigurazioneStyles LoadConfigStyles(string json)
 		{
-		    ConfigurazioneStyles conf = new ConfigurazioneStyles();
 		    //convert JSON in Configurazione object
-            conf = JSONHelper.Deserialize<ConfigurazioneStyles>(json);
-            return conf;
+            return JSONHelper.Deserialize<ConfigurazioneStyles>(json);
         }
 		
         //download del file JSON dal server
@@ -150,7 +145,7 @@ namespace dornedex
             webRequest.ContentType = "application/x-www-form-urlencoded";
 
             //scrivo lo stream
-            var requestAsyncResult = (IAsyncResult)webRequest.BeginGetRequestStream((ar) =>
+            webRequest.BeginGetRequestStream((ar) =>
             {
                 var stream = webRequest.EndGetRequestStream(ar);
                 string body = "url=" + HttpUtility.UrlEncode(App.jsonURL) + "/infos&md5=" + HttpUtility.UrlEncode(md5);
@@ -158,7 +153,7 @@ namespace dornedex
                 byte[] data = Encoding.UTF8.GetBytes(body);
                 stream.Write(data, 0, data.Length);
                 stream.Close();
-                var webAsyncResult = (IAsyncResult)webRequest.BeginGetResponse((ar2) =>
+                webRequest.BeginGetResponse((ar2) =>
                 {
                     try
                     {
@@ -203,7 +198,7 @@ namespace dornedex
                         webRequestStyles.Method = "POST";
                         webRequestStyles.ContentType = "application/x-www-form-urlencoded";
 
-                        var requestAsyncResultStyles = (IAsyncResult)webRequestStyles.BeginGetRequestStream((arStyles) =>
+                        webRequestStyles.BeginGetRequestStream((arStyles) =>
                         {
                             var streamStyles = webRequestStyles.EndGetRequestStream(arStyles);
                             String bodyStyles = "url=" + HttpUtility.UrlEncode(App.jsonURL) + "/styles&md5=" + HttpUtility.UrlEncode(md5Styles);
@@ -211,7 +206,7 @@ namespace dornedex
                             byte[] dataStyles = Encoding.UTF8.GetBytes(bodyStyles);
                             streamStyles.Write(dataStyles, 0, dataStyles.Length);
                             streamStyles.Close();
-                            var webAsyncResultStyles = (IAsyncResult)webRequestStyles.BeginGetResponse((ar2Styles) =>
+                            webRequestStyles.BeginGetResponse((ar2Styles) =>
                             {
                                 try
                                 {

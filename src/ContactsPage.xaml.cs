@@ -221,8 +221,7 @@ namespace dornedex
             string xaml = App.CreateContactsDataTemplate(a1, c1, bold1, styl1, size1, fam1, a2, c2, bold2, styl2, size2, fam2);
             // XamlReader.Load throws if the generated text is not valid XAML. An odd font family
             // or colour string can cause this.
-            DataTemplate dt1 = (DataTemplate)XamlReader.Load(xaml);
-            return dt1;
+            return (DataTemplate)XamlReader.Load(xaml);
         }
 
         protected override void OnBackKeyPress(System.ComponentModel.CancelEventArgs e)

@@ -219,9 +219,7 @@ namespace dornedex
             else xaml = App.CreateListDataTemplateFeeds(selCategory.option.img, feed_title_alpha, feed_title_color, feed_title_font_weight, feed_title_font_style, feed_title_font_size2, feed_title_font_family, feed_desc_alpha, feed_desc_color, feed_desc_font_weight, feed_desc_font_style, feed_desc_font_size2, feed_desc_font_family);
 
             // A malformed XAML string makes XamlReader.Load throw here.
-            DataTemplate template = (DataTemplate)XamlReader.Load(xaml);
-
-            return template;
+            return (DataTemplate)XamlReader.Load(xaml);
         }
 
         protected override void OnNavigatedTo(NavigationEventArgs e)
@@ -235,8 +233,6 @@ namespace dornedex
             // navigation has cleared it.
             if (App.xmlFeedViewModel == null)
             {
-                string u = selCategory.option.url;
-                int p = selCategory.option.pid;
                 // The completion callback may run off the UI thread, so the progress bar is
                 // updated through the Dispatcher.
                 System.Action c = ()=> {
@@ -247,7 +243,7 @@ namespace dornedex
                     });
                 };
 
-                App.xmlFeedViewModel = new dornedex.ViewModels.XMLFeedViewModel(u, p, c);
+                App.xmlFeedViewModel = new dornedex.ViewModels.XMLFeedViewModel(selCategory.option.url, selCategory.option.pid, c);
             }
 
             MainListBox.ItemTemplate = CreateDataTemplate();

@@ -296,7 +296,7 @@ namespace dornedex
                     // SavePicture throws.
                     try
                     {
-                        Picture pic = library.SavePicture("SavedPic.jpg", isfs);
+                        library.SavePicture("SavedPic.jpg", isfs);
                     }
                     finally
                     {

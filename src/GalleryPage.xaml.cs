@@ -148,8 +148,7 @@ namespace dornedex
             else
                 str = dornedex.App.CreateGrid3DataTemplateGallery();
              
-           DataTemplate d = (DataTemplate)System.Windows.Markup.XamlReader.Load(str);
-           return d;
+           return (DataTemplate)System.Windows.Markup.XamlReader.Load(str);
         }
 
         /// <summary>

@@ -61,7 +61,7 @@ namespace dornedex
 		
 			// The request stream and the response both complete on background callbacks, so
 			// nothing in this method may touch UI elements.
-			IAsyncResult asr = webRequest.BeginGetRequestStream(ar =>
+			webRequest.BeginGetRequestStream(ar =>
 			 {
 				 Stream requestStream;
 				 try
@@ -107,7 +107,7 @@ namespace dornedex
 						Stream dataStream = response.GetResponseStream();
 						
 						StreamReader reader = new StreamReader(dataStream);
-						string responseFromServer = reader.ReadToEnd();
+						reader.ReadToEnd();
 						reader.Close();
 						response.Close();
 					
@@ -203,8 +203,7 @@ namespace dornedex
 				data = App.CreateListDataTemplate(MainListBox, cat_title_alpha, cat_title_color, cat_title_font_weight, cat_title_font_style, cat_title_font_size2, cat_title_font_family, 
 				                                  cat_desc_alpha, cat_desc_color, cat_desc_font_weight, cat_desc_font_style, cat_desc_font_size2, cat_desc_font_family, true);
 			
-			DataTemplate DataTemplate1 = (DataTemplate) System.Windows.Markup.XamlReader.Load(data);
-			return DataTemplate1;
+			return (DataTemplate) System.Windows.Markup.XamlReader.Load(data);
 		}
 				
 
@@ -215,8 +214,6 @@ namespace dornedex
 		public MainPage()
 		{
 			InitializeComponent();
-			
-			AssemblyName assemblyName = new AssemblyName(Assembly.GetExecutingAssembly().FullName);
 			
 			MainListBox.ItemsPanel = (ItemsPanelTemplate)Resources["List"];
 			MainListBox.DataContext = App.configViewModel;

@@ -195,8 +195,7 @@ namespace dornedex
                     title_weight, title_style, title_fontsize, title_fontfamily, description_alpha, description_color, description_weight,
                     description_style, description_fontsize, description_fontfamily); 
 
-          DataTemplate d = (DataTemplate)System.Windows.Markup.XamlReader.Load(str);
-          return d;
+          return (DataTemplate)System.Windows.Markup.XamlReader.Load(str);
         }
 
         private void MainListBox_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)

@@ -177,7 +177,7 @@ namespace dornedex
             // Scaled by the app-wide font multiplier; with a multiplier of 1.5 a 21px title
             // becomes 31.5.
             PageTitle.FontSize = double.Parse(header2_title_font_size, System.Globalization.CultureInfo.InvariantCulture) * App.fontMultiplier;
-            PageTitle.FontFamily = new FontFamily(header2_title_font_family); ;
+            PageTitle.FontFamily = new FontFamily(header2_title_font_family);
         }
 
         protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
@@ -316,8 +316,7 @@ namespace dornedex
                     break;
             }
 
-            DataTemplate dataTemplate = (DataTemplate)XamlReader.Load(dataTemplateStr);
-            return dataTemplate;
+            return (DataTemplate)XamlReader.Load(dataTemplateStr);
         }
 
         private void MainListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)

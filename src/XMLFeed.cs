@@ -28,10 +28,7 @@ namespace dornedex
 
         public static XMLFeed LoadFeed(string json)
         {
-            var feed = new XMLFeed();       
-            // The object created above is discarded; the deserializer's result is returned.
-            feed = JSONHelper.Deserialize<XMLFeed>(json);
-            return feed;
+            return JSONHelper.Deserialize<XMLFeed>(json);
         }
 
         public static void LoadChild(string json, Categoria selCategory)
@@ -78,11 +75,11 @@ namespace dornedex
             }
 
             HttpWebRequest webRequest;
-            webRequest = (HttpWebRequest)HttpWebRequest.Create(App.getFeedURL);
+            webRequest = (HttpWebRequest)WebRequest.Create(App.getFeedURL);
             webRequest.Method = "POST";
             webRequest.ContentType = "application/x-www-form-urlencoded";
 
-            IAsyncResult asyncResult = webRequest.BeginGetRequestStream((ar) =>
+            webRequest.BeginGetRequestStream((ar) =>
             {
                 Stream postStream;
                 string postData;

@@ -67,9 +67,6 @@ namespace dornedex.Common
 
         private void OnDoubleTap(object s, Microsoft.Phone.Controls.GestureEventArgs e)
         {
-            double x = e.GetPosition(this).X;
-            double y = e.GetPosition(this).Y;
-
             double newscale = 1;
             // Toggles: if not zoomed, zoom to 2; otherwise go back to 1.
             if (_previousScale <= 1) newscale = 2;
@@ -101,7 +98,6 @@ namespace dornedex.Common
                 transform.ScaleY = _imageScale;
                 transform.TranslateX = _imageTranslation.X;
 
-                double width = itemImage.ActualWidth * myTransform.ScaleX;
                 double height = itemImage.ActualHeight * myTransform.ScaleY;
                 // A scaled image no taller than the canvas stays at the top so it is not shifted
                 // off the screen.
@@ -192,7 +188,7 @@ namespace dornedex.Common
 
         private void OnDragDelta(object sender, DragDeltaGestureEventArgs e) 
         {
-            Image img = sender as Image; ;
+            Image img = sender as Image;
             var width = img.ActualWidth * myTransform.ScaleX;
             var height = img.ActualHeight * myTransform.ScaleY;
    
@@ -286,8 +282,6 @@ namespace dornedex.Common
             Categoria category = App.path[App.path.Count - 1];
             if (myTransform.ScaleX <= 1)
             {
-                    double width = itemImage.ActualWidth * myTransform.ScaleX;
-                    double height = itemImage.ActualHeight * myTransform.ScaleY;
                     PhoneApplicationFrame rootFrame = Application.Current.RootVisual as PhoneApplicationFrame;
                     switch (rootFrame.Orientation)
                     {

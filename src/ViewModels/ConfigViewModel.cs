@@ -49,7 +49,7 @@ namespace dornedex.ViewModels
         public void ProcessConfigResult(Configurazione config)
         {
             //occorre processare il risultato per problemi di sincronizzazione
-            ((Deployment.Current as System.Windows.Deployment).Dispatcher as System.Windows.Threading.Dispatcher).BeginInvoke(() =>
+            Deployment.Current.Dispatcher.BeginInvoke(() =>
             {
                 this.Config = config;
 
@@ -128,7 +128,6 @@ namespace dornedex.ViewModels
                     if (!isf.FileExists(hashFileName))
                     {
                         IsolatedStorageFileStream inFile = isf.OpenFile(hashFileName, FileMode.Create);
-                        BitmapImage readbitmap = new BitmapImage();
                         byte[] imageBytes = new byte[e.Result.Length];
                         e.Result.Read(imageBytes, 0, (int)e.Result.Length);
                         inFile.Write(imageBytes, 0, imageBytes.Length);
