@@ -221,7 +221,7 @@ namespace dornedex
 			// read the last entry of App.path.
 			App.path = new List<Categoria>();
 			App.tabsPath = new List<int>();
-			this.LayoutUpdated += new EventHandler(MainListBox_LayoutUpdated);
+			this.LayoutUpdated += new EventHandler(MainPage_LayoutUpdated);
 
 			// Check to see if the network is available
 			if (NetworkInterface.GetIsNetworkAvailable()) {
@@ -258,11 +258,11 @@ namespace dornedex
 		/// LayoutUpdated fires repeatedly. The handler detaches itself once config is present, so
 		/// the styling below runs once per page instance.
 		/// </summary>
-		void MainListBox_LayoutUpdated(object sender, EventArgs e)
+		void MainPage_LayoutUpdated(object sender, EventArgs e)
 		{
 			if ((App.configViewModel != null) && (App.configViewModel.Config != null))
 			{
-				this.LayoutUpdated -= new EventHandler(MainListBox_LayoutUpdated);
+				this.LayoutUpdated -= new EventHandler(MainPage_LayoutUpdated);
 				
 				progressBar1.IsIndeterminate = false;
 				progressBar1.Visibility = Visibility.Collapsed;

@@ -34,7 +34,7 @@ namespace dornedex.Common
 
         public static readonly DependencyProperty ColumnWidthProperty =
             DependencyProperty.Register("ColumnWidth", typeof(double), typeof(TabBarMultiColumnPanel),
-                                        new PropertyMetadata(00.0));
+                                        new PropertyMetadata(0.0));
 
         /// <summary>
         /// Width is computed from the lowpanel5 layout and the current orientation at each read;
